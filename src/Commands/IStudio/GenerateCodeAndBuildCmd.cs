@@ -1,0 +1,26 @@
+using EnvDTE;
+using EnvDTE80;
+using VALRELIO.Studio.Common.Utils;
+using VALRELIO.Studio.VSExtension.Designer.IStudio.Projects;
+using Microsoft.VisualStudio.Project;
+using VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands;
+
+namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
+{
+    internal class GenerateCodeAndBuildCmd : MenuCommandBase
+    {
+        static ConfirmResult _confirmResult;
+        protected override uint GetCommandID()
+        {
+            return 772u;
+        }
+
+        protected override void CommandExecute()
+        {
+            // The only action here is saving through DynamicSynSolutionToFile; this method does
+            // not generate code or start a build.
+            DynamicSynSolutionToFile.Instance.Save();
+        }
+
+    }
+}

@@ -1,0 +1,20 @@
+using VALRELIO.Studio.Common.Utils;
+using VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands;
+using Microsoft.VisualStudio.Project;
+
+namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
+{
+    internal class ImportModuleCmd : MenuCommandBase
+    {
+        protected override uint GetCommandID()
+        {
+            return 771u;
+        }
+
+        protected override void CommandExecute()
+        {
+            // This command only shows a prompt.
+            UIUtils.ShowPrompt("导入模块！");
+        }
+    }
+}
