@@ -116,7 +116,7 @@ namespace VALRELIO.Studio.VSExtension.Designer
     [ProvideEditorLogicalView(typeof(GSQLEditorFactory), VSConstants.LOGVIEWID.Code_string)]
 
     #endregion Manifest Metadata
-    public sealed class DesignerPackage : ProjectPackage
+    public sealed partial class DesignerPackage : ProjectPackage
     {
         private GeneralOptions _generalOptions;
         private ValidationOptions _validationOptions;

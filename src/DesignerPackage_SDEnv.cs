@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 using System;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Studio.VSExtension.Designer.Common;
-using VALRELIO.Studio.VSExtension.Designer.SDEnv;
 
 
 namespace VALRELIO.Studio.VSExtension.Designer
@@ -19,7 +17,6 @@ namespace VALRELIO.Studio.VSExtension.Designer
     using EnvDTE;
     using EnvDTE80;
     using Microsoft.Build.Framework;
-    using Microsoft.Build.Utilities;
 
 
     /// <summary>

@@ -10,7 +10,6 @@ using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using EnvDTE;
 using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
-using VALRELIO.Studio.VSExtension.Designer.Helper;
 using VALRELIO.Studio.Common.Utils;
 
 

@@ -22,8 +22,6 @@ namespace VALRELIO.Studio.VSExtension.Designer
     using EnvDTE;
     using System.Linq;
     using EnvDTE80;
-    using Microsoft.VisualStudio.Data.Services.SupportEntities.TreeUI;
-    using VALRELIO.Studio.Common.Service;
     using VALRELIO.Runtime.Metadata.Model;
     using System.Collections.Generic;
     using VSLangProj;

@@ -16,7 +16,6 @@ using VALRELIO.Studio.Controls.Common;
 using VALRELIO.Studio.Controls.Editor.BizForm;
 using VALRELIO.Studio.Editor.Utils;
 using VALRELIO.Studio.Metadata.Model.Converter;
-using VALRELIO.Studio.VSExtension.Designer.MetadataEditorCommon;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using log4net;
 using Microsoft.VisualStudio;

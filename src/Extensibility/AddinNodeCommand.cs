@@ -15,7 +15,6 @@ namespace VALRELIO.Studio.VSExtension.Designer.Extensibility
     using System.Windows.Forms;
     using EnvDTE;
     using EnvDTE80;
-    using VALRELIO.Studio.VSExtension.Designer.MetadataProject.Extension;
 
     /// <summary>
     /// 加载的视角节点命令

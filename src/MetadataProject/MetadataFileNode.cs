@@ -20,26 +20,17 @@ using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Common;
 using VALRELIO.Studio.Extensibility;
 using VALRELIO.Studio.Common.Context;
-using VALRELIO.Studio.Common.Composition;
 using VALRELIO.Studio.Metadata.Engine;
 using VALRELIO.Studio.Metadata.References;
-using VALRELIO.Studio.Metadata.Utils;
 using VALRELIO.Studio.VSExtension.Designer.Editor;
 using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
-using VALRELIO.Studio.VSExtension.Designer.Helper;
 using VALRELIO.Studio.Controls.Refactoring;
-using VALRELIO.Studio.Controls.Validation;
-using VALRELIO.Studio.Controls.Message;
 using VALRELIO.Studio.VSExtension.Designer.Commands;
 using Microsoft.VisualStudio.Data.Services;
 using System.Xml.Serialization;
 using EnvDTE;
 using VALRELIO.Studio.VSExtension.Designer.IStudio;
 using VALRELIO.Studio.Controls;
-using VALRELIO.Studio.Controls.WorkFlow;
-using VALRELIO.Studio.Controls.Composition;
-using VALRELIO.Studio.Metadata.PackageFile.Document;
-using VALRELIO.Studio.Common.Core;
 using VALRELIO.Studio.Common.Utils;
 using log4net;
 
@@ -1253,7 +1244,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             // non-empty alias for the current culture replaces the file-derived name.
             string fileWithoutExt = filenameWithoutExt.Substring(0, filenameWithoutExt.IndexOf(extension));
 
-            int env = DesignerPackage.Instance.CurrentEnv;
+            StudioEnv env = DesignerPackage.Instance.CurrentEnv;
 
             if (env == StudioEnv.DSL)
             {

@@ -15,20 +15,15 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio;
 
-using VALRELIO.Runtime.Core.MetadataManager;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Common;
-using VALRELIO.Studio.VSExtension.MetadataProject;
-using VALRELIO.Studio.Common.ComponentModel;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Studio.Metadata.Configuration;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.Metadata.Engine;
 using VALRELIO.Studio.Controls.Refactoring;
 using VALRELIO.Studio.Metadata.References;
-using VALRELIO.Studio.Metadata.Proxy;
 
 
 
@@ -277,7 +272,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 IVsUIShell uiShell = this.ProjectMgr.GetService(typeof(SVsUIShell)) as IVsUIShell;
                 ErrorHandler.ThrowOnFailure(uiShell.RefreshPropertyBrowser(0));
 
-                this.OnPropertyChanged(this, (uint)__VSHPROPID.VSHPROPID_Caption, 0);
+                this.OnPropertyChanged(this, (int)__VSHPROPID.VSHPROPID_Caption, 0);
 
             }
             catch (Exception e)
@@ -463,7 +458,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
         {
             get
             {
-                return MetadataProjectNode.ImageOffset + (int)MetadataProjectImageName.MDFolder;
+                return MetadataProjectNode.ImageOffset + (int)MetadataProjectNode.ProjectImageIndex.MetadataFolder;
             }
         }
 
@@ -604,7 +599,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                         }
 
                         object param = null;
-                        Guid guidStandardCommandSet = Microsoft.VisualStudio.Shell.VsMenus.guidStandardCommandSet97;
+                        Guid guidStandardCommandSet = Microsoft.VisualStudio.Project.VsMenus.guidStandardCommandSet97;
                         // Posts the standard Rename command so that the new node opens for
                         // renaming once the current command has finished.
                         ErrorHandler.ThrowOnFailure(vsUiShell.PostExecCommand(ref guidStandardCommandSet, (uint)VSConstants.VSStd97CmdID.Rename, (uint)0, ref param));

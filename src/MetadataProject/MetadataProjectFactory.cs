@@ -14,7 +14,6 @@ using Microsoft.VisualStudio;
 using VALRELIO.Studio.Common.Context;
 using log4net.Config;
 using VALRELIO.Runtime.Core;
-using VALRELIO.Studio.Extensibility.IDE;
 
 using System.Windows.Forms;
 using EnvDTE;

@@ -23,7 +23,6 @@ using System.Collections;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Execution;
 using System.ComponentModel;
-using Microsoft.Build.Tasks;
 using System.Xml;
 using System.Windows.Forms;
 
@@ -31,23 +30,16 @@ using VALRELIO.Studio.Common;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Common.Validation;
-using VALRELIO.Studio.VSExtension.Designer.Commands.ProjectCommands;
 using VALRELIO.Studio.Metadata.Engine;
 using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Studio.VSExtension.Designer.MetadataProject.Nodes;
 using VALRELIO.Studio.VSExtension.Designer.Commands;
-using VALRELIO.Studio.VSExtension.Designer.HierarchyExtension;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;
 using VALRELIO.Studio.VSExtension.Designer.IStudio.Projects;
 using VALRELIO.Runtime.Metadata.Model.Packages;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Studio.Controls.Refactoring;
-using VALRELIO.Studio.VSExtension.Designer.ToolBox;
 using System.Diagnostics.Contracts;
-using VALRELIO.Studio.Controls.Dialog;
-using VALRELIO.Studio.VSExtension.Designer.Forms;
-using VALRELIO.Studio.VSExtension.Common.Nodes;
 using System.Xml.Serialization;
 using VALRELIO.Studio.Metadata.References.Change;
 using VALRELIO.Studio.Metadata;
@@ -55,6 +47,7 @@ using VALRELIO.Studio.Metadata.References.Command;
 using VALRELIO.Studio.Metadata.References.Process;
 
 using DataObject = Microsoft.VisualStudio.Project.DataObject;
+using NodeCommands = VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
 using IDataObject = Microsoft.VisualStudio.OLE.Interop.IDataObject;
 using ProjectItem = Microsoft.Build.Evaluation.ProjectItem;
 
@@ -1290,7 +1283,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 // This caches the evaluated value. The property-changed handler refreshes it when
                 // RootNamespace changes.
                 if (string.IsNullOrEmpty(_rootNamespace))
-                    _rootNamespace = GetProjectProperty(VALRELIO.Studio.Common.GeneralPropertyPageTag.RootNamespace.ToString(), true);
+                    _rootNamespace = GetProjectProperty(GeneralPropertyPageTag.RootNamespace.ToString(), true);
                 return _rootNamespace;
             }
 
@@ -1353,7 +1346,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
         {
             if (e.PropertyName == GeneralPropertyPageTag.RootNamespace.ToString())
             {
-                _rootNamespace = GetProjectProperty(VALRELIO.Studio.Common.GeneralPropertyPageTag.RootNamespace.ToString(), true);
+                _rootNamespace = GetProjectProperty(GeneralPropertyPageTag.RootNamespace.ToString(), true);
             }
         }
 
@@ -1459,7 +1452,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             // advanced option is on and the user confirms.
             if (Package.ValidationOptions.ValidateOnCompile)
             {
-                this.ExecuteNodeCommand((uint)VALRELIOCommand.AllValidateUT, true);
+                this.ExecuteNodeCommand(PkgCmdIDList.cmdidValidateMetadata, true);
                 if (StudioContext.MessageContainer.ErrorCount == 0)
                 {
                     base.BuildAsync(vsopts, config, output, target, uiThreadCallback);
@@ -1507,13 +1500,13 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             if (string.IsNullOrEmpty(fileName))
                 return;
 
-            if (string.IsNullOrEmpty(GetProjectProperty(GeneralPropertyPageTag.AssemblyName.ToString())))
+            if (string.IsNullOrEmpty(GetProjectProperty(ProjectFileConstants.AssemblyName)))
             {
-                SetProjectProperty(GeneralPropertyPageTag.AssemblyName.ToString(), fileName);
+                SetProjectProperty(ProjectFileConstants.AssemblyName, fileName);
             }
-            if (string.IsNullOrEmpty(GetProjectProperty(GeneralPropertyPageTag.Name.ToString())))
+            if (string.IsNullOrEmpty(GetProjectProperty(ProjectFileConstants.Name)))
             {
-                SetProjectProperty(GeneralPropertyPageTag.Name.ToString(), fileName);
+                SetProjectProperty(ProjectFileConstants.Name, fileName);
             }
             // The root namespace is defaulted only outside IStudio project creation, and only when
             // it is empty.
@@ -2841,7 +2834,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             data.bstrTitle = metadata.Caption;
             // 56 is passed as the structure size expected for the selector data.
             data.dwSize = 56;
-            data.type = VSCOMPONENTTYPE.VSCT_Project;
+            data.type = VSCOMPONENTTYPE.VSCOMPONENTTYPE_Project;
             return data;
         }
 
@@ -2859,7 +2852,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 bstrFile = assemblyFile,
                 bstrTitle = System.IO.Path.GetFileNameWithoutExtension(assemblyFile),
                 dwSize = 56u,
-                type = VSCOMPONENTTYPE.VSCT_ComPlus
+                type = VSCOMPONENTTYPE.VSCOMPONENTTYPE_ComPlus
             };
         }
         /// <summary>

@@ -1,10 +1,8 @@
 using System;
 
-using VALRELIO.Studio.VSExtension.Designer.Utility;
 using VALRELIO.Studio.VSExtension.Designer.Options;
 using Microsoft.VisualStudio.Designer.Interfaces;
 using EnvDTE;
-using VALRELIO.Metadata;
 using Microsoft.VisualStudio.Shell.Interop;
 using IServiceProvider = System.IServiceProvider;
 

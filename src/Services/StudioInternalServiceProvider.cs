@@ -6,7 +6,6 @@ using VALRELIO.Studio.Controls.IStudio.Services;
 using VALRELIO.Studio.VSExtension.Designer.Services.Impl;
 using VALRELIO.Studio.Controls.Common;
 using VALRELIO.Studio.Controls.Editor.Page.ResLib;
-using VALRELIO.Studio.Controls.Editor.BizForm.MetadataSelect;
 using VALRELIO.Studio.Extensibility.Service.Interfaces;
 using VALRELIO.Studio.Controls.Editor.BizForm.NewWizard;
 using VALRELIO.Studio.Controls.Common.Service;

@@ -7,7 +7,6 @@ using VALRELIO.Runtime.Metadata.Listener;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.Packages;
 using VALRELIO.Studio.Common.Context;
-using VALRELIO.Studio.Common.Model;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Controls.Common;
 using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
@@ -82,7 +81,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
                 return;
             }
             String invalidChar;
-            if (!IsEffectiveName(txtFolderName.Text, out invalidChar))
+            if (!_parentNode.IsEffectiveName(txtFolderName.Text, out invalidChar))
             {
                 // When IsEffectiveName fails without reporting a character, OK is disabled and the
                 // tip stays empty.

@@ -11,8 +11,6 @@ using EnvDTE80;
 using Microsoft.VisualStudio.Project;
 using Package = Microsoft.VisualStudio.Shell.Package;
 using System.Collections.Generic;
-using VALRELIO.Runtime.Common.DataModel;
-using VALRELIO.Runtime.Common.Utilities;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Extensibility;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using EnvDTE;
-using VALRELIO.Studio.Controls.Common.CommandHook;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;
 using VALRELIO.Studio.Common.Utils;
 using Microsoft.VisualStudio;

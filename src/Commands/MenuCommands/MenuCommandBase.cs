@@ -5,7 +5,6 @@ using EnvDTE80;
 using log4net;
 using Microsoft.VisualStudio.Shell;
 using VALRELIO.Studio.Common.Utils;
-using VALRELIO.Studio.VSExtension.Designer.Constants;
 
 namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 {

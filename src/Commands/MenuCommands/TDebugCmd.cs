@@ -218,7 +218,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
                 WebClient webClient = new WebClient();
                 // The async request only triggers worker startup; its result is never read.
                 webClient.DownloadStringAsync(new Uri(_webUrl), null);
-                Thread.Sleep(100);
+                System.Threading.Thread.Sleep(100);
 
                 processID = GetW3WPProcessID();
             }

@@ -2,7 +2,6 @@ using VALRELIO.Runtime.Metadata.Model.BI;
 using VALRELIO.Studio.Common;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Controls.Common;
-using VALRELIO.Studio.Controls.Editor.BI.Integration;
 using VALRELIO.Studio.Extensibility;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;

@@ -1,5 +1,3 @@
-using IStudio;
-using VALRELIO.Metadata;
 using VALRELIO.Studio.VSExtension.Designer;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;
 using VALRELIO.Studio.VSExtension.Designer.Options;

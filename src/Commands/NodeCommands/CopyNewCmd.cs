@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Project;
-using VALRELIO.Runtime.Common.Definition;
+using VALRELIO.Studio.Common;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using VALRELIO.Studio.Controls.Common;

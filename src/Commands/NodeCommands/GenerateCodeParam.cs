@@ -1,8 +1,6 @@
-using VALRELIO.Studio.Extensibility.NodeProperty;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using log4net;
 using Microsoft.VisualStudio.Shell;
-using VALRELIO.Metadata.Common;
 
 namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 {

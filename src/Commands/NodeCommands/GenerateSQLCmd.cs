@@ -1,5 +1,4 @@
 using VALRELIO.Runtime.Metadata.CodeGen.Table;
-using VALRELIO.Runtime.Metadata.DataType;
 using VALRELIO.Runtime.Metadata.Model.Table;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Controls.Common;

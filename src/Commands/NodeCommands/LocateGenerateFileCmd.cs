@@ -112,7 +112,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
         /// <returns></returns>
         protected override uint GetCommandID()
         {
-            return PkgCmdIDList.LocateGenerateFile;
+            return PkgCmdIDList.cmdidLocateGenerateFile;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.BizForm;
-using VALRELIO.Runtime.Metadata.Model.Data;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Studio.Common;
 using VALRELIO.Studio.Common.Context;

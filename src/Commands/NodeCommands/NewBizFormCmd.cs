@@ -1,6 +1,5 @@
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Common;
-using VALRELIO.Studio.Controls.Editor.BizForm.ListView;
 using VALRELIO.Studio.Controls.Editor.BizForm.NewWizard;
 using VALRELIO.Studio.Common.Context;
 

@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
  
         protected override uint GetCommandID()
         {
-            return PkgCmdIDList.NewBizFormTemplate;
+            return PkgCmdIDList.cmdidAddBizFormTemplate;
         }
         #region ”Ú–‘÷ÿ‘ÿ
 

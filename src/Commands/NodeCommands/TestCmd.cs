@@ -3,24 +3,14 @@ using System.Windows.Forms;
 using System.IO;
 
 using VALRELIO.Studio.Common;
-using VALRELIO.Runtime.UIModel;
 using VALRELIO.Runtime.Metadata.Engine;
-using VALRELIO.Studio.Controls.TemplateUI;
 using VALRELIO.Runtime.Metadata.Engine.Serialization;
-using VALRELIO.Runtime.GSql.NodeObject;
 using VALRELIO.Runtime.GSql;
-using VALRELIO.Runtime.Collections;
-using VALRELIO.Runtime.Metadata.Engine.Storage;
-using VALRELIO.Runtime.Util;
 using VALRELIO.Studio.Extensibility;
 
-using VALRELIO.Runtime.Metadata.Datatype;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.BizComponent;
 using VALRELIO.Runtime.Metadata.Model.BizForm;
-using VALRELIO.Runtime.Metadata.Model.EntityModel;
-using VALRELIO.Runtime.Metadata.Model.Report;
-using VALRELIO.Runtime.Metadata.Model.ServiceComponent;
 using VALRELIO.Runtime.Metadata.Model.UI;
 
 using VALRELIO.Studio.VSExtension.Designer.Commands.OpenCommands;

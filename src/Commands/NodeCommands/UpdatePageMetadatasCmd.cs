@@ -22,7 +22,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
         /// <returns></returns>
         protected override uint GetCommandID()
         {
-            return PkgCmdIDList.UpdatePageMetadatas;
+            return PkgCmdIDList.cmdidUpdate;
         }
 
 

@@ -1,7 +1,6 @@
 using VALRELIO.Studio.Extensibility.Utils;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using Microsoft.Build.Evaluation;
-using Microsoft.Build.Utilities;
 using System;
 using System.IO;
 
@@ -39,7 +38,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.OpenCommands
             get;
             set;
         }
-        internal void BuildAsync(Action<Extensibility.ExecuteCommandResult> buildCompletedCallback = null)
+        internal void BuildAsync(Action<VALRELIO.Studio.Extensibility.ExecuteCommandResult> buildCompletedCallback = null)
         {
             MBEProjectUtils.BuildAsync(this, buildCompletedCallback);
         }

@@ -1,6 +1,5 @@
 using VALRELIO.Runtime.Metadata.Model.BizForm;
 using VALRELIO.Studio.Extensibility;
-using VALRELIO.Studio.Extensibility.Context;
 using VALRELIO.Studio.Extensibility.Utils;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;
-using VALRELIO.Metadata;
-using VALRELIO.Studio.VSExtension.Designer.Utility;
 using VALRELIO.Studio.VSExtension.Designer.Options;
 
 namespace VALRELIO.Studio.VSExtension.Designer.Commands.OpenCommands

@@ -1,7 +1,5 @@
 using VALRELIO.Studio.Controls.IStudio.Actions;
 using VALRELIO.Studio.Controls.IStudio.Model;
-using VALRELIO.Studio.Controls.IStudio.Extensibility;
-using VALRELIO.Studio.Common.Domain;
 
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -9,7 +7,6 @@ using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.VSExtension.Designer.Services.Impl;
 using StudioContext = VALRELIO.Studio.Common.Context.StudioGlobalContext;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Studio.Controls.IStudio.Model.VirtualProject;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
 {
     /// <summary>

@@ -1,14 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using VALRELIO.Studio.Common.Log;
-using VALRELIO.Studio.Common.Resource;
 using VALRELIO.Studio.Common.Utils;
-using VALRELIO.Studio.Controls.Editor.Utils;
 using VALRELIO.Studio.Controls.IStudio.Actions;
-using VALRELIO.Studio.Controls.IStudio.Interaction;
 using VALRELIO.Studio.Controls.IStudio.Model;
-using VALRELIO.Studio.Common.UI;
 using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode.NodeProcess;
 using VALRELIO.Studio.Common.Context;
 

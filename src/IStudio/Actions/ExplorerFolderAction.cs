@@ -1,11 +1,11 @@
 using VALRELIO.Studio.Controls.IStudio.Actions;
 using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode;
 using EnvDTE;
-using VALRELIO.Studio.VSExtension.Designer.Common;
 using EnvDTE80;
 using Microsoft.VisualStudio.Project;
 using System.IO;
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 using VALRELIO.Studio.Common.Utils;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
 {

@@ -3,7 +3,6 @@ using VALRELIO.Studio.Controls.IStudio.Model;
 using System.Windows.Forms;
 using VALRELIO.Studio.Controls.IStudio;
 using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode;
-using VALRELIO.Runtime.Metadata.BizMessage;
 using VALRELIO.Runtime.Metadata;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
 {

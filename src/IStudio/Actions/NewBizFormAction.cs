@@ -5,14 +5,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
     using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode;
     using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
     using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.SrcCodeGenerator;
     using VALRELIO.Studio.Common.Utils;
     using VALRELIO.Studio.Controls.IStudio.Model;
     using VALRELIO.Studio.Controls.Editor.BizForm.NewWizard;
     using VALRELIO.Runtime.Metadata.Model;
-    using VALRELIO.Runtime.Metadata.Model.SrcCodeDom;
     using VALRELIO.Runtime.Metadata.Model.BizForm;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.Many.Localization;
 
     /// <summary>
     /// Creates a business form inside a virtual folder named after the form, together with the

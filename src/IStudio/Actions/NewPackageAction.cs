@@ -6,7 +6,6 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
     using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
     using Microsoft.VisualStudio.Project;
     using VALRELIO.Studio.Controls;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.Many.Localization;
 
     /// <summary>
     /// Starts the add-folder flow for a project, a folder or a virtual folder. Any other target

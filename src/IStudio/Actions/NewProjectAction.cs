@@ -2,18 +2,15 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
 {
     using System;
     using System.Windows.Forms;
-    using VALRELIO.Studio.Common.Authorization;
     using VALRELIO.Studio.Common.Context;
     using VALRELIO.Studio.Common.Utils;
     using VALRELIO.Studio.Controls.IStudio.Actions;
     using VALRELIO.Studio.Controls.IStudio.Model;
     using VALRELIO.Studio.Controls.IStudio.Wizard.NewProject;
     using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.Many.Localization;
     using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode;
     using VALRELIO.Studio.VSExtension.Designer.IStudio.Projects;
     using VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.StudioContainer;
     using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
     using System.Linq;
     using VALRELIO.Runtime.Metadata.Model.Packages;
@@ -143,14 +140,14 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
             {
                 // Removing the handler first ensures it is attached only once. The finally block
                 // detaches it, so only this single insertion triggers the expand and select.
-                parentNode.Nodes.NodeAdded -= new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
-                parentNode.Nodes.NodeAdded += new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
+                ((NavigatorNodeCollection)parentNode.Nodes).NodeAdded -= new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
+                ((NavigatorNodeCollection)parentNode.Nodes).NodeAdded += new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
                 var projNavNode = NavigatorNodeFactory.CreateNode(projNode);
                 parentNode.Nodes.Add(projNavNode);
             }
             finally
             {
-                parentNode.Nodes.NodeAdded -= new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
+                ((NavigatorNodeCollection)parentNode.Nodes).NodeAdded -= new EventHandler<NodeCollectionChangedEvent>(NewProjectAction_NodeAdded);
             }
         }
 

@@ -1,8 +1,6 @@
 using System;
 using VALRELIO.Studio.Controls.IStudio.Actions;
 using VALRELIO.Studio.VSExtension.Designer.ToolWindow;
-using VALRELIO.Studio.VSExtension.Designer.Common;
-using VALRELIO.Studio.VSExtension.Designer.Commands.BizModel;
 using System.Collections.Generic;
 using VALRELIO.Studio.Controls.IStudio.Model;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
@@ -15,7 +13,6 @@ using VALRELIO.Studio.Metadata.Model.Mapping;
 using VALRELIO.Studio.Controls.Common;
 using VALRELIO.Studio.Common.Validation;
 using VALRELIO.Studio.Metadata.Engine;
-using VALRELIO.Runtime.Metadata.BizMessage;
 using VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode;
 using System.Linq;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions

@@ -3,10 +3,7 @@ using System.Linq;
 using Microsoft.VisualStudio.Project;
 using EnvDTE;
 using EnvDTE80;
-using VALRELIO.Runtime.Common.Context;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Runtime.Metadata.Model.Common;
-using VALRELIO.Studio.Common.Constant;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Controls.IStudio.Model;
@@ -16,7 +13,6 @@ using System.Collections;
 using MetadataProject = VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using Runtime = VALRELIO.Runtime;
 using System.Collections.Generic;
-using VALRELIO.Studio.Common.Config;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode
 {
     /// <summary>

@@ -7,27 +7,19 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
     using VALRELIO.Studio.Common.Utils;
     using System;
     using System.IO;
-    using VALRELIO.Studio.VSExtension.Designer.IStudio.Actions.Project;
     using VALRELIO.Studio.VSExtension.Designer.Commands.OpenCommands;
     using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
     using Microsoft.VisualStudio.Project;
-    using Microsoft.VisualStudio.Shell.Flavor;
     using Microsoft.VisualStudio.Shell.Interop;
     using Microsoft.VisualStudio;
     using EnvDTE80;
     using EnvDTE;
     using System.Reflection;
-    using VALRELIO.Studio.Common.Model;
     using VSLangProj;
     using VALRELIO.Runtime.Metadata.Model.Packages;
-    using Microsoft.Build.Utilities;
-    using VALRELIO.Studio.Services.Designer;
-    using VALRELIO.Studio.Extensibility.Service.Requests;
     using VALRELIO.Studio.Extensibility.Service.Interfaces;
     using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
-    using VALRELIO.Studio.VSExtension.Designer.ContributionCodeGeneration;
     using VALRELIO.Runtime.Metadata.Model;
-    using VALRELIO.Studio.VSExtension.Designer.MetadataProject.Extension;
     using System.Xml.Serialization;
 
     internal struct DynamicCreateProjectInput

@@ -540,11 +540,9 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
 
             foreach (Project project in DTE2.Solution.Projects)
             {
-                if (project.Kind.Equals(EnvDTE80.ProjectKinds.vsProjectKindSolutionItems, StringComparison.OrdinalIgnoreCase))//Visual Studio附加项目
+                if (project.Kind.Equals(EnvDTE.Constants.vsProjectKindSolutionItems, StringComparison.OrdinalIgnoreCase))//Visual Studio附加项目
                 {
-                    // Union returns a new sequence and its result is discarded, so this dictionary
-                    // never gets entries from here.
-                    projects.Union(IterateCustomProjects(project.ProjectItems, project.GetProjectGuid()));
+                    projects = projects.Union(IterateCustomProjects(project.ProjectItems, project.GetProjectGuid())).ToDictionary(p => p.Key, p => p.Value);
                 }
             }
             return projects;
@@ -560,9 +558,9 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                 // Any exception during the walk returns what has been gathered so far.
                 foreach (ProjectItem objProjectItem in projectItems)
                 {
-                    if (objProjectItem.Kind.Equals(EnvDTE80.ProjectKinds.vsProjectKindSolutionItems, StringComparison.OrdinalIgnoreCase))
+                    if (objProjectItem.Kind.Equals(EnvDTE.Constants.vsProjectKindSolutionItems, StringComparison.OrdinalIgnoreCase))
                     {
-                        projects.Union(IterateCustomProjects(objProjectItem.ProjectItems, (objProjectItem as Project).GetProjectGuid()));
+                        projects = projects.Union(IterateCustomProjects(objProjectItem.ProjectItems, (objProjectItem as Project).GetProjectGuid())).ToDictionary(p => p.Key, p => p.Value);
                     }
                     else if (objProjectItem.Object is Project)
                     {

@@ -14,7 +14,6 @@ using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Controls.IStudio.Services;
 using VALRELIO.Studio.Extensibility.Service;
 using VALRELIO.Studio.Metadata.Engine;
-using VALRELIO.Studio.VSExtension.Designer.CodeGen;
 using VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
 using Microsoft.VisualStudio.Project;

@@ -29,7 +29,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
             // Globals of a closed solution are not read; an empty string stands for "no prefix".
             if (!solution.IsOpen) return string.Empty;
             if (solution.Globals.get_VariableExists(ProjPrefixCodeKey))
-                return solution.Globals.get_VariableValue(ProjPrefixCodeKey) as string;
+                return solution.Globals[ProjPrefixCodeKey] as string;
             return string.Empty;
         }
 
@@ -40,7 +40,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
         {
             if (!solution.IsOpen) return string.Empty;
             if (solution.Globals.get_VariableExists(ProjPrefixNameKey))
-                return solution.Globals.get_VariableValue(ProjPrefixNameKey) as string;
+                return solution.Globals[ProjPrefixNameKey] as string;
             return string.Empty;
         }
 
@@ -52,7 +52,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
         {
             if (!solution.IsOpen) return string.Empty;
             if (solution.Globals.get_VariableExists(IStudioSlnExtender.ProjPrefixDescriptionKey))
-                return solution.Globals.get_VariableValue(IStudioSlnExtender.ProjPrefixDescriptionKey) as string;
+                return solution.Globals[IStudioSlnExtender.ProjPrefixDescriptionKey] as string;
             return string.Empty;
         }
 
@@ -65,7 +65,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
         {
             if (!string.IsNullOrEmpty(description))
             {
-                solution.Globals.set_VariableValue(ProjPrefixDescriptionKey, description);
+                solution.Globals[ProjPrefixDescriptionKey] = description;
                 // A global is written into the solution file only while its persist flag is true,
                 // so the flag must follow every value that should survive reopening.
                 solution.Globals.set_VariablePersists(ProjPrefixDescriptionKey, true);
@@ -74,7 +74,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
             {
                 // An empty description clears the value and stops it persisting, so no empty entry
                 // is left in the solution file.
-                solution.Globals.set_VariableValue(ProjPrefixDescriptionKey, null);
+                solution.Globals[ProjPrefixDescriptionKey] = null;
                 solution.Globals.set_VariablePersists(ProjPrefixDescriptionKey, false);
             }
         }
@@ -86,9 +86,9 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.SlnExtender
         {
             // Code and name are always persisted together, even when empty or null, so the readers
             // see a matching pair.
-            solution.Globals.set_VariableValue(ProjPrefixCodeKey, code);
+            solution.Globals[ProjPrefixCodeKey] = code;
             solution.Globals.set_VariablePersists(ProjPrefixCodeKey, true);
-            solution.Globals.set_VariableValue(ProjPrefixNameKey, name);
+            solution.Globals[ProjPrefixNameKey] = name;
             solution.Globals.set_VariablePersists(ProjPrefixNameKey, true);
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using VALRELIO.Runtime.Metadata.Model.Package;
 using VALRELIO.Studio.Metadata.Service;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Common.Context;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
-using VALRELIO.Runtime.Metadata.Model.Package;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Controls.Common.Service;
 using Microsoft.VisualStudio.Project;

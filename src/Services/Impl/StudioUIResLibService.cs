@@ -6,7 +6,6 @@ using VALRELIO.Studio.Controls.Editor.Page.ResLib;
 using VALRELIO.Studio.Controls.Editor.Page;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Studio.Metadata.Engine;
-using VALRELIO.Runtime.Metadata.Service;
 using VALRELIO.Runtime.Metadata.Model;
 
 namespace VALRELIO.Studio.VSExtension.Designer.Services.Impl
