@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Designer.Tests
+{
+    /// <summary>
+    /// Runs a typed script through the stand-in Visual Studio (stubs/Host), which loads the real DesignerPackage, and
+    /// returns what the user would see. Each run gets its own home folder (Mono's registry, option pages) and work folder.
+    /// </summary>
+    internal sealed class Host
+    {
+        private static string _iStudioFolder;
+
+        public readonly string Work;
+        public readonly string Home;
+        private readonly bool _iStudio;
+
+        public Host(bool iStudio = false)
+        {
+            _iStudio = iStudio;
+            string root = Path.Combine(Path.GetTempPath(), "designer-tests", Guid.NewGuid().ToString("N"));
+            Work = Directory.CreateDirectory(Path.Combine(root, "work")).FullName;
+            Home = Directory.CreateDirectory(Path.Combine(root, "home")).FullName;
+        }
+
+        public string Path_(string relative)
+        {
+            return Path.Combine(Work, relative.Replace('\\', '/'));
+        }
+
+        /// <summary>Runs the lines (the first answers the start-up prompt for the option folders) and returns the output.</summary>
+        public string Run(params string[] lines)
+        {
+            string script = Path.Combine(Work, "script.txt");
+            File.WriteAllLines(script, lines.Select(l => l.Replace("$work", Work)).Concat(new[] { "quit" }));
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder(), "StudioHost.exe") + "\" \"" + script + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Work,
+            };
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the host did not stop");
+                return output + error.Result;
+            }
+        }
+
+        private string Folder()
+        {
+            // The original folder, not xunit's shadow copy.
+            string here = Path.GetDirectoryName(new Uri(typeof(Host).Assembly.CodeBase).LocalPath);
+            if (!_iStudio)
+            {
+                return here;
+            }
+            // IStudio mode is chosen by a .IStudioEnv file beside the package assembly: a copy of the folder holds one.
+            if (_iStudioFolder == null)
+            {
+                string copy = Path.Combine(Path.GetTempPath(), "designer-tests", "istudio-" + Guid.NewGuid().ToString("N"));
+                foreach (string file in Directory.GetFiles(here, "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(copy, file.Substring(here.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+                File.WriteAllText(Path.Combine(copy, ".IStudioEnv"), "");
+                _iStudioFolder = copy;
+            }
+            return _iStudioFolder;
+        }
+    }
+}
