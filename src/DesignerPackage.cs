@@ -568,11 +568,13 @@ namespace VALRELIO.Studio.VSExtension.Designer
                 mcs.AddCommand(new OpenMetadataProjectCmd());
                 mcs.AddCommand(new DeployToImplementFolderCmd());
                 mcs.AddCommand(new MaintainOptionCmd());
+                mcs.AddCommand(new CreateMetadataProjectCmd());
             }
             #endregion
 
             VSExtensionCmdCall.CommandRegister("MetadataLocateByNameCmd", new MetadataLocateByNameCmd());
             VSExtensionCmdCall.CommandRegister("NamedSqlTestByGsqlCmd", new NamedSqlTestByGsqlCmd());
+            VSExtensionCmdCall.CommandRegister("RemoveMetadataByNameCmd", new RemoveMetadataByNameCmd());
 
             MetadataSolutionListener rp = new MetadataSolutionListener(this);
             // The listener is added to SolutionListeners before its own Init is called.

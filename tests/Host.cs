@@ -56,6 +56,52 @@ namespace Designer.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the lines, then, while the host waits for the next line, does what a user does outside the IDE (e.g. edits a
+        /// file), then runs the rest. The lines are typed into the host (stdin): keep them ASCII.
+        /// </summary>
+        public string Run(string[] lines, Action outside, params string[] then)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder(), "StudioHost.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Work,
+            };
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                // "tree" after the lines: its echo shows that the last line is done.
+                string[] first = lines.Concat(new[] { "tree" }).ToArray();
+                foreach (string line in first)
+                {
+                    process.StandardInput.WriteLine(line.Replace("$work", Work));
+                }
+                process.StandardInput.Flush();
+                var output = new System.Text.StringBuilder();
+                int trees = first.Count(l => l == "tree");
+                string read;
+                while (trees > 0 && (read = process.StandardOutput.ReadLine()) != null)
+                {
+                    output.AppendLine(read);
+                    trees -= read == "> tree" ? 1 : 0;
+                }
+                outside();
+                foreach (string line in then.Concat(new[] { "quit" }))
+                {
+                    process.StandardInput.WriteLine(line.Replace("$work", Work));
+                }
+                process.StandardInput.Close();
+                output.Append(process.StandardOutput.ReadToEnd());
+                Assert.True(process.WaitForExit(120000), "the host did not stop");
+                return output + error.Result;
+            }
+        }
+
         private string Folder()
         {
             // The original folder, not xunit's shadow copy.

@@ -3,26 +3,52 @@ using Xunit;
 
 namespace Designer.Tests
 {
+    /// <summary>Job A1: the package's constructor and Initialize, in TPlatform mode and in IStudio mode.</summary>
     public class PackageStartTests
     {
         [Fact]
         public void TPlatformStartAsksForTheFoldersAndLoadsThePackage()
         {
-            string output = new Host().Run("answer no", "menu 514");
+            var host = new Host();
+            string output = host.Run("answer no", "menu 514", "menu 770");
             Assert.Contains("使用T平台插件之前", output);
             Assert.Contains("[host] package DesignerPackage loaded", output);
             Assert.DoesNotContain("failed", output);
+            // EnviromentGuard: the GSQL editor and its extension mapping in the user's registry (Mono keeps it under HOME).
+            string registry = Path.Combine(host.Home, ".mono/registry/CurrentUser/software/microsoft/visualstudio");
+            Assert.Contains("6474F68B-B832-4EC2-A171-D12B177D0CB0", File.ReadAllText(Path.Combine(registry, "10.0/default editors/gsql/values.xml")));
+            Assert.True(File.Exists(Path.Combine(registry, "10.0_config/fileextensionmapping/{6474f68b-b832-4ec2-a171-d12b177d0cb0}/values.xml")));
+            // The IStudio menu commands are added only in IStudio mode.
+            Assert.Contains("[host] no menu command 770", output);
         }
 
         [Fact]
-        public void IStudioStartAddsTheIStudioMenuCommands()
+        public void TPlatformStartShowsTheGeneralPageAndLogsUnderTheChosenLibraryFolder()
+        {
+            var host = new Host();
+            Directory.CreateDirectory(host.Path_("lib"));
+            string output = host.Run("answer yes", "set tbLibPath $work/lib", "set txtSysRes $work/res", "ok");
+            Assert.Contains("[dialog] TPlatform - General", output);
+            // log4net.config is pointed at <RuntimeLibraryPath>\..\Studio\studio.log before logging starts.
+            Assert.True(File.Exists(host.Path_("Studio/studio.log")), output);
+            // The folders are kept with the option page: the next start does not ask again.
+            string again = host.Run("options General", "fields", "cancel");
+            Assert.DoesNotContain("使用T平台插件之前", again);
+            Assert.Contains("tbLibPath (TextBox) = '" + host.Path_("lib") + "'", again);
+        }
+
+        [Fact]
+        public void IStudioStartAddsTheIStudioMenuCommandsAndSetsTheFolders()
         {
             var host = new Host(iStudio: true);
-            string output = host.Run("menu 775", "cancel");
+            string output = host.Run("menu 775", "cancel", "options General", "fields", "cancel");
             Assert.Contains("[host] package DesignerPackage loaded", output);
             Assert.DoesNotContain("使用T平台插件之前", output);
-            Assert.Contains("[dialog]", output);
+            Assert.Contains("[dialog] 维护选项", output);
             Assert.DoesNotContain("not found", output);
+            // The resource and runtime library folders are the package's own folder.
+            Assert.Matches(@"txtSysRes \(TextBox\) = '[^']*istudio-[0-9a-f]+/IStudioResource'", output);
+            Assert.Matches(@"tbLibPath \(TextBox\) = '[^']*istudio-[0-9a-f]+'", output);
         }
     }
 }

@@ -1380,6 +1380,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             try
             {
                 base.Load(fileName, location, name, flags, ref iidProject, out canceled);
+                this.VSProject.Events.ReferencesEvents.ReferenceAdded += OnReferenceAdded;
+                this.VSProject.Events.ReferencesEvents.ReferenceRemoved += OnReferenceRemoved;
                 this.StudioContext.Engine.RefManager.CheckAllReferences(false);
             }
             catch (Exception ex)
@@ -1840,7 +1842,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 path = path.Substring(this.ProjectFolder.Length);
             }
 
-            string[] parts = path.Split(Path.DirectorySeparatorChar);
+            string[] parts = path.Split(Path.DirectorySeparatorChar, '\\');
             path = String.Empty;
             HierarchyNode curParent = this;
             // The path is built one level at a time. A\B creates or finds "A\" and then "A\B\",
@@ -2891,7 +2893,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 logicPath = logicPath.Substring(this.ProjectFolder.Length);
             }
 
-            string[] parts = logicPath.Split(Path.DirectorySeparatorChar);
+            string[] parts = logicPath.Split(Path.DirectorySeparatorChar, '\\');
             logicPath = String.Empty;
             HierarchyNode curParent = this;
             for (int i = 0; i < parts.Length; ++i)

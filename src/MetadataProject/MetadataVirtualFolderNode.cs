@@ -44,7 +44,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 // The item include "\" stands for the project root, so the project base URL is
                 // returned.
                 string strUrl = ItemNode.Item.EvaluatedInclude;
-                if (strUrl.Equals(Path.DirectorySeparatorChar.ToString()))
+                if (strUrl.Equals(Path.DirectorySeparatorChar.ToString()) || strUrl.Equals("\\"))
                     return this.ProjectMgr.BaseURI.AbsoluteUrl;
                 //If it is a relative name, combine with project directory url
                 if (Path.IsPathRooted(strUrl))

@@ -116,7 +116,7 @@ namespace StudioHost
         private static bool IsField(Control c)
         {
             return c is TextBoxBase || c is ComboBox || c is ListBox || c is CheckBox || c is RadioButton || c is NumericUpDown
-                || c is DateTimePicker || c is ButtonBase || c is ListView || c is DataGridView || (c is Label && c.Text.Length > 0);
+                || c is DateTimePicker || c is ButtonBase || c is ListView || c is DataGridView || c is TreeView || (c is Label && c.Text.Length > 0);
         }
 
         private static string Value(Control c)
@@ -139,11 +139,28 @@ namespace StudioHost
             {
                 return string.Join("", ((ListView)c).Items.Cast<ListViewItem>().Select(i => "\n    " + string.Join(" | ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text))));
             }
+            if (c is TreeView)
+            {
+                // The nodes the tree holds (loaded ones), indented by level.
+                return string.Join("", TreeNodes(((TreeView)c).Nodes).Select(n => "\n    " + new string(' ', n.Level * 2) + n.Text));
+            }
             if (c is DataGridView)
             {
                 return string.Join("", ((DataGridView)c).Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => "\n    " + string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(x => Convert.ToString(x.FormattedValue)))));
             }
             return "'" + c.Text + "'";
+        }
+
+        private static IEnumerable<TreeNode> TreeNodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode child in TreeNodes(node.Nodes))
+                {
+                    yield return child;
+                }
+            }
         }
 
         private static IEnumerable<Control> AllControls(Control parent)

@@ -155,6 +155,17 @@ namespace StudioHost
                 return Stub.Of<EnvDTE.Projects>(new ProjectList());
             }
 
+            // foreach over the solution: its top-level projects and solution folders.
+            public IEnumerator GetEnumerator()
+            {
+                return Projects.ToList().GetEnumerator();
+            }
+
+            public EnvDTE.Properties get_Properties()
+            {
+                return Stub.Of<EnvDTE.Properties>(new SolutionProperties());
+            }
+
             public Globals get_Globals()
             {
                 return Stub.Of<Globals>(_dte);
@@ -206,6 +217,24 @@ namespace StudioHost
             }
         }
 
+        /// <summary>The solution's properties as DTE gives them: its name (the file name without extension).</summary>
+        private sealed class SolutionProperties
+        {
+            public Property Item(object index)
+            {
+                if (!"Name".Equals(index))
+                {
+                    throw new ArgumentException("no property " + index);
+                }
+                return Stub.Of<Property>(this);
+            }
+
+            public object get_Value()
+            {
+                return System.IO.Path.GetFileNameWithoutExtension(Program.Solution.FileName);
+            }
+        }
+
         /// <summary>A solution folder as DTE shows it: a Project of the solution-items kind whose Object is the SolutionFolder.</summary>
         private sealed class FolderHandler
         {
@@ -226,9 +255,26 @@ namespace StudioHost
                 return EnvDTE.Constants.vsProjectKindSolutionItems;
             }
 
+            // A solution folder has no file: its unique name is its name and id, its full name empty.
+            public string get_UniqueName()
+            {
+                return _folder.Name + _folder.Id.ToString("B").ToUpperInvariant();
+            }
+
+            public string get_FullName()
+            {
+                return "";
+            }
+
             public object get_Object()
             {
                 return Stub.Of<SolutionFolder>(this);
+            }
+
+            // SolutionFolder.Parent: the folder as a project.
+            public Project get_Parent()
+            {
+                return Stub.Of<Project>(this);
             }
 
             public Project AddFromFile(string fileName)
@@ -239,6 +285,93 @@ namespace StudioHost
             public Project AddSolutionFolder(string name)
             {
                 return (Project)ProjectOf(Program.Solution.AddFolder(name, _folder));
+            }
+
+            /// <summary>What the folder holds, as items: each project (its SubProject) or folder in it.</summary>
+            public ProjectItems get_ProjectItems()
+            {
+                return Stub.Of<ProjectItems>(new FolderItems(_folder));
+            }
+
+            public Project AddFromTemplate(string fileName, string destination, string projectName)
+            {
+                return (Project)ExtObject(Program.Solution.AddFromTemplate(fileName, destination, projectName, _folder), Root);
+            }
+
+            public DTE get_DTE()
+            {
+                return Instance;
+            }
+        }
+
+        private sealed class FolderItems
+        {
+            private readonly Solution.Folder _folder;
+
+            public FolderItems(Solution.Folder folder)
+            {
+                _folder = folder;
+            }
+
+            private IEnumerable<FolderItem> Items
+            {
+                get { return Program.Solution.ChildrenOf(_folder).Select(c => new FolderItem((Project)ProjectOf(c))); }
+            }
+
+            public int get_Count()
+            {
+                return Items.Count();
+            }
+
+            public ProjectItem Item(object index)
+            {
+                return Stub.Of<ProjectItem>(Dte.Item(Items, index, i => i.get_Name()));
+            }
+
+            public IEnumerator GetEnumerator()
+            {
+                return Items.Select(i => Stub.Of<ProjectItem>(i)).ToList().GetEnumerator();
+            }
+
+            public DTE get_DTE()
+            {
+                return Instance;
+            }
+        }
+
+        /// <summary>An item of a solution folder: a project (or folder) in it.</summary>
+        private sealed class FolderItem
+        {
+            private readonly Project _project;
+
+            public FolderItem(Project project)
+            {
+                _project = project;
+            }
+
+            public string get_Name()
+            {
+                return _project.Name;
+            }
+
+            public Project get_SubProject()
+            {
+                return _project;
+            }
+
+            // Remove on a project in a solution folder: the project leaves the solution (its files stay).
+            public void Remove()
+            {
+                IVsHierarchy hier = Program.Solution.Projects.FirstOrDefault(h => ExtObject(h, Root) is Project && ((Project)ExtObject(h, Root)).FullName == _project.FullName);
+                if (hier != null)
+                {
+                    Program.Solution.CloseSolutionElement(0, hier, 0);
+                }
+            }
+
+            public object get_Object()
+            {
+                return _project;
             }
 
             public DTE get_DTE()
@@ -352,6 +485,26 @@ namespace StudioHost
                 return Stub.Of<UIHierarchyItems>(new Items(null, 0, Program.Solution.FileName == null ? new UIItem[0] : new[] { new UIItem(null, 0) }));
             }
 
+            /// <summary>The node at a path of names from the solution down, e.g. "Demo\Demo.Metadata\Sales\Order".</summary>
+            public UIHierarchyItem GetItem(string names)
+            {
+                string[] parts = names.Split('\\');
+                var item = new UIItem(null, 0);
+                if (Program.Solution.FileName == null || !string.Equals(item.get_Name(), parts[0], StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new ArgumentException("no item " + names);
+                }
+                foreach (string part in parts.Skip(1))
+                {
+                    item = item.Children().FirstOrDefault(c => string.Equals(c.get_Name(), part, StringComparison.OrdinalIgnoreCase));
+                    if (item == null)
+                    {
+                        throw new ArgumentException("no item " + names);
+                    }
+                }
+                return Stub.Of<UIHierarchyItem>(item);
+            }
+
             public object get_SelectedItems()
             {
                 return Program.Solution.SelectedItems.Select(i => (object)Stub.Of<UIHierarchyItem>(new UIItem(Program.Solution.SelectedHierarchy, i))).ToArray();
@@ -360,7 +513,13 @@ namespace StudioHost
             public void DoDefaultAction()
             {
                 // Double click: opens the selected file; on a folder or project it expands or collapses it.
-                Program.Shell.Edit(Program.Solution.SelectedItems[0].ToString());
+                IVsHierarchy hier = Program.Solution.SelectedHierarchy;
+                uint item = Program.Solution.SelectedItems[0];
+                Program.Shell.Edit(item.ToString());
+                if (Solution.Children(hier, item).Any())
+                {
+                    Program.Solution.Explorer.ExpandItem((IVsUIHierarchy)hier, item, Program.Solution.IsExpanded(hier, item) ? EXPANDFLAGS.EXPF_CollapseFolder : EXPANDFLAGS.EXPF_ExpandFolder);
+                }
             }
 
             public DTE get_DTE()
@@ -423,8 +582,12 @@ namespace StudioHost
 
             public UIHierarchyItems get_UIHierarchyItems()
             {
-                var children = _hier == null ? Program.Solution.ChildrenOf(_folder).Select(Node) : Solution.Children(_hier, _item).Select(c => new UIItem(_hier, c));
-                return Stub.Of<UIHierarchyItems>(new Items(_hier, _item, children.ToArray()));
+                return Stub.Of<UIHierarchyItems>(new Items(_hier, _item, Children().ToArray()));
+            }
+
+            internal IEnumerable<UIItem> Children()
+            {
+                return _hier == null ? Program.Solution.ChildrenOf(_folder).Select(Node) : Solution.Children(_hier, _item).Select(c => new UIItem(_hier, c));
             }
 
             public void Select(vsUISelectionType how)
@@ -625,6 +788,39 @@ namespace StudioHost
             }
         }
 
+        /// <summary>A text document and a point in it (TextDocument, TextPoint, EditPoint) over the text editor's buffer.</summary>
+        private sealed class TextHandler
+        {
+            private readonly Shell.TextBuffer _text;
+            private readonly int _at;
+
+            public TextHandler(Shell.TextBuffer text, int at)
+            {
+                _text = text;
+                _at = at;
+            }
+
+            public TextPoint get_StartPoint()
+            {
+                return Stub.Of<TextPoint>(new TextHandler(_text, 0));
+            }
+
+            public EditPoint CreateEditPoint()
+            {
+                return Stub.Of<EditPoint>(new TextHandler(_text, _at));
+            }
+
+            public void Insert(string text)
+            {
+                _text.Insert(_at, text);
+            }
+
+            public DTE get_DTE()
+            {
+                return Instance;
+            }
+        }
+
         private sealed class DocumentHandler
         {
             private readonly Frame _frame;
@@ -665,6 +861,13 @@ namespace StudioHost
             public Window get_ActiveWindow()
             {
                 return Stub.Of<Window>(this);
+            }
+
+            /// <summary>The document's text (TextDocument) when it is open in the text editor; null for other editors.</summary>
+            public object Object(string modelKind)
+            {
+                var text = Doc.Data as Shell.TextBuffer;
+                return modelKind == "TextDocument" && text != null ? Stub.Of<TextDocument>(new TextHandler(text, 0)) : null;
             }
 
             public DTE get_DTE()

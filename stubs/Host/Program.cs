@@ -32,7 +32,15 @@ namespace StudioHost
         [STAThread]
         public static int Main(string[] args)
         {
-            _input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            Session(args.Length > 0 ? new StreamReader(args[0]) : Console.In);
+            Environment.Exit(0);
+            return 0;
+        }
+
+        /// <summary>The IDE's session: the typed commands read from input, until they end or quit.</summary>
+        internal static void Session(TextReader input)
+        {
+            _input = input;
             Application.EnableVisualStyles();
 
             // The keys Visual Studio itself has; the package adds its own under them.
@@ -47,8 +55,6 @@ namespace StudioHost
             // The IDE's message loop: each tick runs the next typed command, or, while a modal dialog is open
             // (whoever opened it), applies the next line to that dialog.
             Nest(Application.Run);
-            Environment.Exit(0);
-            return 0;
         }
 
         /// <summary>
@@ -226,6 +232,12 @@ namespace StudioHost
                     case "menu":
                         MenuCommand(uint.Parse(rest));
                         break;
+                    case "addin":
+                        AddinOpenCommand(rest);
+                        break;
+                    case "call":
+                        CallByName(rest);
+                        break;
                     case "edit":
                         Shell.Edit(rest);
                         break;
@@ -240,6 +252,12 @@ namespace StudioHost
                         break;
                     case "toolwindow":
                         ShowToolWindow(rest);
+                        break;
+                    case "navtree":
+                        Navigator.PrintTree();
+                        break;
+                    case "navaction":
+                        Navigator.Action(rest);
                         break;
                     case "rename":
                         // F2 on a node: rename [<item>] <new name> (the selected node when no item is given).
@@ -290,7 +308,7 @@ namespace StudioHost
                         }
                         break;
                     default:
-                        Console.WriteLine("[host] unknown command '{0}' (open, new, closesolution, tree, select, node, menu, edit, save, saveall, close, toolwindow, options, properties, rename, fields, set, click, ok, cancel, answer, quit)", verb);
+                        Console.WriteLine("[host] unknown command '{0}' (open, new, closesolution, tree, select, node, menu, addin, call, edit, save, saveall, close, toolwindow, navtree, navaction, options, properties, rename, fields, set, click, ok, cancel, answer, quit)", verb);
                         break;
                 }
             }
@@ -328,18 +346,71 @@ namespace StudioHost
         {
             // node <item>[,<item>...] <cmdid> [std97|std2k|<group guid>]: selects the items and runs the command (the package's
             // node command set unless a group is given) through the hierarchy's IOleCommandTarget, as its context menu does.
+            // A trailing shift|alt holds that key while the menu is opened and the command runs.
             string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string held = words.Last() == "shift" || words.Last() == "alt" ? words.Last() : null;
+            if (held != null)
+            {
+                words = words.Take(words.Length - 1).ToArray();
+                HoldKey(held == "shift" ? 0x10 : 0x12, true);
+            }
+            try
+            {
+                NodeCommand(words);
+            }
+            finally
+            {
+                if (held != null)
+                {
+                    HoldKey(held == "shift" ? 0x10 : 0x12, false);
+                }
+            }
+        }
+
+        /// <summary>Presses or releases a key in Mono's X11 keyboard state, which Control.ModifierKeys reads.</summary>
+        private static void HoldKey(int virtualKey, bool down)
+        {
+            const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            object driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", any).GetValue(null);
+            object keyboard = driver.GetType().GetField("Keyboard", any).GetValue(driver);
+            ((byte[])keyboard.GetType().GetField("key_state_table", any).GetValue(keyboard))[virtualKey] = down ? (byte)0x80 : (byte)0;
+        }
+
+        private static void NodeCommand(string[] words)
+        {
             Solution.Select(words[0].Split(','));
             var target = (IOleCommandTarget)Solution.SelectedHierarchy;
             Guid group = words.Length < 3 ? GuidOf("guidNodeCmdSet") : words[2] == "std97" ? new Guid("5efc7975-14bc-11cf-9b2b-00aa00573819")
                 : words[2] == "std2k" ? new Guid("1496a755-94de-11d0-8c3f-00c04fc2aae2") : new Guid(words[2]);
             uint id = uint.Parse(words[1]);
             var cmds = new[] { new OLECMD { cmdID = id } };
-            target.QueryStatus(ref group, 1, cmds, IntPtr.Zero);
+            // As the context menu asks: with an OLECMDTEXT (flags, cwActual, cwBuf, then the text) for a command that
+            // gives its own text; the text, when one is given, is what the menu shows.
+            const int textChars = 256;
+            int textOffset = (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(OLECMDTEXT), "rgwz");
+            IntPtr cmdText = System.Runtime.InteropServices.Marshal.AllocHGlobal(textOffset + textChars * 2);
+            string text;
+            try
+            {
+                System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, (int)OLECMDTEXTF.OLECMDTEXTF_NAME);
+                System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, 4, 0);
+                System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, 8, textChars);
+                target.QueryStatus(ref group, 1, cmds, cmdText);
+                int actual = System.Runtime.InteropServices.Marshal.ReadInt32(cmdText, 4);
+                text = actual > 1 ? System.Runtime.InteropServices.Marshal.PtrToStringUni(cmdText + textOffset, actual - 1) : null;
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(cmdText);
+            }
             if ((cmds[0].cmdf & (uint)OLECMDF.OLECMDF_ENABLED) == 0)
             {
                 Console.WriteLine("[host] node command {0} is not enabled on this node", id);
                 return;
+            }
+            if (text != null)
+            {
+                Console.WriteLine("[host] node command {0}: {1}", id, text);
             }
             int hr = target.Exec(ref group, id, 0, IntPtr.Zero, IntPtr.Zero);
             if (hr < 0)
@@ -359,12 +430,52 @@ namespace StudioHost
             }
             // The menu asks the command for its state before it is shown (OleMenuCommand's BeforeQueryStatus).
             int status = command.OleStatus;
-            if (!command.Visible || !command.Enabled)
+            if ((status & (int)OLECMDF.OLECMDF_INVISIBLE) != 0 || (status & (int)OLECMDF.OLECMDF_ENABLED) == 0)
             {
                 Console.WriteLine("[host] menu command {0} is not enabled", id);
                 return;
             }
             command.Invoke();
+        }
+
+        /// <summary>
+        /// addin &lt;open command&gt; [arg...]: what an add-in does with the studio environment it is handed
+        /// (IStudioEnviroment.ExecuteOpenCommand). An arg is true/false (bool), StudioOptionType.&lt;name&gt;, files:a;b
+        /// (FileInfo[]), dirs:a;b (List&lt;DirectoryInfo&gt;), or text ("…" for text with spaces).
+        /// </summary>
+        private static void AddinOpenCommand(string rest)
+        {
+            var words = System.Text.RegularExpressions.Regex.Matches(rest, "\"([^\"]*)\"|(\\S+)").Cast<System.Text.RegularExpressions.Match>()
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToList();
+            var args = words.Skip(1).Select(w => w == "true" || w == "false" ? bool.Parse(w)
+                : w.StartsWith("StudioOptionType.") ? Enum.Parse(typeof(VALRELIO.Studio.Extensibility.StudioOptionType), w.Substring(17))
+                : w.StartsWith("files:") ? w.Substring(6).Split(';').Select(f => new FileInfo(f)).ToArray()
+                : w.StartsWith("dirs:") ? w.Substring(5).Split(';').Select(d => new DirectoryInfo(d)).ToList()
+                : (object)w).ToArray();
+            var environment = (VALRELIO.Studio.Extensibility.IStudioEnviroment)PackageType.GetProperty("StudioEnviroment", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(Package, null);
+            VALRELIO.Studio.Extensibility.ExecuteCommandResult result = environment.ExecuteOpenCommand(words[0], args);
+            Console.WriteLine("[addin] {0}: {1}", words[0], result.Success ? "ok " + result.ReturnValue : "failed " + result.ErrorMessage);
+        }
+
+        /// <summary>
+        /// call &lt;name&gt; [arg]: a command the studio's controls run by name (VSExtensionCmdCall.Execute). The arg is text, or
+        /// metadata:&lt;full name&gt; for a metadata object located in the selected project's context.
+        /// </summary>
+        private static void CallByName(string rest)
+        {
+            string[] words = rest.Split(new[] { ' ' }, 2);
+            object arg = words.Length > 1 ? words[1] : null;
+            if (words.Length > 1 && words[1].StartsWith("metadata:"))
+            {
+                object project = Solution.SelectedHierarchy;
+                arg = new VALRELIO.Studio.Common.Context.MetadataLocatedInfo
+                {
+                    MetadataFullName = words[1].Substring(9),
+                    MetadataContext = project == null ? null : (VALRELIO.Studio.Common.Context.StudioContext)project.GetType().GetProperty("StudioContext", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(project, null),
+                };
+            }
+            Type call = PackageType.Assembly.GetType("VALRELIO.Studio.VSExtension.Designer.Commands.VSExtensionCmdCall");
+            call.GetMethod("Execute").Invoke(null, new[] { words[0], arg });
         }
 
         private static void ShowToolWindow(string name)

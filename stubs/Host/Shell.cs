@@ -412,6 +412,11 @@ namespace StudioHost
                 return S_OK;
             }
             IVsEditorFactory factory = EditorFactory(ref editorType, moniker);
+            if (factory == null && editorType == Guid.Empty && File.Exists(moniker))
+            {
+                // No editor registered for the file type: VS's own text editor opens it.
+                return OpenText(moniker, hier, itemid, out frame);
+            }
             if (factory == null)
             {
                 Console.WriteLine("[host] no editor for {0}", Path.GetFileName(moniker));
@@ -471,6 +476,98 @@ namespace StudioHost
             _frames.Add(f);
             frame = f.Proxy;
             return S_OK;
+        }
+
+        private int OpenText(string moniker, IVsUIHierarchy hier, uint itemid, out IVsWindowFrame frame)
+        {
+            var text = new TextBuffer();
+            var doc = new Doc { Cookie = _nextCookie++, Moniker = moniker, Hierarchy = hier, ItemId = itemid, Data = text };
+            text.LoadDocData(moniker);
+            _docs.Add(doc);
+            var f = new Frame(null, Path.GetFileName(moniker), true);
+            f.Props[(int)__VSFPROPID.VSFPROPID_DocData] = text;
+            f.Props[(int)__VSFPROPID.VSFPROPID_DocCookie] = doc.Cookie;
+            f.Props[(int)__VSFPROPID.VSFPROPID_pszMkDocument] = moniker;
+            f.Props[(int)__VSFPROPID.VSFPROPID_Type] = 1;
+            doc.Frame = f;
+            _frames.Add(f);
+            frame = f.Proxy;
+            return S_OK;
+        }
+
+        /// <summary>The text editor's document (VS's core editor): the file's text, saved back as it is.</summary>
+        internal sealed class TextBuffer : IVsPersistDocData
+        {
+            private string _file;
+            private bool _dirty;
+            public string Text = "";
+
+            public void Insert(int at, string text)
+            {
+                Text = Text.Insert(at, text);
+                _dirty = true;
+            }
+
+            public int GetGuidEditorType(out Guid pClassID)
+            {
+                pClassID = Guid.Empty;
+                return S_OK;
+            }
+
+            public int IsDocDataDirty(out int pfDirty)
+            {
+                pfDirty = _dirty ? 1 : 0;
+                return S_OK;
+            }
+
+            public int SetUntitledDocPath(string pszDocDataPath)
+            {
+                return S_OK;
+            }
+
+            public int LoadDocData(string pszMkDocument)
+            {
+                _file = pszMkDocument;
+                Text = File.ReadAllText(pszMkDocument);
+                _dirty = false;
+                return S_OK;
+            }
+
+            public int SaveDocData(VSSAVEFLAGS dwSave, out string pbstrMkDocumentNew, out int pfSaveCanceled)
+            {
+                File.WriteAllText(_file, Text);
+                _dirty = false;
+                pbstrMkDocumentNew = _file;
+                pfSaveCanceled = 0;
+                return S_OK;
+            }
+
+            public int Close()
+            {
+                return S_OK;
+            }
+
+            public int OnRegisterDocData(uint docCookie, IVsHierarchy pHierNew, uint itemidNew)
+            {
+                return S_OK;
+            }
+
+            public int RenameDocData(uint grfAttribs, IVsHierarchy pHierNew, uint itemidNew, string pszMkDocumentNew)
+            {
+                _file = pszMkDocumentNew;
+                return S_OK;
+            }
+
+            public int IsDocDataReloadable(out int pfReloadable)
+            {
+                pfReloadable = 1;
+                return S_OK;
+            }
+
+            public int ReloadDocData(uint grfFlags)
+            {
+                return LoadDocData(_file);
+            }
         }
 
         internal Doc FindDoc(string moniker)
@@ -765,6 +862,21 @@ namespace StudioHost
             }
 
             private const uint VSConstantsItemNil = 0xFFFFFFFF;
+
+            /// <summary>Saves the dirty documents (all, a project's, or one by cookie), as File > Save All does.</summary>
+            public int SaveDocuments(uint grfSaveOpts, IVsHierarchy pHier, uint itemid, uint docCookie)
+            {
+                foreach (Doc doc in _shell._docs.Where(d => (docCookie == 0 || d.Cookie == docCookie) && (pHier == null || d.Hierarchy == pHier)).ToList())
+                {
+                    int dirty = 0;
+                    var data = doc.Data as IVsPersistDocData;
+                    if (data != null && data.IsDocDataDirty(out dirty) >= 0 && dirty != 0)
+                    {
+                        _shell.Save(doc);
+                    }
+                }
+                return S_OK;
+            }
 
             public int QuerySaveFile(string pszMkDocument, uint rgf, VSQEQS_FILE_ATTRIBUTE_DATA[] pFileInfo, out uint pdwQSResult)
             {

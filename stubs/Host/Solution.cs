@@ -19,6 +19,8 @@ namespace StudioHost
         private readonly List<IVsHierarchy> _projects = new List<IVsHierarchy>();
         private readonly Dictionary<IVsHierarchy, Guid> _types = new Dictionary<IVsHierarchy, Guid>();
         private static readonly Guid FolderType = new Guid("2150e333-8fdc-42a3-9474-1a3956d46de8");
+        private static readonly Guid CSharpType = new Guid("fae04ec0-301f-11d3-bf4b-00c04f79efbc");
+        private readonly List<Microsoft.Build.Evaluation.Project> _msbuildOnly = new List<Microsoft.Build.Evaluation.Project>();
         private readonly List<Folder> _folders = new List<Folder>();
         // The solution folder each project (IVsHierarchy) or folder sits in; none for the top level.
         private readonly Dictionary<object, Folder> _parents = new Dictionary<object, Folder>();
@@ -37,8 +39,8 @@ namespace StudioHost
 
         public void AddServices(ServiceProvider sp)
         {
-            sp.Add(typeof(SVsSolution), Stub.Of<IVsSolution>(this));
-            sp.Add(typeof(IVsSolution), Stub.Of<IVsSolution>(this));
+            sp.Add(typeof(SVsSolution), Stub.Of<IVsSolution>(this, typeof(IVsHierarchy)));
+            sp.Add(typeof(IVsSolution), Stub.Of<IVsSolution>(this, typeof(IVsHierarchy)));
             sp.Add(typeof(SVsShellMonitorSelection), Stub.Of<IVsMonitorSelection>(new MonitorSelection(this)));
         }
 
@@ -66,7 +68,8 @@ namespace StudioHost
             {
                 return;
             }
-            if (string.Equals(Path.GetExtension(path), ".sln", StringComparison.OrdinalIgnoreCase))
+            // An IStudio solution (.tsln) is a solution file of the same format.
+            if (string.Equals(Path.GetExtension(path), ".sln", StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetExtension(path), ".tsln", StringComparison.OrdinalIgnoreCase))
             {
                 _file = path;
                 var project = new Regex("^Project\\(\"(?<type>[^\"]+)\"\\)\\s*=\\s*\"(?<name>[^\"]*)\",\\s*\"(?<path>[^\"]*)\",\\s*\"(?<id>[^\"]*)\"");
@@ -88,7 +91,15 @@ namespace StudioHost
                     else if (m.Success)
                     {
                         string file = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), m.Groups["path"].Value.Replace('\\', Path.DirectorySeparatorChar)));
-                        if (File.Exists(file))
+                        if (File.Exists(file) && new Guid(m.Groups["type"].Value) == CSharpType)
+                        {
+                            // A C# project the solution file lists is loaded for MSBuild only, as VS's loads it into the
+                            // global project collection, and not shown in the tree; one added to the open solution (DTE's
+                            // AddFromFile) is opened by the host's C# project system (CSharpProject), on the same MSBuild project.
+                            _msbuildOnly.Add(Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.LoadProject(file));
+                            Console.WriteLine("[host] {0}: loaded for MSBuild only", Path.GetFileName(file));
+                        }
+                        else if (File.Exists(file))
                         {
                             byId[new Guid(m.Groups["id"].Value)] = OpenProject(file, new Guid(m.Groups["type"].Value), new Guid(m.Groups["id"].Value), false);
                         }
@@ -135,6 +146,19 @@ namespace StudioHost
             Console.WriteLine("[solution] {0} created", _file);
         }
 
+        /// <summary>A new project cloned from a template into location, added to the open solution (in a folder or at the top level).</summary>
+        internal IVsHierarchy AddFromTemplate(string template, string location, string name, Folder parent)
+        {
+            Directory.CreateDirectory(location);
+            IVsHierarchy hier = CreateProject(Guid.Empty, template, location, name, (uint)__VSCREATEPROJFLAGS.CPF_CLONEFILE, Guid.NewGuid());
+            if (parent != null)
+            {
+                _parents[hier] = parent;
+            }
+            Fire(e => e.OnAfterOpenProject(hier, 1));
+            return hier;
+        }
+
         private IVsHierarchy OpenProject(string file, Guid projectType, Guid projectId, bool added)
         {
             IVsHierarchy hier = CreateProject(projectType, file, Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file), (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE, projectId);
@@ -143,6 +167,25 @@ namespace StudioHost
         }
 
         private IVsHierarchy CreateProject(Guid projectType, string file, string location, string name, uint flags, Guid projectId)
+        {
+            IVsHierarchy hier;
+            if (projectType == CSharpType || projectType == Guid.Empty && string.Equals(Path.GetExtension(file), ".csproj", StringComparison.OrdinalIgnoreCase))
+            {
+                // A C# project is opened by VS's own C# project system (here CSharpProject), not by a package's factory.
+                projectType = CSharpType;
+                hier = CSharpProject.Open(file);
+            }
+            else
+            {
+                hier = FromFactory(ref projectType, file, location, name, flags);
+            }
+            hier.SetGuidProperty(Root, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid, ref projectId);
+            _projects.Add(hier);
+            _types[hier] = projectType;
+            return hier;
+        }
+
+        private static IVsHierarchy FromFactory(ref Guid projectType, string file, string location, string name, uint flags)
         {
             IVsProjectFactory factory = Program.Shell.ProjectFactory(file, ref projectType);
             Guid iid = typeof(IVsHierarchy).GUID;
@@ -153,11 +196,7 @@ namespace StudioHost
             {
                 throw new InvalidOperationException(string.Format("the project factory did not create {0} (0x{1:X8})", file, hr));
             }
-            var hier = (IVsHierarchy)Stub.FromPointer(pointer);
-            hier.SetGuidProperty(Root, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid, ref projectId);
-            _projects.Add(hier);
-            _types[hier] = projectType;
-            return hier;
+            return (IVsHierarchy)Stub.FromPointer(pointer);
         }
 
         /// <summary>Writes the solution file, as VS does when it saves the solution.</summary>
@@ -266,7 +305,7 @@ namespace StudioHost
 
         internal void SaveAs(string file)
         {
-            _file = file.EndsWith(".sln", StringComparison.OrdinalIgnoreCase) ? file : file + ".sln";
+            _file = file.EndsWith(".sln", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".tsln", StringComparison.OrdinalIgnoreCase) ? file : file + ".sln";
             Directory.CreateDirectory(Path.GetDirectoryName(_file));
             Write();
         }
@@ -311,6 +350,8 @@ namespace StudioHost
             }
             _projects.Clear();
             _types.Clear();
+            _msbuildOnly.ForEach(Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.UnloadProject);
+            _msbuildOnly.Clear();
             _folders.Clear();
             _parents.Clear();
             SelectedHierarchy = null;
@@ -399,7 +440,9 @@ namespace StudioHost
         private void PrintNode(IVsHierarchy hier, uint item, int depth, string prefix)
         {
             bool selected = hier == SelectedHierarchy && SelectedItems.Contains(item);
-            Console.WriteLine("{0}{1}{2} {3}{4}", new string(' ', depth * 2), prefix, item == Root ? "root" : item.ToString(), Name(hier, item), selected ? "  *" : "");
+            // "*" marks the selection, "[expanded]" a node whose children Solution Explorer shows.
+            bool expanded = IsExpanded(hier, item) && Children(hier, item).Any();
+            Console.WriteLine("{0}{1}{2} {3}{4}{5}", new string(' ', depth * 2), prefix, item == Root ? "root" : item.ToString(), Name(hier, item), selected ? "  *" : "", expanded ? "  [expanded]" : "");
             foreach (uint child in Children(hier, item))
             {
                 PrintNode(hier, child, depth + 1, prefix);
@@ -526,6 +569,65 @@ namespace StudioHost
                 Write();
             }
             return Shell.S_OK;
+        }
+
+        #endregion
+
+        #region IVsHierarchy (the solution node: its folders and projects, each project a nested hierarchy)
+
+        // The solution's own item ids: root, then 1.. for its folders and projects.
+        private List<object> Nodes
+        {
+            get { return _folders.Cast<object>().Concat(_projects).ToList(); }
+        }
+
+        private object NodeOf(uint item)
+        {
+            List<object> nodes = Nodes;
+            return item >= 1 && item <= nodes.Count ? nodes[(int)item - 1] : null;
+        }
+
+        private uint ItemOf(object node)
+        {
+            return node == null ? Nil : (uint)Nodes.IndexOf(node) + 1;
+        }
+
+        public int GetProperty(uint itemid, int propid, out object pvar)
+        {
+            object node = itemid == Root ? null : NodeOf(itemid);
+            List<object> siblings = ChildrenOf(node == null ? null : ParentOf(node)).ToList();
+            switch (propid)
+            {
+                case (int)__VSHPROPID.VSHPROPID_Name:
+                case (int)__VSHPROPID.VSHPROPID_Caption:
+                    pvar = itemid == Root ? Path.GetFileNameWithoutExtension(_file) : node is Folder ? ((Folder)node).Name : Name((IVsHierarchy)node, Root);
+                    return Shell.S_OK;
+                case (int)__VSHPROPID.VSHPROPID_FirstChild:
+                case (int)__VSHPROPID.VSHPROPID_FirstVisibleChild:
+                    pvar = node is IVsHierarchy ? Nil : ItemOf(ChildrenOf(node as Folder).FirstOrDefault());
+                    return Shell.S_OK;
+                case (int)__VSHPROPID.VSHPROPID_NextSibling:
+                case (int)__VSHPROPID.VSHPROPID_NextVisibleSibling:
+                    int index = siblings.IndexOf(node);
+                    pvar = itemid == Root || index + 1 >= siblings.Count ? Nil : ItemOf(siblings[index + 1]);
+                    return Shell.S_OK;
+            }
+            pvar = null;
+            return Shell.E_FAIL;
+        }
+
+        public int GetNestedHierarchy(uint itemid, ref Guid iidHierarchyNested, out IntPtr ppHierarchyNested, out uint pitemidNested)
+        {
+            var project = NodeOf(itemid) as IVsHierarchy;
+            ppHierarchyNested = project == null ? IntPtr.Zero : Stub.ToPointer(project);
+            pitemidNested = project == null ? Nil : Root;
+            return project == null ? Shell.E_FAIL : Shell.S_OK;
+        }
+
+        public int GetCanonicalName(uint itemid, out string pbstrName)
+        {
+            pbstrName = itemid == Root ? _file : null;
+            return itemid == Root ? Shell.S_OK : Shell.E_FAIL;
         }
 
         #endregion

@@ -20,12 +20,14 @@ namespace StudioHost
         private const int E_NOTIMPL = unchecked((int)0x80004001);
         private readonly object _handler;
         private readonly Type _type;
+        private readonly Type[] _also;
 
-        private Stub(Type type, object handler)
+        private Stub(Type type, object handler, Type[] also)
             : base(type)
         {
             this._handler = handler;
             this._type = type;
+            this._also = also;
         }
 
         public string TypeName { get; set; }
@@ -33,12 +35,13 @@ namespace StudioHost
         /// <summary>Also castable to the interfaces that share a base with it (EnvDTE.Solution and EnvDTE80.Solution2 share _Solution).</summary>
         public bool CanCastTo(Type fromType, object o)
         {
-            return fromType.IsAssignableFrom(_type) || _type.GetInterfaces().Intersect(fromType.GetInterfaces()).Any();
+            return fromType.IsAssignableFrom(_type) || _type.GetInterfaces().Intersect(fromType.GetInterfaces()).Any() || _also.Any(fromType.IsAssignableFrom);
         }
 
-        public static T Of<T>(object handler)
+        /// <summary>A stub of T that is also castable to the other interfaces given (VS's solution is also an IVsHierarchy).</summary>
+        public static T Of<T>(object handler, params Type[] also)
         {
-            return (T)new Stub(typeof(T), handler).GetTransparentProxy();
+            return (T)new Stub(typeof(T), handler, also).GetTransparentProxy();
         }
 
         public override IMessage Invoke(IMessage msg)
@@ -46,6 +49,12 @@ namespace StudioHost
             var call = (IMethodCallMessage)msg;
             var method = (MethodInfo)call.MethodBase;
             object[] args = call.Args;
+            if (method.Name == "Equals" && args.Length == 1 && method.DeclaringType == typeof(object))
+            {
+                // Two stubs are equal when they are the same proxy (lists and dictionaries of hierarchies compare them).
+                bool same = args[0] != null && RemotingServices.IsTransparentProxy(args[0]) && RemotingServices.GetRealProxy(args[0]) == this;
+                return new ReturnMessage(same, args, args.Length, call.LogicalCallContext, call);
+            }
             var target = this._handler.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(m => m.Name == method.Name && m.GetParameters().Length == args.Length);
             if (target == null)

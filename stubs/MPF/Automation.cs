@@ -33,12 +33,12 @@ namespace Microsoft.VisualStudio.Project.Automation
 
         public virtual string FileName
         {
-            get { return this.project.ProjectFile; }
+            get { return this.project.Url; }
         }
 
         public virtual string FullName
         {
-            get { return this.project.ProjectFile; }
+            get { return this.project.Url; }
         }
 
         /// <summary>The project file's path relative to the solution folder, as the solution names it.</summary>
@@ -125,7 +125,7 @@ namespace Microsoft.VisualStudio.Project.Automation
 
         public virtual ConfigurationManager ConfigurationManager
         {
-            get { throw new NotImplementedException(); }
+            get { return new OAConfigurationManager(this); }
         }
 
         public virtual Globals Globals
@@ -144,6 +144,301 @@ namespace Microsoft.VisualStudio.Project.Automation
         }
 
         public virtual void Delete()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>EnvDTE.ConfigurationManager of a project: its active configuration.</summary>
+    [ComVisible(true)]
+    public class OAConfigurationManager : ConfigurationManager
+    {
+        private readonly OAProject project;
+
+        public OAConfigurationManager(OAProject project)
+        {
+            this.project = project;
+        }
+
+        /// <summary>The configuration and platform the project file is evaluated with (its Configuration and Platform properties).</summary>
+        public Configuration ActiveConfiguration
+        {
+            get { return new OAConfiguration(this, this.project.Project); }
+        }
+
+        public DTE DTE
+        {
+            get { return this.project.DTE; }
+        }
+
+        public object Parent
+        {
+            get { return this.project; }
+        }
+
+        public Configuration Item(object index, string Platform = "")
+        {
+            throw new NotImplementedException();
+        }
+
+        public int Count
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            throw new NotImplementedException();
+        }
+
+        public Configurations ConfigurationRow(string Name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Configurations AddConfigurationRow(string NewName, string ExistingName, bool Propagate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteConfigurationRow(string Name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object ConfigurationRowNames
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public Configurations Platform(string Name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Configurations AddPlatform(string NewName, string ExistingName, bool Propagate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeletePlatform(string Name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object PlatformNames
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public object SupportedPlatforms
+        {
+            get { throw new NotImplementedException(); }
+        }
+    }
+
+    /// <summary>EnvDTE.Configuration: a project configuration, whose properties are the project file's properties as evaluated for it.</summary>
+    [ComVisible(true)]
+    public class OAConfiguration : Configuration
+    {
+        private readonly OAConfigurationManager manager;
+        private readonly ProjectNode project;
+
+        public OAConfiguration(OAConfigurationManager manager, ProjectNode project)
+        {
+            this.manager = manager;
+            this.project = project;
+        }
+
+        public Properties Properties
+        {
+            get { return new OAProperties(this, this.project); }
+        }
+
+        public DTE DTE
+        {
+            get { return this.manager.DTE; }
+        }
+
+        public ConfigurationManager Collection
+        {
+            get { return this.manager; }
+        }
+
+        public string ConfigurationName
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public string PlatformName
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public vsConfigurationType Type
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public object Owner
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public bool IsBuildable
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public bool IsRunable
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public bool IsDeployable
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public object Object
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public object get_Extender(string ExtenderName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object ExtenderNames
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public string ExtenderCATID
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public OutputGroups OutputGroups
+        {
+            get { throw new NotImplementedException(); }
+        }
+    }
+
+    /// <summary>EnvDTE.Properties over the project file's evaluated properties (through the MSBuild project).</summary>
+    [ComVisible(true)]
+    public class OAProperties : Properties
+    {
+        private readonly object parent;
+        private readonly ProjectNode project;
+
+        public OAProperties(object parent, ProjectNode project)
+        {
+            this.parent = parent;
+            this.project = project;
+        }
+
+        /// <summary>A property by its name.</summary>
+        public Property Item(object index)
+        {
+            return new OAProperty(this, this.project, (string)index);
+        }
+
+        public object Parent
+        {
+            get { return this.parent; }
+        }
+
+        public DTE DTE
+        {
+            get { return (DTE)this.project.GetService(typeof(DTE)); }
+        }
+
+        public object Application
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public int Count
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>EnvDTE.Property: one property of the project file, its value as evaluated.</summary>
+    [ComVisible(true)]
+    public class OAProperty : Property
+    {
+        private readonly OAProperties properties;
+        private readonly ProjectNode project;
+        private readonly string name;
+
+        public OAProperty(OAProperties properties, ProjectNode project, string name)
+        {
+            this.properties = properties;
+            this.project = project;
+            this.name = name;
+        }
+
+        public string Name
+        {
+            get { return this.name; }
+        }
+
+        public object Value
+        {
+            get { return this.project.GetProjectProperty(this.name); }
+            set { throw new NotImplementedException(); }
+        }
+
+        public Properties Parent
+        {
+            get { return this.properties; }
+        }
+
+        public Properties Collection
+        {
+            get { return this.properties; }
+        }
+
+        public DTE DTE
+        {
+            get { return this.properties.DTE; }
+        }
+
+        public object Application
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public short NumIndices
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public object Object
+        {
+            get { throw new NotImplementedException(); }
+            set { throw new NotImplementedException(); }
+        }
+
+        public object get_IndexedValue(object Index1, object Index2 = null, object Index3 = null, object Index4 = null)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void set_IndexedValue(object Index1, object Index2, object Index3, object Index4, object Val)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void let_Value(object lppvReturn)
         {
             throw new NotImplementedException();
         }
@@ -491,8 +786,10 @@ namespace Microsoft.VisualStudio.Project.Automation
 
         public VSLangProj.VSProjectEvents Events
         {
-            get { throw new NotImplementedException(); }
+            get { return this.events ?? (this.events = new OAVSProjectEvents(this.project)); }
         }
+
+        private OAVSProjectEvents events;
 
         public void CopyProject(string bstrDestFolder, string bstrDestUNCPath, VSLangProj.prjCopyProjectOption copyProjectOption, string bstrUsername, string bstrPassword)
         {

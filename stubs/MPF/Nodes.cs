@@ -109,9 +109,27 @@ namespace Microsoft.VisualStudio.Project
             }
             else
             {
-                this.Item.SetMetadataValue(attributeName, attributeValue);
+                this.Item.SetMetadataValue(attributeName, attributeName == "LogicPath" ? AsProjectPath(attributeValue) : attributeValue);
             }
             this.itemProject.SetProjectFileDirty(true);
+        }
+
+        /// <summary>
+        /// A relative path as the project file keeps it (as Visual Studio writes it on Windows): backslashes, none doubled.
+        /// The callers build paths with Path.Combine and Path.DirectorySeparatorChar, which are '/' here.
+        /// </summary>
+        private static string AsProjectPath(string path)
+        {
+            if (string.IsNullOrEmpty(path) || Path.IsPathRooted(path) && path.Length > 1)
+            {
+                return path;
+            }
+            string result = path.Replace('/', '\\');
+            while (result.Contains("\\\\"))
+            {
+                result = result.Replace("\\\\", "\\");
+            }
+            return result;
         }
 
         public void Rename(string newPath)
@@ -120,7 +138,7 @@ namespace Microsoft.VisualStudio.Project
             {
                 return;
             }
-            this.Item.Rename(newPath);
+            this.Item.Rename(AsProjectPath(newPath));
             this.itemProject.SetProjectFileDirty(true);
         }
 

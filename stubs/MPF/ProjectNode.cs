@@ -102,10 +102,10 @@ namespace Microsoft.VisualStudio.Project
             get { return false; }
         }
 
-        /// <summary>The project file's full path.</summary>
+        /// <summary>The project file's name (callers combine it with ProjectFolder).</summary>
         public string ProjectFile
         {
-            get { return this.filename; }
+            get { return Path.GetFileName(this.filename); }
         }
 
         public string FileName
@@ -113,10 +113,10 @@ namespace Microsoft.VisualStudio.Project
             get { return Path.GetFileName(this.filename); }
         }
 
-        /// <summary>The project file's folder, ending with a separator.</summary>
+        /// <summary>The project file's folder (callers take its parent with Path.GetDirectoryName for the sibling Biz/WebSite projects).</summary>
         public string ProjectFolder
         {
-            get { return Path.GetDirectoryName(this.filename) + Path.DirectorySeparatorChar; }
+            get { return Path.GetDirectoryName(this.filename); }
         }
 
         public Url BaseURI
@@ -125,7 +125,7 @@ namespace Microsoft.VisualStudio.Project
             {
                 if (this.baseUri == null && this.filename != null)
                 {
-                    this.baseUri = new Url(this.ProjectFolder);
+                    this.baseUri = new Url(this.ProjectFolder + Path.DirectorySeparatorChar);
                 }
                 return this.baseUri;
             }

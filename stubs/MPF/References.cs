@@ -63,6 +63,28 @@ namespace Microsoft.VisualStudio.Project
             return null;
         }
 
+        /// <summary>Add Reference (standard 2000 set, 1113) on the folder opens the project's component picker.</summary>
+        protected override int QueryStatusOnNode(Guid cmdGroup, uint cmd, IntPtr pCmdText, ref QueryStatusResult result)
+        {
+            if (cmdGroup == VsMenus.guidStandardCommandSet2K && cmd == AddReferenceCommand)
+            {
+                result = QueryStatusResult.SUPPORTED | QueryStatusResult.ENABLED;
+                return VSConstants.S_OK;
+            }
+            return base.QueryStatusOnNode(cmdGroup, cmd, pCmdText, ref result);
+        }
+
+        protected override int ExecCommandOnNode(Guid cmdGroup, uint cmd, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
+        {
+            if (cmdGroup == VsMenus.guidStandardCommandSet2K && cmd == AddReferenceCommand)
+            {
+                return this.ProjectMgr.AddProjectReference();
+            }
+            return base.ExecCommandOnNode(cmdGroup, cmd, nCmdexecopt, pvaIn, pvaOut);
+        }
+
+        private const uint AddReferenceCommand = 1113;
+
         public IList<ReferenceNode> EnumReferences()
         {
             List<ReferenceNode> references = new List<ReferenceNode>();

@@ -40,7 +40,6 @@ namespace Microsoft.Build.Execution
             }
             string projectFile = instance.FullPath;
             bool success = false;
-            Exception failure = null;
             try
             {
                 source.Raise(new BuildStartedEventArgs("Build started.", null));
@@ -72,7 +71,6 @@ namespace Microsoft.Build.Execution
             }
             catch (Exception ex)
             {
-                failure = ex;
                 success = false;
                 var error = new BuildErrorEventArgs(null, null, projectFile, 0, 0, 0, 0, ex.Message, null, SenderName);
                 error.ProjectFile = projectFile;
@@ -89,7 +87,7 @@ namespace Microsoft.Build.Execution
                     logger.Shutdown();
                 }
             }
-            return new BuildResult(success ? BuildResultCode.Success : BuildResultCode.Failure, failure);
+            return new BuildResult(success ? BuildResultCode.Success : BuildResultCode.Failure);
         }
 
         /// <summary>Runs xbuild (Mono) when it is on the PATH, else `dotnet msbuild`; returns the exit code.</summary>

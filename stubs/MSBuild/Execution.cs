@@ -15,16 +15,12 @@ namespace Microsoft.Build.Execution
 
     public class BuildResult
     {
-        internal BuildResult(BuildResultCode overallResult, Exception exception)
+        internal BuildResult(BuildResultCode overallResult)
         {
             this.OverallResult = overallResult;
-            this.Exception = exception;
         }
 
         public BuildResultCode OverallResult { get; private set; }
-
-        /// <summary>Set when the build tool could not be run at all.</summary>
-        internal Exception Exception { get; private set; }
     }
 
     public class BuildParameters
@@ -44,10 +40,6 @@ namespace Microsoft.Build.Execution
     {
         public BuildRequestData(ProjectInstance projectInstance, string[] targetsToBuild)
         {
-            if (projectInstance == null)
-            {
-                throw new ArgumentNullException("projectInstance");
-            }
             this.ProjectInstance = projectInstance;
             this.TargetNames = (targetsToBuild ?? new string[0]).ToList();
         }

@@ -28,7 +28,7 @@ namespace Microsoft.VisualStudio.Shell
 
         protected virtual object GetService(Type serviceType)
         {
-            if (serviceType == typeof(IMenuCommandService) || serviceType == typeof(OleMenuCommandService))
+            if (serviceType == typeof(IMenuCommandService))
             {
                 if (_menuCommandService == null)
                 {

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Extensibility;
 using VALRELIO.Studio.VSExtension.Designer.MetadataProject;
+using VALRELIO.Studio.Controls.IStudio.Wizard.NewSolution;
 namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
 {
     /// <summary>
@@ -38,12 +39,23 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
 
         protected override void CommandExecute()
         {
-            
+            using (NewTSlnDialog newSlnDialog = new NewTSlnDialog())
+            {
+                if (newSlnDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    CreateProjectFromTemplete(Path.Combine(newSlnDialog.SolutionDir, newSlnDialog.SolutionName), newSlnDialog.SolutionName);
+                }
+            }
         }
         #endregion
 
         public void CreateProjectFromTemplete(string solutionFolderName,  string projectName)
         {
+            _variables = new Dictionary<string, string>();
+            _variables["ProjectRootLocation"] = solutionFolderName;
+            _variables["ModuleName"] = projectName;
+            _variables["ProjectName"] = projectName + ".Metadata";
+            AddMetadataProjectByTemplate(_variables["ProjectName"]);
         }
         
 

@@ -567,7 +567,7 @@ namespace VALRELIO.Studio.Controls.IStudio.Navigator
             {
                 return;
             }
-            TreeNode treeNode = FindTreeNode(_tree.Nodes, nodes[0]);
+            TreeNode treeNode = ShowTreeNode(nodes[0]);
             if (treeNode != null)
             {
                 _syncing = true;
@@ -580,6 +580,32 @@ namespace VALRELIO.Studio.Controls.IStudio.Navigator
                     _syncing = false;
                 }
             }
+        }
+
+        /// <summary>
+        /// 找到节点对应的树节点；节点尚未显示（上级未展开、或刚插入还未刷新）时，先填充其上级
+        /// </summary>
+        private TreeNode ShowTreeNode(INavigatorNode node)
+        {
+            if (node == null || node == _model.Root)
+            {
+                return null;
+            }
+            TreeNodeCollection siblings = _tree.Nodes;
+            if (node.Parent != null && node.Parent != _model.Root)
+            {
+                TreeNode parent = ShowTreeNode(node.Parent);
+                if (parent == null)
+                {
+                    return null;
+                }
+                if (IsPlaceholder(parent) || !parent.Nodes.Cast<TreeNode>().Any(n => n.Tag == node))
+                {
+                    FillChildren(parent.Nodes, node.Parent);
+                }
+                siblings = parent.Nodes;
+            }
+            return siblings.Cast<TreeNode>().FirstOrDefault(n => n.Tag == node);
         }
 
         private void OnBeforeExpand(object sender, TreeViewCancelEventArgs e)

@@ -202,6 +202,7 @@ namespace VALRELIO.Runtime.Metadata.Model
     /// <summary>
     /// 多语言文本
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(MultilingualFieldConverter))]
     public interface IMultilingualField
     {
         string GetValue(CultureInfo culture);
@@ -346,6 +347,29 @@ namespace VALRELIO.Runtime.Metadata.Model
                 writer.WriteString(pair.Value);
                 writer.WriteEndElement();
             }
+        }
+    }
+
+    /// <summary>
+    /// 属性表格中输入的文本即当前语言的文本
+    /// </summary>
+    public class MultilingualFieldConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            string text = value as string;
+            if (text == null)
+            {
+                return base.ConvertFrom(context, culture, value);
+            }
+            var field = new MultilingualField();
+            field.SetValue(MultilingualField.CurrentCulture, text.Length == 0 ? null : text);
+            return field;
         }
     }
 

@@ -1,0 +1,210 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Designer.Tests
+{
+    /// <summary>
+    /// The node commands other than "new metadata" (jobs C 304–338, 2457), each run from the project tree through the host.
+    /// </summary>
+    public class NodeCommandTests
+    {
+        // A new project Demo with the entity Demo.Sales.Order: tree ids root, 257 = folder Sales, 258 = Order.
+        private static readonly string[] NewProjectWithOrder =
+        {
+            "new $work Demo", "node root 257", "set Namespace Demo.Sales", "set Name_ Order", "ok", "save",
+        };
+
+        private static string RunTPlatform(Host host, params string[] lines)
+        {
+            return host.Run(new[] { "answer no" }.Concat(NewProjectWithOrder).Concat(lines).ToArray());
+        }
+
+        private static string RunIStudio(Host host, params string[] lines)
+        {
+            return host.Run(NewProjectWithOrder.Concat(lines).ToArray());
+        }
+
+        [Fact]
+        public void GenerateCodeAndRegenerateCreateTheBizProjectFromItsTemplate()
+        {
+            // IStudio mode only. The Biz project is made from the package's template (variables replaced) and added to the
+            // solution; the entity's class and service interface are generated into its Sales folder and listed in the
+            // .csproj (saved by Save All). Then the class is edited outside: 341 asks, then rewrites it (regenerate mode).
+            var host = new Host(iStudio: true);
+            string order = host.Path_("Demo.Biz/Sales/Order.cs");
+            string csproj = null, generated = null;
+            string output = host.Run(NewProjectWithOrder.Concat(new[] { "node 258 304", "ok", "saveall" }).ToArray(), () =>
+            {
+                csproj = File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj"));
+                generated = File.ReadAllText(order);
+                File.WriteAllText(order, "// edited");
+            }, "node 1/258 341", "answer yes", "ok", "saveall"); // 304 selected the WebSite project: 1/258 is Order
+            Assert.Contains("[dialog] 代码生成选项", output);
+            Assert.Contains("[status] 正在创建Biz工程", output);
+            Assert.Contains("<RootNamespace>Demo</RootNamespace>", csproj);
+            Assert.Contains("<AssemblyName>Demo.Biz</AssemblyName>", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\Order.cs\" />", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\OrderService.cs\" />", csproj);
+            Assert.Contains("public partial class Order", generated);
+            Assert.Contains("Order GetOrder(object id);", File.ReadAllText(host.Path_("Demo.Biz/Sales/OrderService.cs")));
+            Assert.Contains("其余代码(*.aspx、*.jsx、*.Readonly.cs)都将被覆盖", output);
+            Assert.Equal(generated, File.ReadAllText(order));
+            // The files already in the project are not added again.
+            Assert.Equal(csproj, File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj")));
+        }
+
+        [Fact]
+        public void GenerateCodeRefusesMetadataThatFailsValidation()
+        {
+            // The folder holds the entity's table, which has no columns: validation (305, run by 304) fails.
+            var host = new Host(iStudio: true);
+            string output = RunIStudio(host, "node 258 308", "node 257 304", "ok", "fields");
+            Assert.Contains("[window] 元数据校验错误列表", output);
+            Assert.Contains("Error | 表 [Demo.Sales.OrderTable] 没有列", output);
+            Assert.Contains("元数据校验未通过，不允许生成代码", output);
+            Assert.False(Directory.Exists(host.Path_("Demo.Biz")), output);
+        }
+
+        [Fact]
+        public void EntityToTableThenTableToEntityAndValidateShowsTheErrors()
+        {
+            var host = new Host();
+            string output = RunTPlatform(host, "node 258 308",
+                "node 259 307", "ok", "answer ok",
+                "node 259 307", "set tbFullName Demo.Sales.OrderEntity", "ok",
+                "node 259 305", "fields");
+            // 308: the entity's table, beside it.
+            string table = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderTable.table"));
+            Assert.Contains("<DbTableName>OrderTable</DbTableName>", table);
+            Assert.Contains("<Namespace>Demo.Sales</Namespace>", table);
+            // 307: the dialog refuses a full name that exists (the table's own); a new one gives the entity.
+            Assert.Contains("元数据 [Demo.Sales.OrderTable] 已存在", output);
+            string entity = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderEntity.entity"));
+            Assert.Contains("<Name>OrderEntity</Name>", entity);
+            // 305: the table has no columns: the validation window lists the error.
+            Assert.Contains("[window] 元数据校验错误列表", output);
+            Assert.Contains("Error | 表 [Demo.Sales.OrderTable] 没有列", output);
+            Assert.Contains("[status] 元数据校验失败", output);
+        }
+
+        [Fact]
+        public void ImportTableOpensTheImportWindowBesideServerExplorer()
+        {
+            // The window takes tables dragged from a database connection in Server Explorer (SQL Server: not here).
+            string output = RunTPlatform(new Host(), "node root 306");
+            Assert.Contains("[window] 导入数据表", output);
+            Assert.Contains("[window] 服务器资源管理器", output);
+        }
+
+        [Fact]
+        public void GenerateSqlOffersTheTablesAndRefusesInvalidOnes()
+        {
+            // The script goes to the GSQL tool window, which is WPF (not on Mono): the run is checked up to there.
+            string output = RunTPlatform(new Host(), "node 258 308", "node root 260", "set Namespace Demo.Sales", "set Name_ Stock", "ok",
+                "node 257 309", "ok", "answer yes");
+            Assert.Contains("[dialog] 生成建库脚本", output);
+            Assert.Contains("Demo.Sales.OrderTable (CheckBox) = True", output);
+            Assert.Contains("Demo.Sales.Stock (CheckBox) = True", output);
+            // The entity's table has no columns: only the other table goes on.
+            Assert.Contains("下表未通过校验,将无法生成脚本：\nDemo.Sales.OrderTable\n是否继续生成脚本?", output.Replace("\r", ""));
+            Assert.Contains("GenerateSQLCmd]时发生错误", output);
+            Assert.Contains("PresentationCore", output);
+        }
+
+        [Fact]
+        public void RefreshRebuildIndexAndSearchOnTheProject()
+        {
+            string output = RunTPlatform(new Host(), "close", "node root 310", "node root 324",
+                "node root 311", "set Search Demo.Sales.Nothing", "ok", "answer ok", "set Search Demo.Sales.Order", "ok");
+            Assert.Contains("刷新成功.", output);
+            Assert.Contains("[status] 重建索引成功.", output);
+            Assert.Contains("Demo.Sales.Order | Entity", output);
+            Assert.Contains("请选择一个元数据", output);
+            // The chosen metadata opens in its editor.
+            Assert.Contains("[window] Order.entity", output.Substring(output.IndexOf("> node root 311")));
+        }
+
+        [Fact]
+        public void CopyNewMakesACopyAndCopyFullNameReachesTheClipboard()
+        {
+            var host = new Host();
+            string output = RunTPlatform(host, "node 258 312", "ok", "save", "node 258 313");
+            Assert.Contains("[window] Order_Copy.entity", output);
+            Assert.Contains("<Name>Order_Copy</Name>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Order_Copy.entity")));
+            // 313 puts the full name on the WPF clipboard (System.Windows.Clipboard), which Mono lacks.
+            Assert.Contains("CopyFullNameCmd]时发生错误", output);
+            Assert.Contains("PresentationCore", output);
+        }
+
+        [Fact]
+        public void RenamePackageRefactorsTheNamespaces()
+        {
+            var host = new Host();
+            string output = RunTPlatform(host, "node 257 325", "set txtFolderName Trade", "set zh-CN 贸易", "click btnOk", "answer ok", "tree");
+            Assert.Contains("Demo.Sales.Order/FullName: Demo.Sales.Order -> Demo.Trade.Order", output);
+            Assert.Contains("<Namespace>Demo.Trade</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Trade/Order.entity")));
+            Assert.False(Directory.Exists(host.Path_("Demo.Metadata/Sales")));
+        }
+
+        [Fact]
+        public void MaintainPackagesInfoOpensThePackagesFile()
+        {
+            var host = new Host();
+            string output = RunTPlatform(host, "node root 326");
+            Assert.Contains("[window] Packages.Packages", output);
+            Assert.True(File.Exists(host.Path_("Demo.Metadata/Packages.Packages")), output);
+        }
+
+        [Fact]
+        public void LocateGeneratedFileOffersTheEntitysFiles()
+        {
+            string output = RunTPlatform(new Host(), "node 258 327", "ok");
+            Assert.Contains("[dialog] 选择生成的文件", output);
+            Assert.Contains("OrderService.Readonly.cs", output);
+            // Nothing was generated: the Biz project is not in the solution.
+            Assert.Contains("目标文件：Order.cs 不存在，无法定位！", output);
+        }
+
+        [Fact]
+        public void MoveMetadataMovesTheFileToTheChosenNamespace()
+        {
+            var host = new Host(iStudio: true);
+            string output = RunIStudio(host, "node 258 329", "set DestItem Demo", "ok");
+            Assert.Contains("[dialog] 移动元数据", output);
+            Assert.False(File.Exists(host.Path_("Demo.Metadata/Sales/Order.entity")), output);
+            Assert.Contains("<Namespace>Demo</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Order.entity")));
+            string project = File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.mdproj"));
+            Assert.Contains("<EmbeddedResource Include=\"Order.entity\">", project);
+            Assert.DoesNotContain(@"Sales\Order.entity", project);
+        }
+
+        [Fact]
+        public void UpdatePageMetadataSavesTheCheckedPages()
+        {
+            string output = RunTPlatform(new Host(), "node root 262", "set Namespace Demo.Sales", "set Name_ Home", "ok",
+                "node root 337", "set Demo.Sales.Home False", "ok", "answer ok", "set Demo.Sales.Home True", "ok");
+            Assert.Contains("请至少选择一个页面", output);
+            Assert.Contains("已更新 1 个页面", output);
+        }
+
+        [Fact]
+        public void CommandsAreOfferedOnlyWhereTheCodeSays()
+        {
+            // TPlatform: 304/329 are IStudio commands; 308 needs an entity, 307 a table; 310/324 the project, 325 a
+            // folder; 336 (activity), 338 (a plain metadata file) and 2457 (experimental hive) no node here has.
+            string output = RunTPlatform(new Host(), "node 258 304", "node 258 329", "node 257 308", "node 258 307",
+                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 258 338", "node 258 2457");
+            foreach (string id in new[] { "304", "329", "308", "307", "310", "324", "325", "336", "338", "2457" })
+            {
+                Assert.Contains("node command " + id + " is not enabled on this node", output);
+            }
+            // IStudio: 305, 312 and 313 are TPlatform commands.
+            output = RunIStudio(new Host(iStudio: true), "node 258 305", "node 258 312", "node 258 313");
+            foreach (string id in new[] { "305", "312", "313" })
+            {
+                Assert.Contains("node command " + id + " is not enabled on this node", output);
+            }
+        }
+    }
+}
