@@ -74,6 +74,7 @@ namespace Designer.Tests
                     "navaction Shop/增强标准产品 删除",
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/目录", "set zh-CN 订单", "ok", "navtree",
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/业务表单", "set Name_ Order", "set Alias 订单表", "ok", "close",
+                    "navaction Shop/增强标准产品/销售 新建/业务表单", "set Name_ Bill", "set Alias 账单", "ok", "close",
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/业务查询",
                     "navaction Shop/增强标准产品/销售/SP/Sales 维护包信息",
                     "navaction Shop/增强标准产品/销售 维护包信息",
@@ -83,6 +84,7 @@ namespace Designer.Tests
                     "navaction Shop/增强标准产品/销售/订单表 测试运行",
                     "navaction Shop/增强标准产品/销售 重命名", "set txtInput 零售", "ok",
                     "navaction Shop/增强标准产品/零售/订单表 删除", "answer yes",
+                    "navaction Shop/增强标准产品/零售/账单 删除", "answer yes",
                     "navaction Shop/增强标准产品/零售/SP/Sales/订单 删除", "answer yes",
                     "navaction Shop/修改标准产品 新建/项目", "set Code Std", "set DisplayName 标准", "ok",
                     "navaction Shop/修改标准产品/标准 重命名",
@@ -174,6 +176,10 @@ namespace Designer.Tests
             Assert.Contains("[host] no menu item 删除", After(_run.Output, "navaction Shop/增强标准产品 删除"));
             Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/订单表 删除"));
             Assert.DoesNotContain("订单表", _run.Output.Substring(_run.Output.LastIndexOf("> navtree", StringComparison.Ordinal)));
+            // A form made on the project sits in a virtual folder of its name: it leaves the navigator with that folder.
+            Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/账单 删除"));
+            Assert.DoesNotContain("账单", _run.Output.Substring(_run.Output.LastIndexOf("> navtree", StringComparison.Ordinal)));
+            Assert.DoesNotContain("Bill", File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP.Sales.Metadata.mdproj")));
             Assert.Empty(Directory.GetFiles(_run.Host.Path_("Shop/SP.Sales.Metadata"), "*.bizform", SearchOption.AllDirectories));
             // A package goes with its folder.
             Assert.True(Directory.Exists(_run.Host.Path_("Shop/SP.Sales.Metadata/SP/Sales")), _run.Output);

@@ -67,14 +67,16 @@ namespace Designer.Tests
         public void NewProjectGetsThePlatformReferencesAndMetadataAssemblyInfoFollowsThem()
         {
             var host = HostWithLibrary();
-            string output = Run(host, new[] { "new $work Demo", "tree" }, "node 257 168 std97", "node 256 1113 std2k", "cancel");
+            string output = Run(host, new[] { "new $work Demo", "tree" }, "node 256 17 std97", "node 257 168 std97", "node 256 1113 std2k", "cancel");
             // B1: the template's files, the project named *.Metadata.mdproj, its guid filled in.
             Assert.DoesNotContain("$ProjectGuid$", Project(host));
             Assert.True(File.Exists(host.Path_("Demo.Metadata/Properties/AssemblyInfo.cs")), output);
             // B4: the two platform assemblies of the library folder are referenced by a new project.
             Assert.Contains("257 VALRELIO.AppFrame.Metadata", output);
             Assert.Contains("VALRELIO.Org.Metadata", output);
-            // Removing one takes it out of the project file and out of MetadataAssemblyInfo.xml.
+            // The references folder itself cannot be deleted; removing one reference takes it out of the project file and out
+            // of MetadataAssemblyInfo.xml.
+            Assert.Contains("[host] node command 17 is not enabled on this node", output);
             Assert.DoesNotContain("VALRELIO.AppFrame.Metadata", Project(host));
             Assert.Contains(@"<HintPath>..\lib\VALRELIO.Org.Metadata.dll</HintPath>", Project(host));
             Assert.Contains("<AssemblyReferences>VALRELIO.Org.Metadata</AssemblyReferences>", File.ReadAllText(host.Path_("Demo.Metadata/MetadataAssemblyInfo.xml")));
@@ -139,10 +141,15 @@ namespace Designer.Tests
         public void CutAndPasteMovesAMetadataFileAndTheProjectBuilds()
         {
             var host = HostWithLibrary();
-            string output = Run(host, DemoWithFolders, "node 264 16 std97", "node 260 26 std97", "tree", "node root 892 std97");
+            // Customer into Orders takes the folder's namespace; Order cut and pasted into its own folder stays.
+            string output = Run(host, DemoWithFolders, "node 264 16 std97", "node 260 26 std97", "node 263 16 std97", "node 260 26 std97",
+                "tree", "node root 892 std97");
             Assert.True(File.Exists(host.Path_("Demo.Metadata/Sales/Orders/Customer.entity")), output);
             Assert.False(File.Exists(host.Path_("Demo.Metadata/Sales/Customer.entity")), output);
             Assert.Contains(@"<LogicPath>Sales\Orders\Customer.entity</LogicPath>", Project(host));
+            Assert.Contains("<Namespace>Demo.Sales.Orders</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Orders/Customer.entity")));
+            Assert.True(File.Exists(host.Path_("Demo.Metadata/Sales/Orders/Order.entity")), output);
+            Assert.Contains(@"<LogicPath>Sales\Orders\Order.entity</LogicPath>", Project(host));
             Assert.Contains("========== Demo.Metadata Build: 成功 ==========", output);
             Assert.True(File.Exists(host.Path_("Demo.Metadata/bin/Demo.Metadata.dll")), output);
         }

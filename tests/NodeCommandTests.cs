@@ -140,11 +140,24 @@ namespace Designer.Tests
         [Fact]
         public void RenamePackageRefactorsTheNamespaces()
         {
+            // The package holds several files: each file's project item follows, and the project opens again.
             var host = new Host();
-            string output = RunTPlatform(host, "node 257 325", "set txtFolderName Trade", "set zh-CN 贸易", "click btnOk", "answer ok", "tree");
+            string output = RunTPlatform(host, "node 257 257", "set Name_ Customer", "ok", "node 257 260", "set Name_ Stock", "ok", "saveall",
+                "node 257 325", "set txtFolderName Trade", "set zh-CN 贸易", "click btnOk", "answer ok", "saveall",
+                "closesolution", "open $work/Demo.sln", "tree");
             Assert.Contains("Demo.Sales.Order/FullName: Demo.Sales.Order -> Demo.Trade.Order", output);
+            Assert.Contains("Demo.Sales.Stock/FullName: Demo.Sales.Stock -> Demo.Trade.Stock", output);
             Assert.Contains("<Namespace>Demo.Trade</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Trade/Order.entity")));
+            Assert.Contains("<Namespace>Demo.Trade</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Trade/Stock.table")));
             Assert.False(Directory.Exists(host.Path_("Demo.Metadata/Sales")));
+            string project = File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.mdproj"));
+            foreach (string file in new[] { "Customer.entity", "Order.entity", "Stock.table" })
+            {
+                Assert.Contains(@"Include=""Trade\" + file + @"""", project);
+            }
+            Assert.DoesNotContain(@"Sales\", project);
+            Assert.Contains("    257 Trade\n      259 Customer\n      258 Order\n      260 Stock\n",
+                output.Substring(output.LastIndexOf("> tree", System.StringComparison.Ordinal)).Replace("\r", ""));
         }
 
         [Fact]

@@ -828,15 +828,15 @@ namespace Microsoft.VisualStudio.Project.Automation
             get { return this.container.EnumReferences().Count; }
         }
 
-        /// <summary>Adds a reference to an assembly file. No automation object stands for a single reference here, so null comes back.</summary>
+        /// <summary>Adds a reference to an assembly file; returns the new reference's automation object, null when none was added.</summary>
         public VSLangProj.Reference Add(string bstrPath)
         {
             VSCOMPONENTSELECTORDATA data = new VSCOMPONENTSELECTORDATA();
             data.type = VSCOMPONENTTYPE.VSCOMPONENTTYPE_File;
             data.bstrFile = bstrPath;
             data.bstrTitle = Path.GetFileNameWithoutExtension(bstrPath);
-            this.container.AddReferenceFromSelectorData(data, null);
-            return null;
+            ReferenceNode node = this.container.AddReferenceFromSelectorData(data, null);
+            return node == null ? null : new OAReference(node);
         }
 
         public object Parent

@@ -159,9 +159,11 @@ namespace Microsoft.VisualStudio.Project
             {
                 throw new ArgumentNullException("node");
             }
-            // Children are kept in SortPriority order (references, folders, files); equal ones in the order added.
+            // Children are kept in SortPriority order (references, folders, files), then by caption: a file node that is
+            // removed and added again (rename) comes back where it was.
             HierarchyNode previous = null;
-            for (HierarchyNode n = this.firstChild; n != null && n.SortPriority <= node.SortPriority; n = n.nextSibling)
+            for (HierarchyNode n = this.firstChild; n != null && (n.SortPriority < node.SortPriority
+                || n.SortPriority == node.SortPriority && string.Compare(n.Caption, node.Caption, StringComparison.OrdinalIgnoreCase) <= 0); n = n.nextSibling)
             {
                 previous = n;
             }
@@ -205,8 +207,8 @@ namespace Microsoft.VisualStudio.Project
                 {
                     previous.nextSibling = n.nextSibling;
                 }
-                n.nextSibling = null;
-                n.parentNode = null;
+                // The removed node keeps its parent and next sibling: a walk over NextSibling that removes and adds
+                // back each node goes on, and listeners see where the node was.
                 EventHandler<HierarchyNodeEventArgs> removed = this.OnChildRemoved;
                 if (removed != null)
                 {

@@ -488,7 +488,10 @@ namespace Microsoft.VisualStudio.Project
             return DragDropHelper.CreateDropFiles(sb.ToString());
         }
 
-        /// <summary>Adds the dropped documents to the target folder; returns the kind of data that was dropped.</summary>
+        /// <summary>
+        /// Adds the dropped documents to the target folder through AddItem; returns the kind of data that was dropped, or
+        /// None when nothing was added (e.g. dropped onto the folder the files are in).
+        /// </summary>
         protected internal DropDataType ProcessSelectionDataObject(IDataObject dataObject, HierarchyNode targetNode)
         {
             DropDataType type = QueryDropDataType(dataObject);
@@ -502,12 +505,11 @@ namespace Microsoft.VisualStudio.Project
             string[] toAdd = files.Where(f => File.Exists(f) && !NativeMethods.IsSamePath(Path.GetDirectoryName(f), this.GetBaseDirectoryForAddingFiles(folder))).ToArray();
             if (toAdd.Length == 0)
             {
-                return type;
+                return DropDataType.None;
             }
             VSADDRESULT[] result = new VSADDRESULT[1];
-            Guid empty = Guid.Empty;
-            ErrorHandler.ThrowOnFailure(this.AddItemWithSpecific(folder.ID, VSADDITEMOPERATION.VSADDITEMOP_OPENFILE, null, 0, toAdd, IntPtr.Zero, 0, ref empty, null, ref empty, result));
-            return type;
+            ErrorHandler.ThrowOnFailure(this.AddItem(folder.ID, VSADDITEMOPERATION.VSADDITEMOP_OPENFILE, null, 0, toAdd, IntPtr.Zero, result));
+            return result[0] == VSADDRESULT.ADDRESULT_Success ? type : DropDataType.None;
         }
 
         private int CutCopySelection(IList<HierarchyNode> selectedNodes, bool cut)
@@ -521,15 +523,14 @@ namespace Microsoft.VisualStudio.Project
             return clipboardData == null ? VSConstants.E_FAIL : VSConstants.S_OK;
         }
 
-        /// <summary>Adds what Cut/Copy put aside to the target folder; a cut then removes the sources.</summary>
+        /// <summary>Adds what Cut/Copy put aside to the target folder; a cut then removes the sources if they were added.</summary>
         private int PasteFromClipboard(HierarchyNode targetNode)
         {
             if (clipboardData == null)
             {
                 return VSConstants.S_FALSE;
             }
-            this.ProcessSelectionDataObject(clipboardData, targetNode);
-            if (clipboardCut)
+            if (this.ProcessSelectionDataObject(clipboardData, targetNode) != DropDataType.None && clipboardCut)
             {
                 this.CleanupSelectionDataObject(true, true, true);
                 clipboardData.FreeData();

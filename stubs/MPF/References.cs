@@ -63,13 +63,17 @@ namespace Microsoft.VisualStudio.Project
             return null;
         }
 
-        /// <summary>Add Reference (standard 2000 set, 1113) on the folder opens the project's component picker.</summary>
+        /// <summary>Add Reference (standard 2000 set, 1113) on the folder opens the project's component picker; the folder itself cannot be deleted or removed.</summary>
         protected override int QueryStatusOnNode(Guid cmdGroup, uint cmd, IntPtr pCmdText, ref QueryStatusResult result)
         {
             if (cmdGroup == VsMenus.guidStandardCommandSet2K && cmd == AddReferenceCommand)
             {
                 result = QueryStatusResult.SUPPORTED | QueryStatusResult.ENABLED;
                 return VSConstants.S_OK;
+            }
+            if (cmdGroup == VsMenus.guidStandardCommandSet97 && (cmd == VsCommands.Delete || cmd == VsCommands.Remove))
+            {
+                return OleConstants.OLECMDERR_E_NOTSUPPORTED;
             }
             return base.QueryStatusOnNode(cmdGroup, cmd, pCmdText, ref result);
         }
