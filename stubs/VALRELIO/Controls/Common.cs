@@ -116,8 +116,6 @@ namespace VALRELIO.Studio.Controls.Common
         void SetValidationResult(ValidationResult[] results, ValidationResult current);
     }
 
-    public delegate void MetadataViewerToolWindowHandler(IRootMetadataObject obj, StudioContext context);
-
     /// <summary>
     /// 模型编辑器的基类：一个属性表格直接编辑模型对象，下方列出校验结果
     /// </summary>

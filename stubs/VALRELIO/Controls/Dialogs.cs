@@ -340,9 +340,6 @@ namespace VALRELIO.Studio.Controls.Common.Service
     /// </summary>
     public interface IStudioQueryFullNameDialogService
     {
-        string[] GetValidateFileNodeNames(string parentFullName);
-
-        string[] GetValidateFolderNodeNames(string parentFullName);
     }
 }
 

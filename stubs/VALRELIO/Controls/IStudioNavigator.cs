@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -149,11 +148,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Services
     /// </summary>
     public interface IStudioPinyinService
     {
-        string GetPascalStylePinyin(string chineseChars);
-
-        string GetLowerStylePinyin(string chineseChars);
-
-        string GetShortPinyin(string chineseChars);
     }
 
     /// <summary>
@@ -161,7 +155,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Services
     /// </summary>
     public interface ISysMetadataObjectFileService
     {
-        Stream GetObjectStream(string metadataFullName);
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using VALRELIO.Runtime.Metadata.Model.Table;
 
 namespace VALRELIO.Studio.Extensibility.Service
 {
@@ -185,6 +184,5 @@ namespace VALRELIO.Studio.Extensibility.Service.Interfaces
     /// </summary>
     public interface IStudioCreateDeltaScriptService
     {
-        IDataTableInfo GetDeltaAssemblyTable(string fullName);
     }
 }

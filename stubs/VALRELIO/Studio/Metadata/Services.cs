@@ -1,5 +1,4 @@
 // Stand-in for the maker's metadata service interfaces (VALRELIO.Studio.Metadata.Service) that the package implements for the controls.
-using VALRELIO.Runtime.Metadata.Model;
 
 namespace VALRELIO.Studio.Metadata.Service
 {
@@ -8,10 +7,6 @@ namespace VALRELIO.Studio.Metadata.Service
     /// </summary>
     public interface IStudioMetadataConvertService
     {
-        /// <summary>
-        /// 元数据所在工程的前缀编码
-        /// </summary>
-        string GetProjectPrefixCode(string fullName);
     }
 
     /// <summary>
@@ -19,9 +14,5 @@ namespace VALRELIO.Studio.Metadata.Service
     /// </summary>
     public interface IStudioMetadataSelectService
     {
-        /// <summary>
-        /// 定位元数据生成的文件
-        /// </summary>
-        void LocateGenerateFile(IRootMetadataObject rootMetadataObject);
     }
 }
