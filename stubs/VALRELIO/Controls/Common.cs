@@ -323,11 +323,6 @@ namespace VALRELIO.Studio.Controls.Common
             this.Controls.Add(bar);
         }
 
-        public string Message
-        {
-            get { return _message.Text; }
-        }
-
         /// <summary>
         /// 能否中途关闭
         /// </summary>

@@ -177,15 +177,6 @@ namespace VALRELIO.Studio.Controls.GSQL
         }
 
         /// <summary>
-        /// 结果中的消息（行数、错误）
-        /// </summary>
-        [Browsable(false)]
-        public string ResultMessage
-        {
-            get { return _messages.Text; }
-        }
-
-        /// <summary>
         /// 按方言翻译后在连接上执行；有结果集时列出其行，否则给出受影响的行数。参数取参数对话框中填写的值
         /// </summary>
         public void Execute(IDbConnection connection, IDialect dialect)

@@ -32,11 +32,6 @@ namespace VALRELIO.Runtime.Common.Logging
         {
             _log.Debug("VALRELIO runtime logging initialized.");
         }
-
-        public static ILog GetLogger(Type type)
-        {
-            return LogManager.GetLogger(type);
-        }
     }
 }
 
@@ -61,11 +56,6 @@ namespace VALRELIO.Runtime.Core
         public static SystemInfo Instance
         {
             get { return _instance; }
-        }
-
-        public CultureInfo[] SupportCultures
-        {
-            get { return _cultures.ToArray(); }
         }
 
         public void InitCultures(CultureInfo[] cultures)

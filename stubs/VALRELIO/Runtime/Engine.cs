@@ -12,8 +12,6 @@ namespace VALRELIO.Runtime.Metadata.Engine
     /// </summary>
     public interface IMetadataEngine
     {
-        bool DesignMode { get; }
-
         IRootMetadataObject GetObject(string fullName);
 
         T GetObject<T>(string fullName) where T : class;
@@ -72,10 +70,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
         public VALRELIOMetadataException(Exception innerException, string code, params object[] args)
             : base(FormatMessage(code, args), innerException)
         {
-            Code = code;
         }
-
-        public string Code { get; private set; }
 
         private static string FormatMessage(string code, object[] args)
         {

@@ -16,8 +16,6 @@ namespace VALRELIO.Runtime.GSql.Dialect
     /// </summary>
     public interface IDialect
     {
-        string Name { get; }
-
         /// <summary>
         /// 把 GSQL 译为本方言的 SQL，并给出其中的参数名
         /// </summary>
@@ -37,9 +35,9 @@ namespace VALRELIO.Runtime.GSql.Client.Translator
             switch (nativeDatabase)
             {
                 case "Microsoft SQL Server":
-                    return new PassThroughDialect(nativeDatabase, '@');
+                    return new PassThroughDialect('@');
                 case "Oracle":
-                    return new PassThroughDialect(nativeDatabase, ':');
+                    return new PassThroughDialect(':');
                 default:
                     throw new NotSupportedException(string.Format("不支持的数据库: {0}", nativeDatabase));
             }
@@ -51,13 +49,10 @@ namespace VALRELIO.Runtime.GSql.Client.Translator
             private static readonly Regex _tokens = new Regex(@"'(?:[^']|'')*'|(?<![@:\w])[@:](?<name>[A-Za-z_]\w*)", RegexOptions.Compiled);
             private readonly char _prefix;
 
-            public PassThroughDialect(string name, char prefix)
+            public PassThroughDialect(char prefix)
             {
-                Name = name;
                 _prefix = prefix;
             }
-
-            public string Name { get; private set; }
 
             public string TranslateGSql(string gsql, out List<string> parameters)
             {

@@ -28,7 +28,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string ColumnName
         {
             get { return _columnName; }
-            set { SetProperty(ref _columnName, value, "ColumnName"); }
+            set { SetProperty(ref _columnName, value); }
         }
 
         private string _dimTableName;
@@ -36,7 +36,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string DimTableName
         {
             get { return _dimTableName; }
-            set { SetProperty(ref _dimTableName, value, "DimTableName"); }
+            set { SetProperty(ref _dimTableName, value); }
         }
 
         private string _dimKeyColumn;
@@ -44,7 +44,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string DimKeyColumn
         {
             get { return _dimKeyColumn; }
-            set { SetProperty(ref _dimKeyColumn, value, "DimKeyColumn"); }
+            set { SetProperty(ref _dimKeyColumn, value); }
         }
     }
 
@@ -63,7 +63,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string ColumnName
         {
             get { return _columnName; }
-            set { SetProperty(ref _columnName, value, "ColumnName"); }
+            set { SetProperty(ref _columnName, value); }
         }
 
         private string _aggregate;
@@ -71,7 +71,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string Aggregate
         {
             get { return _aggregate; }
-            set { SetProperty(ref _aggregate, value, "Aggregate"); }
+            set { SetProperty(ref _aggregate, value); }
         }
     }
 
@@ -90,7 +90,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         public string FactTableName
         {
             get { return _factTableName; }
-            set { SetProperty(ref _factTableName, value, "FactTableName"); }
+            set { SetProperty(ref _factTableName, value); }
         }
 
         public List<ThemeDimensionInfo> Dimensions

@@ -32,20 +32,12 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
     /// </summary>
     public interface IBizActivityInfo : IMetadataObject
     {
-        BizActivityType ActivityType { get; set; }
-
         bool IsDefaultActivity { get; set; }
 
         /// <summary>
         /// 页面或实体的全名
         /// </summary>
         string MetadataObjectName { get; set; }
-
-        string PageState { get; set; }
-
-        string FlowNodeType { get; set; }
-
-        string OperationName { get; set; }
 
         /// <summary>
         /// 打开页面的活动在站点中的相对地址；其他活动为 null
@@ -74,7 +66,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public BizActivityType ActivityType
         {
             get { return _activityType; }
-            set { SetProperty(ref _activityType, value, "ActivityType"); }
+            set { SetProperty(ref _activityType, value); }
         }
 
         private bool _isDefaultActivity;
@@ -82,7 +74,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public bool IsDefaultActivity
         {
             get { return _isDefaultActivity; }
-            set { SetProperty(ref _isDefaultActivity, value, "IsDefaultActivity"); }
+            set { SetProperty(ref _isDefaultActivity, value); }
         }
 
         private string _metadataObjectName;
@@ -90,7 +82,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public string MetadataObjectName
         {
             get { return _metadataObjectName; }
-            set { SetProperty(ref _metadataObjectName, value, "MetadataObjectName"); }
+            set { SetProperty(ref _metadataObjectName, value); }
         }
 
         private string _pageState;
@@ -98,7 +90,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public string PageState
         {
             get { return _pageState; }
-            set { SetProperty(ref _pageState, value, "PageState"); }
+            set { SetProperty(ref _pageState, value); }
         }
 
         private string _flowNodeType;
@@ -106,7 +98,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public string FlowNodeType
         {
             get { return _flowNodeType; }
-            set { SetProperty(ref _flowNodeType, value, "FlowNodeType"); }
+            set { SetProperty(ref _flowNodeType, value); }
         }
 
         private string _operationName;
@@ -114,7 +106,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public string OperationName
         {
             get { return _operationName; }
-            set { SetProperty(ref _operationName, value, "OperationName"); }
+            set { SetProperty(ref _operationName, value); }
         }
     }
 
@@ -163,7 +155,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public AuthItemLabel Label
         {
             get { return _label; }
-            set { SetProperty(ref _label, value, "Label"); }
+            set { SetProperty(ref _label, value); }
         }
 
         private string _group;
@@ -171,7 +163,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizComponent
         public string Group
         {
             get { return _group; }
-            set { SetProperty(ref _group, value, "Group"); }
+            set { SetProperty(ref _group, value); }
         }
 
         public List<AuthBindingInfo> Bindings

@@ -45,19 +45,9 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
     /// </summary>
     public interface IBizFormInfo : IBizComponentInfo
     {
-        BizFormType BizFormType { get; set; }
-
-        string MasterEntityName { get; set; }
-
         BizPageCollection Pages { get; }
 
-        List<IBizActivityInfo> Activities { get; }
-
         IBizActivityInfo DefaultActivity { get; }
-
-        List<BizAuthItemInfo> AuthItems { get; }
-
-        BizFormTemplateInfo Template { get; set; }
     }
 
     /// <summary>
@@ -105,7 +95,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
             var owner = _owner as AbstractMetadataObject;
             if (owner != null)
             {
-                owner.OnListChanged("Pages");
+                owner.OnListChanged();
             }
         }
     }
@@ -133,7 +123,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
         public BizFormType BizFormType
         {
             get { return _bizFormType; }
-            set { SetProperty(ref _bizFormType, value, "BizFormType"); }
+            set { SetProperty(ref _bizFormType, value); }
         }
 
         private string _masterEntityName;
@@ -141,7 +131,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
         public string MasterEntityName
         {
             get { return _masterEntityName; }
-            set { SetProperty(ref _masterEntityName, value, "MasterEntityName"); }
+            set { SetProperty(ref _masterEntityName, value); }
         }
 
         public List<RefMetadataObject> RefMetadataObjects
@@ -178,7 +168,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
         public string TemplateName
         {
             get { return _templateName; }
-            set { SetProperty(ref _templateName, value, "TemplateName"); }
+            set { SetProperty(ref _templateName, value); }
         }
 
         [XmlIgnore]

@@ -46,8 +46,6 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         /// 属性值的类型名
         /// </summary>
         string DataType { get; set; }
-
-        IEntityInfo Owner { get; }
     }
 
     /// <summary>
@@ -147,7 +145,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
             var owner = _owner as AbstractMetadataObject;
             if (owner != null)
             {
-                owner.OnListChanged("Properties");
+                owner.OnListChanged();
             }
         }
     }
@@ -159,7 +157,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string DataType
         {
             get { return _dataType; }
-            set { SetProperty(ref _dataType, value, "DataType"); }
+            set { SetProperty(ref _dataType, value); }
         }
 
         [XmlIgnore]
@@ -174,7 +172,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string RelationName
         {
             get { return _relationName; }
-            set { SetProperty(ref _relationName, value, "RelationName"); }
+            set { SetProperty(ref _relationName, value); }
         }
 
         [XmlIgnore]
@@ -235,7 +233,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public bool IsAbstracted
         {
             get { return _isAbstracted; }
-            set { SetProperty(ref _isAbstracted, value, "IsAbstracted"); }
+            set { SetProperty(ref _isAbstracted, value); }
         }
 
         private bool _useParentTable;
@@ -243,7 +241,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public bool UseParentTable
         {
             get { return _useParentTable; }
-            set { SetProperty(ref _useParentTable, value, "UseParentTable"); }
+            set { SetProperty(ref _useParentTable, value); }
         }
 
         private bool _allowSubUseMyTable;
@@ -251,7 +249,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public bool AllowSubUseMyTable
         {
             get { return _allowSubUseMyTable; }
-            set { SetProperty(ref _allowSubUseMyTable, value, "AllowSubUseMyTable"); }
+            set { SetProperty(ref _allowSubUseMyTable, value); }
         }
 
         private string _tableName;
@@ -259,7 +257,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string TableName
         {
             get { return _tableName; }
-            set { SetProperty(ref _tableName, value, "TableName"); }
+            set { SetProperty(ref _tableName, value); }
         }
 
         [XmlIgnore]
@@ -288,7 +286,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public bool IsBidirectional
         {
             get { return _isBidirectional; }
-            set { SetProperty(ref _isBidirectional, value, "IsBidirectional"); }
+            set { SetProperty(ref _isBidirectional, value); }
         }
 
         private string _sourceEntityName;
@@ -296,7 +294,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string SourceEntityName
         {
             get { return _sourceEntityName; }
-            set { SetProperty(ref _sourceEntityName, value, "SourceEntityName"); }
+            set { SetProperty(ref _sourceEntityName, value); }
         }
 
         private string _sourcePropertyName;
@@ -304,7 +302,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string SourcePropertyName
         {
             get { return _sourcePropertyName; }
-            set { SetProperty(ref _sourcePropertyName, value, "SourcePropertyName"); }
+            set { SetProperty(ref _sourcePropertyName, value); }
         }
 
         private string _destinationEntityName;
@@ -312,7 +310,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string DestinationEntityName
         {
             get { return _destinationEntityName; }
-            set { SetProperty(ref _destinationEntityName, value, "DestinationEntityName"); }
+            set { SetProperty(ref _destinationEntityName, value); }
         }
 
         private string _destinationPropertyName;
@@ -320,7 +318,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         public string DestinationPropertyName
         {
             get { return _destinationPropertyName; }
-            set { SetProperty(ref _destinationPropertyName, value, "DestinationPropertyName"); }
+            set { SetProperty(ref _destinationPropertyName, value); }
         }
 
         [XmlIgnore]

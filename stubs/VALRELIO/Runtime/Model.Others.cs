@@ -34,7 +34,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Enums
         public int Value
         {
             get { return _value; }
-            set { SetProperty(ref _value, value, "Value"); }
+            set { SetProperty(ref _value, value); }
         }
     }
 
@@ -92,7 +92,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Service
         public string ReturnType
         {
             get { return _returnType; }
-            set { SetProperty(ref _returnType, value, "ReturnType"); }
+            set { SetProperty(ref _returnType, value); }
         }
     }
 
@@ -129,7 +129,7 @@ namespace VALRELIO.Runtime.Metadata.Model.NamedSql
         public string Sql
         {
             get { return _sql; }
-            set { SetProperty(ref _sql, value, "Sql"); }
+            set { SetProperty(ref _sql, value); }
         }
     }
 

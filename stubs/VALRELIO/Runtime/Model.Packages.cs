@@ -30,12 +30,6 @@ namespace VALRELIO.Runtime.Metadata.Model.Packages
         {
             this[key] = value;
         }
-
-        public string GetValue(string key)
-        {
-            string value;
-            return TryGetValue(key, out value) ? value : null;
-        }
     }
 
     public class PackageItemInfo : AbstractMetadataObject, IPackageItemInfo
@@ -47,7 +41,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Packages
         public string FullName
         {
             get { return _fullName; }
-            set { SetProperty(ref _fullName, value, "FullName"); }
+            set { SetProperty(ref _fullName, value); }
         }
 
         public ExtDataCollection ExtData

@@ -29,7 +29,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Table
         public string DbTableName
         {
             get { return _dbTableName; }
-            set { SetProperty(ref _dbTableName, value, "DbTableName"); }
+            set { SetProperty(ref _dbTableName, value); }
         }
 
         private PrimaryKeyInfo _primaryKey;
@@ -37,7 +37,7 @@ namespace VALRELIO.Runtime.Metadata.Model.Table
         public PrimaryKeyInfo PrimaryKey
         {
             get { return _primaryKey; }
-            set { SetProperty(ref _primaryKey, value, "PrimaryKey"); }
+            set { SetProperty(ref _primaryKey, value); }
         }
 
         public List<DataColumnInfo> Columns

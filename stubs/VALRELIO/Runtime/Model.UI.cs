@@ -9,8 +9,6 @@ namespace VALRELIO.Runtime.Metadata.Model.UI
     /// </summary>
     public interface IPageInfo : IRootMetadataObject
     {
-        bool IsAbstracted { get; set; }
-
         /// <summary>
         /// 父页面的全名；派生页面从它继承
         /// </summary>
@@ -37,7 +35,7 @@ namespace VALRELIO.Runtime.Metadata.Model.UI
         public bool IsAbstracted
         {
             get { return _isAbstracted; }
-            set { SetProperty(ref _isAbstracted, value, "IsAbstracted"); }
+            set { SetProperty(ref _isAbstracted, value); }
         }
 
         private string _parentPageName;
@@ -45,7 +43,7 @@ namespace VALRELIO.Runtime.Metadata.Model.UI
         public string ParentPageName
         {
             get { return _parentPageName; }
-            set { SetProperty(ref _parentPageName, value, "ParentPageName"); }
+            set { SetProperty(ref _parentPageName, value); }
         }
 
         private int _pageWidth;
@@ -53,7 +51,7 @@ namespace VALRELIO.Runtime.Metadata.Model.UI
         public int PageWidth
         {
             get { return _pageWidth; }
-            set { SetProperty(ref _pageWidth, value, "PageWidth"); }
+            set { SetProperty(ref _pageWidth, value); }
         }
 
         private int _pageHeight;
@@ -61,7 +59,7 @@ namespace VALRELIO.Runtime.Metadata.Model.UI
         public int PageHeight
         {
             get { return _pageHeight; }
-            set { SetProperty(ref _pageHeight, value, "PageHeight"); }
+            set { SetProperty(ref _pageHeight, value); }
         }
 
         public List<IBizViewInfo> Views

@@ -263,7 +263,7 @@ namespace VALRELIO.Runtime.Metadata.Model
                     _values[pair.Key.Name] = pair.Value;
                 }
             }
-            OnMapChanged(null, null, null);
+            OnMapChanged();
         }
 
         public string GetValue(CultureInfo culture)
@@ -300,14 +300,14 @@ namespace VALRELIO.Runtime.Metadata.Model
             {
                 _values[key] = value;
             }
-            OnMapChanged(key, oldValue, value);
+            OnMapChanged();
         }
 
-        private void OnMapChanged(string key, string oldValue, string newValue)
+        private void OnMapChanged()
         {
             if (DefaultNotifyEnabled && MapChanged != null)
             {
-                MapChanged(this, new MapChangedEventArgs(key, oldValue, newValue));
+                MapChanged(this, new MapChangedEventArgs());
             }
         }
 
@@ -395,19 +395,19 @@ namespace VALRELIO.Runtime.Metadata.Model
         public virtual string Name
         {
             get { return _name; }
-            set { SetProperty(ref _name, value, "Name"); }
+            set { SetProperty(ref _name, value); }
         }
 
         public IMultilingualField Alias
         {
             get { return _alias; }
-            set { SetField(ref _alias, value, "Alias"); }
+            set { SetField(ref _alias, value); }
         }
 
         public IMultilingualField Description
         {
             get { return _description; }
-            set { SetField(ref _description, value, "Description"); }
+            set { SetField(ref _description, value); }
         }
 
         [XmlIgnore]
@@ -417,29 +417,28 @@ namespace VALRELIO.Runtime.Metadata.Model
         /// <summary>
         /// 设置属性，值有变化时发出 MetadataPropertyChanged
         /// </summary>
-        protected void SetProperty<T>(ref T field, T value, string propertyName)
+        protected void SetProperty<T>(ref T field, T value)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
                 return;
             }
-            T oldValue = field;
             field = value;
             if (MetadataPropertyChanged != null)
             {
-                MetadataPropertyChanged(this, new PropertyChangedArgs(propertyName, oldValue, value));
+                MetadataPropertyChanged(this, new PropertyChangedArgs());
             }
         }
 
-        protected internal void OnListChanged(string propertyName)
+        protected internal void OnListChanged()
         {
             if (ListChanged != null)
             {
-                ListChanged(this, new ListChangedEventArgs(propertyName));
+                ListChanged(this, new ListChangedEventArgs());
             }
         }
 
-        private void SetField(ref IMultilingualField field, IMultilingualField value, string propertyName)
+        private void SetField(ref IMultilingualField field, IMultilingualField value)
         {
             if (field != null)
             {
@@ -454,7 +453,7 @@ namespace VALRELIO.Runtime.Metadata.Model
             {
                 value.MapChanged += OnFieldMapChanged;
             }
-            SetProperty(ref field, value, propertyName);
+            SetProperty(ref field, value);
         }
 
         private void OnFieldMapChanged(object sender, MapChangedEventArgs e)
@@ -476,7 +475,7 @@ namespace VALRELIO.Runtime.Metadata.Model
         public string Namespace
         {
             get { return _namespace; }
-            set { SetProperty(ref _namespace, value, "Namespace"); }
+            set { SetProperty(ref _namespace, value); }
         }
 
         private string _sysVersion;
@@ -484,7 +483,7 @@ namespace VALRELIO.Runtime.Metadata.Model
         public string SysVersion
         {
             get { return _sysVersion; }
-            set { SetProperty(ref _sysVersion, value, "SysVersion"); }
+            set { SetProperty(ref _sysVersion, value); }
         }
 
         private bool _isUserDefine;
@@ -492,7 +491,7 @@ namespace VALRELIO.Runtime.Metadata.Model
         public bool IsUserDefine
         {
             get { return _isUserDefine; }
-            set { SetProperty(ref _isUserDefine, value, "IsUserDefine"); }
+            set { SetProperty(ref _isUserDefine, value); }
         }
 
         [XmlIgnore]
@@ -592,43 +591,13 @@ namespace VALRELIO.Runtime.Metadata.Listener
 
     public class PropertyChangedArgs : EventArgs
     {
-        public PropertyChangedArgs(string propertyName, object oldValue, object newValue)
-        {
-            PropertyName = propertyName;
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public string PropertyName { get; private set; }
-
-        public object OldValue { get; private set; }
-
-        public object NewValue { get; private set; }
     }
 
     public class ListChangedEventArgs : EventArgs
     {
-        public ListChangedEventArgs(string propertyName)
-        {
-            PropertyName = propertyName;
-        }
-
-        public string PropertyName { get; private set; }
     }
 
     public class MapChangedEventArgs : EventArgs
     {
-        public MapChangedEventArgs(string key, object oldValue, object newValue)
-        {
-            Key = key;
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public string Key { get; private set; }
-
-        public object OldValue { get; private set; }
-
-        public object NewValue { get; private set; }
     }
 }

@@ -16,20 +16,14 @@ using VALRELIO.Runtime.Metadata.Model;
 namespace VALRELIO.Runtime.Metadata.Engine.Serialization
 {
     /// <summary>
-    /// 从存储读出的对象：全名、类型、对象
+    /// 从存储读出的对象
     /// </summary>
     public class MetadataPair
     {
-        public MetadataPair(string fullName, RootObjectType objectType, IRootMetadataObject metadataObject)
+        public MetadataPair(IRootMetadataObject metadataObject)
         {
-            FullName = fullName;
-            ObjectType = objectType;
             MetadataObject = metadataObject;
         }
-
-        public string FullName { get; private set; }
-
-        public RootObjectType ObjectType { get; private set; }
 
         public IRootMetadataObject MetadataObject { get; private set; }
     }
@@ -102,7 +96,7 @@ namespace VALRELIO.Runtime.Metadata.Engine.Serialization
             {
                 aware.Engine = engine;
             }
-            return new MetadataPair(string.IsNullOrEmpty(fullName) ? rootObject.FullName : fullName, rootObject.ObjectType, rootObject);
+            return new MetadataPair(rootObject);
         }
 
         /// <summary>

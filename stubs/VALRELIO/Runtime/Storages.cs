@@ -51,8 +51,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Storages
         MetadataPair GetObjectPair(string fullName);
 
         MetadataStorageInfo GetStorageInfo(string metadataFullName);
-
-        MetadataStorageInfo[] StorageInfo { get; }
     }
 
     /// <summary>

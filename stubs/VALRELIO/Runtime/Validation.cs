@@ -59,11 +59,6 @@ namespace VALRELIO.Runtime.Validation
             get { return !_results.Any(r => r.Type == ValidationResultType.Error); }
         }
 
-        public int Count
-        {
-            get { return _results.Count; }
-        }
-
         public void AddResult(ValidationResult result)
         {
             _results.Add(result);

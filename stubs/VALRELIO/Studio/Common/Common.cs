@@ -100,8 +100,6 @@ namespace VALRELIO.Studio.Common
     /// </summary>
     public interface IProjectItem
     {
-        ProjectItemType ItemType { get; }
-
         string FullName { get; }
 
         string DisplayName { get; }
