@@ -62,11 +62,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
 
         public string Key { get; private set; }
 
-        public IEditableMetadataStorage Storage
-        {
-            get { return _storage; }
-        }
-
         public IMetadataEngine Engine
         {
             get { return _engine; }
