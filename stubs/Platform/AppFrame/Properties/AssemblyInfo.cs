@@ -1,0 +1,10 @@
+// Stand-in for the installed platform's VALRELIO.AppFrame.Metadata assembly: its assembly attributes, as a metadata project's template gives them.
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+[assembly: AssemblyTitle("VALRELIO.AppFrame.Metadata")]
+[assembly: AssemblyDescription("")]
+[assembly: AssemblyProduct("VALRELIO.AppFrame.Metadata")]
+[assembly: ComVisible(false)]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]
