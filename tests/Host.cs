@@ -28,6 +28,20 @@ namespace Designer.Tests
             Home = Directory.CreateDirectory(Path.Combine(root, "home")).FullName;
         }
 
+        /// <summary>The stand-in for the installed platform, as the solution's build lays it: stubs/Platform/bin (Lib, Resource).</summary>
+        public static readonly string Platform = Path.GetFullPath(Path.Combine(
+            Path.GetDirectoryName(new Uri(typeof(Host).Assembly.CodeBase).LocalPath), "../../../../stubs/Platform/bin"));
+
+        /// <summary>Copies the platform stand-in's runtime library (its two metadata assemblies) into a folder of the work folder.</summary>
+        public void CopyPlatformLibrary(string relative)
+        {
+            string target = Directory.CreateDirectory(Path_(relative)).FullName;
+            foreach (string file in Directory.GetFiles(Path.Combine(Platform, "Lib"), "*.dll"))
+            {
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            }
+        }
+
         public string Path_(string relative)
         {
             return Path.Combine(Work, relative.Replace('\\', '/'));

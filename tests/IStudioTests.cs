@@ -1,8 +1,6 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
-using Microsoft.CSharp;
 using Xunit;
 
 namespace Designer.Tests
@@ -28,13 +26,7 @@ namespace Designer.Tests
         internal static Host NewHost()
         {
             var host = new Host(iStudio: true);
-            string bin = Directory.CreateDirectory(host.Path_("app/applications/valrelio-default/Web/Bin")).FullName;
-            foreach (string name in new[] { "VALRELIO.AppFrame.Metadata", "VALRELIO.Org.Metadata" })
-            {
-                var options = new CompilerParameters { OutputAssembly = Path.Combine(bin, name + ".dll") };
-                CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, "public class " + name.Split('.')[1] + " { }");
-                Assert.False(results.Errors.HasErrors);
-            }
+            host.CopyPlatformLibrary("app/applications/valrelio-default/Web/Bin");
             File.WriteAllText(host.Path_("app/VALRELIO.config"), "<configuration />");
             return host;
         }

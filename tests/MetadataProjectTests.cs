@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using Xunit;
 
 namespace Designer.Tests
@@ -30,13 +28,7 @@ namespace Designer.Tests
         private static Host HostWithLibrary()
         {
             var host = new Host();
-            string lib = Directory.CreateDirectory(host.Path_("lib")).FullName;
-            foreach (string name in new[] { "VALRELIO.AppFrame.Metadata", "VALRELIO.Org.Metadata" })
-            {
-                AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Save, lib);
-                builder.DefineDynamicModule(name, name + ".dll");
-                builder.Save(name + ".dll");
-            }
+            host.CopyPlatformLibrary("lib");
             return host;
         }
 

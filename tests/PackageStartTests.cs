@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Designer.Tests
@@ -23,18 +25,34 @@ namespace Designer.Tests
         }
 
         [Fact]
-        public void TPlatformStartShowsTheGeneralPageAndLogsUnderTheChosenLibraryFolder()
+        public void TheReadmeStartExampleSetsTheFoldersToThePlatformStandInAndBuildsAProjectWithAPackage()
         {
+            // The README's start example as written, from the repository's folder ($PWD), its project in the work folder.
+            string repo = Path.GetFullPath(Path.Combine(Host.Platform, "../../.."));
+            string readme = File.ReadAllText(Path.Combine(repo, "README.md"));
+            string script = Regex.Match(readme, @"<<EOF\r?\n(.*?)\n    EOF", RegexOptions.Singleline).Groups[1].Value;
+            string[] lines = script.Split('\n').Select(l => l.Trim().Replace("$PWD", repo).Replace("/tmp/demo", "$work")).ToArray();
+            string log = Path.Combine(Host.Platform, "Studio/studio.log");
+            File.Delete(log);
             var host = new Host();
-            Directory.CreateDirectory(host.Path_("lib"));
-            string output = host.Run("answer yes", "set tbLibPath $work/lib", "set txtSysRes $work/res", "ok");
+            string output = host.Run(lines).Replace("\r", "");
             Assert.Contains("[dialog] TPlatform - General", output);
+            Assert.DoesNotContain("failed", output);
             // log4net.config is pointed at <RuntimeLibraryPath>\..\Studio\studio.log before logging starts.
-            Assert.True(File.Exists(host.Path_("Studio/studio.log")), output);
+            Assert.True(File.Exists(log), output);
+            // The new project references the platform's two metadata assemblies and has its Packages file, which keeps
+            // the new package's alias; the project builds.
+            Assert.Contains("[window] Order.entity", output);
+            Assert.Contains("    256 引用\n      257 VALRELIO.AppFrame.Metadata\n      258 VALRELIO.Org.Metadata\n", output);
+            string packages = File.ReadAllText(host.Path_("Demo.Metadata/Packages.Packages"));
+            Assert.Contains("<FullName>Demo.Finance</FullName>", packages);
+            Assert.Contains("<Value Culture=\"zh-CN\">财务</Value>", packages);
+            Assert.Contains("========== Demo.Metadata Build: 成功 ==========", output);
+            Assert.True(File.Exists(host.Path_("Demo.Metadata/bin/Demo.Metadata.dll")), output);
             // The folders are kept with the option page: the next start does not ask again.
             string again = host.Run("options General", "fields", "cancel");
             Assert.DoesNotContain("使用T平台插件之前", again);
-            Assert.Contains("tbLibPath (TextBox) = '" + host.Path_("lib") + "'", again);
+            Assert.Contains("tbLibPath (TextBox) = '" + Path.Combine(Host.Platform, "Lib") + "'", again);
         }
 
         [Fact]

@@ -102,8 +102,7 @@ public class ExportNames : IStudioNodeCommand
         public void OpeningANewProjectAddsTheDefaultReferencesAndThePackagesFile()
         {
             var host = WithRuntimeLibrary();
-            Compile(host.Path_("lib/VALRELIO.AppFrame.Metadata.dll"), "public class AppFrameMetadata { }");
-            Compile(host.Path_("lib/VALRELIO.Org.Metadata.dll"), "public class OrgMetadata { }");
+            host.CopyPlatformLibrary("lib");
             Directory.CreateDirectory(host.Path_("Demo"));
             string output = host.Run("new $work Demo", "tree", "closesolution");
             string project = File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.mdproj"));
