@@ -67,7 +67,16 @@ namespace StudioHost
                 }
                 else if (verb == "click" && words.Length == 2)
                 {
-                    ((IButtonControl)Find(form, words[1])).PerformClick();
+                    // A toolbar button (by name or text), else a button control.
+                    ToolStripItem item = ToolStripItems(form).FirstOrDefault(i => i.Name == words[1] || i.Text.Replace("&", "") == words[1]);
+                    if (item != null)
+                    {
+                        item.PerformClick();
+                    }
+                    else
+                    {
+                        ((IButtonControl)Find(form, words[1])).PerformClick();
+                    }
                 }
                 else if (verb == "ok" || verb == "cancel" || (verb == "answer" && words.Length == 2))
                 {
@@ -104,6 +113,10 @@ namespace StudioHost
             {
                 Console.WriteLine("  {0} ({1}) = {2}", c.Name, c.GetType().Name, Value(c));
             }
+            foreach (ToolStripItem item in ToolStripItems(form).Where(i => i.Available && i.Enabled && !(i is ToolStripSeparator)))
+            {
+                Console.WriteLine("  {0} ({1}) = '{2}'", item.Name, item.GetType().Name, item.Text);
+            }
             foreach (PropertyGrid grid in AllControls(form).OfType<PropertyGrid>().Where(g => g.SelectedObject != null))
             {
                 foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(grid.SelectedObject).Cast<PropertyDescriptor>().Where(p => p.IsBrowsable))
@@ -133,7 +146,8 @@ namespace StudioHost
             {
                 var list = (ListControl)c;
                 var items = c is ComboBox ? (System.Collections.IList)((ComboBox)c).Items : ((ListBox)c).Items;
-                return "'" + c.Text + "' of [" + string.Join(", ", items.Cast<object>().Select(list.GetItemText)) + "]";
+                string ticked = c is CheckedListBox ? " ticked [" + string.Join(", ", ((CheckedListBox)c).CheckedItems.Cast<object>().Select(list.GetItemText)) + "]" : "";
+                return "'" + c.Text + "' of [" + string.Join(", ", items.Cast<object>().Select(list.GetItemText)) + "]" + ticked;
             }
             if (c is ListView)
             {
@@ -172,6 +186,21 @@ namespace StudioHost
                 foreach (Control child in c is PropertyGrid ? Enumerable.Empty<Control>() : AllControls(c))
                 {
                     yield return child;
+                }
+            }
+        }
+
+        /// <summary>The items of the form's toolbars and menus, with the items of their drop-downs.</summary>
+        private static IEnumerable<ToolStripItem> ToolStripItems(Control form)
+        {
+            var pending = new Stack<ToolStripItem>(AllControls(form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Reverse());
+            while (pending.Count > 0)
+            {
+                ToolStripItem item = pending.Pop();
+                yield return item;
+                foreach (ToolStripItem child in item is ToolStripDropDownItem ? ((ToolStripDropDownItem)item).DropDownItems.Cast<ToolStripItem>().Reverse() : Enumerable.Empty<ToolStripItem>())
+                {
+                    pending.Push(child);
                 }
             }
         }
@@ -221,6 +250,16 @@ namespace StudioHost
             else if (c is DateTimePicker)
             {
                 ((DateTimePicker)c).Value = DateTime.Parse(value);
+            }
+            else if (c is CheckedListBox)
+            {
+                // An item of a checked list is ticked, as a click on its box does.
+                int index = IndexOf((ListControl)c, value);
+                if (index < 0)
+                {
+                    throw new ArgumentException("no item " + value + " in " + name);
+                }
+                ((CheckedListBox)c).SetItemChecked(index, true);
             }
             else if (c is ListControl && IndexOf((ListControl)c, value) >= 0)
             {

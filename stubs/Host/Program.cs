@@ -266,6 +266,15 @@ namespace StudioHost
                         {
                             Solution.Select(new[] { parts[0] });
                         }
+                        // As VS: only a node that gives an edit label can be renamed.
+                        object label;
+                        int labelled = Solution.SelectedHierarchy.GetProperty(Solution.SelectedItems[0], (int)__VSHPROPID.VSHPROPID_EditLabel, out label);
+                        if (labelled < 0 || label == null)
+                        {
+                            // E_INVALIDARG: the hierarchy has no such item.
+                            Console.WriteLine(labelled == unchecked((int)0x80070057) ? "[host] rename: no node {0}" : "[host] rename: node {0} cannot be renamed", parts.Length == 2 ? parts[0] : "selected");
+                            break;
+                        }
                         Shell.ErrorCheck(Solution.SelectedHierarchy.SetProperty(Solution.SelectedItems[0], (int)__VSHPROPID.VSHPROPID_EditLabel, parts[parts.Length - 1]));
                         break;
                     case "properties":

@@ -220,6 +220,11 @@ namespace StudioHost
                 }
             }
             int hr = persist.Save(file, grfSave == VSSAVEFLAGS.VSSAVE_SaveCopyAs ? 0 : 1, format);
+            // S_FALSE: the pane reports a failed save so (it has shown the error).
+            if (hr == S_OK)
+            {
+                Console.WriteLine("[saved] {0}", file);
+            }
             if (hr >= 0)
             {
                 persist.SaveCompleted(file);
@@ -373,12 +378,8 @@ namespace StudioHost
             }
             string newName;
             int canceled;
-            int hr = data.SaveDocData(VSSAVEFLAGS.VSSAVE_Save, out newName, out canceled);
-            if (hr >= 0 && canceled == 0)
-            {
-                Console.WriteLine("[saved] {0}", doc.Moniker);
-            }
-            return hr;
+            // The pane saves through SaveDocDataToFile, which says [saved] when the file is written.
+            return data.SaveDocData(VSSAVEFLAGS.VSSAVE_Save, out newName, out canceled);
         }
 
         internal IVsEditorFactory EditorFactory(ref Guid editorType, string moniker)
@@ -1084,7 +1085,7 @@ namespace StudioHost
             var projects = new ListBox { Name = "lstProjects", Dock = DockStyle.Top, Height = 120, SelectionMode = SelectionMode.MultiExtended };
             var assemblies = new ListBox { Name = "lstAssemblies", Dock = DockStyle.Top, Height = 120, SelectionMode = SelectionMode.MultiExtended };
             var browse = new TextBox { Name = "txtBrowse", Dock = DockStyle.Top, Text = pbstrBrowseLocation ?? "" };
-            if (tabs.Any(t => t.guidTab == new Guid("9a341d95-5a64-11d3-bff9-00c04f990235")))
+            if (tabs.Any(t => t.guidTab == new Guid("9a341d97-5a64-11d3-bff9-00c04f990235")))
             {
                 foreach (IVsHierarchy hier in Program.Solution.Projects)
                 {

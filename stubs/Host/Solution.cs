@@ -122,7 +122,9 @@ namespace StudioHost
             else
             {
                 _file = Path.ChangeExtension(path, ".sln");
-                OpenProject(path, Guid.Empty, Guid.NewGuid(), false);
+                // A project opened alone keeps its own guid (its ProjectGuid), as VS keeps it.
+                Match own = Regex.Match(File.ReadAllText(path), "<ProjectGuid>(?<id>[^<]+)</ProjectGuid>");
+                OpenProject(path, Guid.Empty, own.Success ? new Guid(own.Groups["id"].Value) : Guid.NewGuid(), false);
             }
             Fire(e => e.OnAfterOpenSolution(null, 0));
             Console.WriteLine("[solution] {0} ({1} projects)", Path.GetFileName(_file), _projects.Count);
@@ -203,7 +205,10 @@ namespace StudioHost
         private void Write()
         {
             var text = new StringBuilder();
-            text.AppendLine().AppendLine("Microsoft Visual Studio Solution File, Format Version 11.00").AppendLine("# Visual Studio 2010");
+            // In IStudio mode (an .IStudioEnv beside the package) the IStudio shell writes its own header.
+            bool iStudio = File.Exists(Path.Combine(Path.GetDirectoryName(Program.PackageType.Assembly.Location), ".IStudioEnv"));
+            text.AppendLine().AppendLine("Microsoft Visual Studio Solution File, Format Version 11.00")
+                .AppendLine(iStudio ? "# Braletor TPlatform IStudio Solution File, Format Version 1.0" : "# Visual Studio 2010");
             foreach (Folder folder in _folders)
             {
                 text.AppendFormat("Project(\"{0}\") = \"{1}\", \"{1}\", \"{2}\"", FolderType.ToString("B").ToUpperInvariant(), folder.Name, folder.Id.ToString("B").ToUpperInvariant())

@@ -36,9 +36,9 @@ namespace Microsoft.VisualStudio
 
         public static readonly Guid LOGVIEWID_Primary = Guid.Empty;
 
-        public static readonly Guid GUID_COMPlusPage = new Guid("6b0f5b1c-4a0e-4d5e-9c51-6f3e1c2a7a01");
-        public static readonly Guid GUID_SolutionPage = new Guid("6b0f5b1c-4a0e-4d5e-9c51-6f3e1c2a7a02");
-        public static readonly Guid GUID_BrowseFilePage = new Guid("6b0f5b1c-4a0e-4d5e-9c51-6f3e1c2a7a03");
+        public static readonly Guid GUID_COMPlusPage = new Guid("9a341d96-5a64-11d3-bff9-00c04f990235");
+        public static readonly Guid GUID_SolutionPage = new Guid("9a341d97-5a64-11d3-bff9-00c04f990235");
+        public static readonly Guid GUID_BrowseFilePage = new Guid("2483f435-673d-4fa3-8add-b51442f65349");
 
         public static class LOGVIEWID
         {
