@@ -33,6 +33,15 @@ namespace Designer.Tests
             // shows the file as changed outside.
             Assert.Contains("[window closed] Order.entity", output);
             Assert.Contains("TableName [Misc] = 'T_OUTSIDE'", output);
+
+            // A save that fails (the folder is now a file) is shown and the pane returns S_FALSE: not saved.
+            output = host.Run(new[] { "answer no", "open $work/Demo.sln", "edit 258", "set Alias Other" }, delegate
+            {
+                Directory.Delete(host.Path_("Demo.Metadata/Sales"), true);
+                File.WriteAllText(host.Path_("Demo.Metadata/Sales"), "");
+            }, "save", "answer ok", "close", "answer no");
+            Assert.Contains("[message] 错误: 保存时出现异常", output);
+            Assert.DoesNotContain("[saved]", output);
         }
 
         [Fact]

@@ -65,6 +65,8 @@ namespace Designer.Tests
         {
             internal readonly Host Host = NewHost();
             internal readonly string Output;
+            // The saved .tsln opened again in a new start.
+            internal readonly string Reopened;
 
             public AddinRun()
             {
@@ -89,6 +91,7 @@ namespace Designer.Tests
                     "navaction Shop/增强标准产品/零售 导入业务组件",
                     "navaction Shop/修改标准产品/标准 导入业务组件", "cancel",
                     "navtree", "saveall"));
+                Reopened = Host.Run("open $work/Shop/Shop.tsln", "menu 769", "navtree");
             }
         }
 
@@ -96,6 +99,8 @@ namespace Designer.Tests
         public void NavigatorShowsTheSolutionFoldersAndNewProjectMakesTheAddinProject()
         {
             Assert.Contains("  Shop\n    修改标准产品\n    增强标准产品\n      销售\n        SP\n          Sales", After(_run.Output, "navtree").Replace("\r", ""));
+            // The saved .tsln keeps the IStudio header: opened again, the navigator shows it.
+            Assert.Contains("  Shop\n    修改标准产品\n      标准\n    增强标准产品\n      零售", _run.Reopened.Replace("\r", ""));
             string project = File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP.Sales.Metadata.mdproj"));
             Assert.Contains("<RootNamespace>SP.Sales</RootNamespace>", project);
             // The root package takes the solution's prefix name.

@@ -81,6 +81,13 @@ namespace Designer.Tests
             // Add Reference opens the picker. Choosing an entry there ends in MetadataProjectNode.AddComponent's
             // Marshal.PtrToStructure of VSCOMPONENTSELECTORDATA, whose BSTR fields Mono cannot marshal: tested up to the picker.
             Assert.Contains("[dialog] 添加引用", output);
+            // Its projects page lists the solution's other projects.
+            host.Run("new $work Other");
+            File.WriteAllText(host.Path_("Both.sln"), "\nMicrosoft Visual Studio Solution File, Format Version 11.00\n# Visual Studio 2010\n"
+                + string.Concat(new[] { "Demo.sln", "Other.sln" }.SelectMany(s => File.ReadAllLines(host.Path_(s)).Where(l => l.StartsWith("Project(")).Select(l => l + "\nEndProject\n")))
+                + "Global\nEndGlobal\n");
+            output = host.Run("open $work/Both.sln", "node 1/256 1113 std2k", "cancel");
+            Assert.Contains("lstProjects (ListBox) = '' of [Other.Metadata]", output);
         }
 
         [Fact]
@@ -93,15 +100,23 @@ namespace Designer.Tests
                 + "    259 Sales\n      260 Orders\n        263 Order\n      261 虚节点1\n      264 Customer\n", opened);
             Assert.Contains("<VirtualFolder Include=\"Sales\\\">\n      <LogicPath>Sales\\虚节点1\\</LogicPath>", Project(host).Replace("\r", ""));
             Assert.True(File.Exists(host.Path_("Demo.Metadata/Sales/Orders/Order.entity")), output);
+            // The project file opened alone: the same tree; it keeps its guid and is not changed.
+            string project = Project(host);
+            output = host.Run("open $work/Demo.Metadata/Demo.Metadata.mdproj", "tree").Replace("\r", "");
+            Assert.Contains("  root Demo.Metadata\n    256 引用\n      257 VALRELIO.AppFrame.Metadata\n", output);
+            Assert.DoesNotContain("是否保存对以下各项的更改", output);
+            Assert.Equal(project, Project(host));
         }
 
         [Fact]
         public void FoldersAreRenamedAndDeletedAndANewFolderMustNotExistYet()
         {
             var host = HostWithLibrary();
-            string output = Run(host, DemoWithFolders, "rename 261 Views", "rename 260 Archive", "answer ok",
+            string output = Run(host, DemoWithFolders, "rename 261 Views", "rename 260 Archive", "node 260 325", "set txtFolderName Archive", "ok", "answer ok",
                 "node root 273", "set txtFolderName Sales", "fields", "cancel");
-            // Renaming a folder asks before it refactors the namespaces of the metadata under it, then moves them.
+            // A folder (a package) is not renamed in place but by its command (325), which asks before it refactors the
+            // namespaces of the metadata under it, then moves them.
+            Assert.Contains("[host] rename: node 260 cannot be renamed", output);
             Assert.Contains("将 \"Orders\" 重构为 \"Archive\"", output);
             Assert.True(File.Exists(host.Path_("Demo.Metadata/Sales/Archive/Order.entity")), output);
             Assert.Contains(@"<EmbeddedResource Include=""Sales\Archive\Order.entity"">", Project(host));

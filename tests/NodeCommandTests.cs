@@ -1,3 +1,4 @@
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -91,10 +92,30 @@ namespace Designer.Tests
         [Fact]
         public void ImportTableOpensTheImportWindowBesideServerExplorer()
         {
-            // The window takes tables dragged from a database connection in Server Explorer (SQL Server: not here).
-            string output = RunTPlatform(new Host(), "node root 306");
+            // The window takes tables dragged from a database connection in Server Explorer (SQL Server: not here), or
+            // lists the tables of a data source of the options to tick and import: here an SQLite file (Mono's provider).
+            var host = new Host();
+            string db = host.Path_("shop.db");
+            using (DbConnection connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            {
+                connection.ConnectionString = "Data Source=" + db;
+                connection.Open();
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = "create table Customer (Id integer, Name varchar(40)); create table Stock (Id integer)";
+                command.ExecuteNonQuery();
+            }
+            string output = host.Run(new[] { "answer no", "options DataSource", "click btnAdd", "set tbName Local", "set cbProvider Mono.Data.Sqlite",
+                "set tbConnectionString Data Source=" + db, "ok", "ok" }.Concat(NewProjectWithOrder)
+                .Concat(new[] { "node root 306", "click btnConnect", "set clbTables Customer", "fields", "click btnImport" }).ToArray());
             Assert.Contains("[window] 导入数据表", output);
             Assert.Contains("[window] 服务器资源管理器", output);
+            Assert.Contains("clbTables (CheckedListBox) = '' of [Customer, Stock] ticked [Customer]", output);
+            // The ticked table only, with the database's columns.
+            Assert.Contains("[status] 已导入 1 个数据表", output);
+            string table = File.ReadAllText(host.Path_("Demo.Metadata/Customer.table"));
+            Assert.Contains("<DbTableName>Customer</DbTableName>", table);
+            Assert.Contains("<Name>Name</Name>\n      <DbType>VarChar</DbType>\n      <Length>40</Length>", table.Replace("\r", ""));
+            Assert.False(File.Exists(host.Path_("Demo.Metadata/Stock.table")), output);
         }
 
         [Fact]
@@ -194,11 +215,16 @@ namespace Designer.Tests
             // TPlatform: 304/329 are IStudio commands; 308 needs an entity, 307 a table; 310/324 the project, 325 a
             // folder; 336 (activity), 338 (a plain metadata file) and 2457 (experimental hive) no node here has.
             string output = RunTPlatform(new Host(), "node 258 304", "node 258 329", "node 257 308", "node 258 307",
-                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 258 338", "node 258 2457");
+                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 258 338", "node 258 2457",
+                "node root 277", "set Name_ OrderForm", "ok", "fields", "click 测试运行");
             foreach (string id in new[] { "304", "329", "308", "307", "310", "324", "325", "336", "338", "2457" })
             {
                 Assert.Contains("node command " + id + " is not enabled on this node", output);
             }
+            // The biz-form editor's toolbar button 测试运行 runs 336 on the form's node all the same: it saves, validates
+            // and stops at the new form's missing default activity.
+            Assert.Contains("TestRun (ToolStripButton) = '测试运行'", output);
+            Assert.Contains("测试运行业务表单 \"OrderForm\" 发生异常结束。\n详细信息：没有默认活动页面，不能运行！", output.Replace("\r", ""));
             // IStudio: 305, 312 and 313 are TPlatform commands.
             output = RunIStudio(new Host(iStudio: true), "node 258 305", "node 258 312", "node 258 313");
             foreach (string id in new[] { "305", "312", "313" })
