@@ -21,9 +21,9 @@ namespace Designer.Tests
         }
 
         /// <summary>
-        /// An installed App (options set to it, menu 775), a new IStudio solution Shop (prefix SP) opened as its
-        /// .tsln, and the navigator shown. The App's web bin holds the two base metadata assemblies every new
-        /// metadata project references.
+        /// An installed App (options set to it, menu 775), a new IStudio solution Shop (prefix SP), the navigator shown,
+        /// and the solution opened as its .tsln (the navigator follows it). The App's web bin holds the two base metadata
+        /// assemblies every new metadata project references.
         /// </summary>
         internal static Host NewHost()
         {
@@ -45,7 +45,7 @@ namespace Designer.Tests
             {
                 "menu 775", "set ApplicationSetupDir $work/app", "set ApplicationUrl localhost:8080", "ok",
                 "menu 770", "set SolutionName Shop", "set SolutionDir $work", "set ProjPrefixCode SP", "set ProjPrefixName 商店", "ok",
-                "open $work/Shop/Shop.tsln", "menu 769",
+                "menu 769", "open $work/Shop/Shop.tsln",
                 "navaction Shop/增强标准产品 新建/项目", "set Code Sales", "set DisplayName 销售", "ok",
             }.Concat(lines).ToArray();
         }
@@ -88,7 +88,7 @@ namespace Designer.Tests
                     "navaction Shop/修改标准产品/标准 重命名",
                     "navaction Shop/增强标准产品/零售 导入业务组件",
                     "navaction Shop/修改标准产品/标准 导入业务组件", "cancel",
-                    "navtree", "saveall"));
+                    "navtree", "saveall", "closesolution", "navtree"));
             }
         }
 
@@ -96,6 +96,9 @@ namespace Designer.Tests
         public void NavigatorShowsTheSolutionFoldersAndNewProjectMakesTheAddinProject()
         {
             Assert.Contains("  Shop\n    修改标准产品\n    增强标准产品\n      销售\n        SP\n          Sales", After(_run.Output, "navtree").Replace("\r", ""));
+            // Closing the solution empties the navigator.
+            string closed = _run.Output.Substring(_run.Output.LastIndexOf("> closesolution", StringComparison.Ordinal));
+            Assert.Equal("> navtree", After(closed, "navtree").Trim());
             string project = File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP.Sales.Metadata.mdproj"));
             Assert.Contains("<RootNamespace>SP.Sales</RootNamespace>", project);
             // The root package takes the solution's prefix name.
@@ -173,7 +176,7 @@ namespace Designer.Tests
         {
             Assert.Contains("[host] no menu item 删除", After(_run.Output, "navaction Shop/增强标准产品 删除"));
             Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/订单表 删除"));
-            Assert.DoesNotContain("订单表", _run.Output.Substring(_run.Output.LastIndexOf("> navtree", StringComparison.Ordinal)));
+            Assert.DoesNotContain("订单表", After(_run.Output.Substring(_run.Output.LastIndexOf("> navaction", StringComparison.Ordinal)), "navtree"));
             Assert.Empty(Directory.GetFiles(_run.Host.Path_("Shop/SP.Sales.Metadata"), "*.bizform", SearchOption.AllDirectories));
             // A package goes with its folder.
             Assert.True(Directory.Exists(_run.Host.Path_("Shop/SP.Sales.Metadata/SP/Sales")), _run.Output);

@@ -21,6 +21,7 @@ namespace Microsoft.VisualStudio.Shell
         private readonly Dictionary<Type, DialogPage> _pages = new Dictionary<Type, DialogPage>();
         private readonly List<uint> _projectTypeCookies = new List<uint>();
         private readonly List<uint> _editorCookies = new List<uint>();
+        private static ServiceProvider _globalProvider;
 
         protected virtual void Initialize()
         {
@@ -42,6 +43,12 @@ namespace Microsoft.VisualStudio.Shell
         object IServiceProvider.GetService(Type serviceType)
         {
             return GetService(serviceType);
+        }
+
+        // A host service for code that has no site of its own: the first sited package's site.
+        public static object GetGlobalService(Type serviceType)
+        {
+            return _globalProvider == null ? null : _globalProvider.GetService(serviceType);
         }
 
         #region Factories
@@ -200,6 +207,7 @@ namespace Microsoft.VisualStudio.Shell
                 return VSConstants.S_OK;
             }
             _site = new ServiceProvider(psp);
+            _globalProvider = _globalProvider ?? _site;
             Initialize();
             return VSConstants.S_OK;
         }

@@ -8,6 +8,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
 using VALRELIO.Runtime.GSql.Client.Translator;
 using VALRELIO.Runtime.GSql.Dialect;
 using VALRELIO.Studio.Common.Context;
@@ -300,6 +303,8 @@ namespace VALRELIO.Studio.Controls.IStudio.Navigator
         private StudioUIActionBase[] _actions = new StudioUIActionBase[0];
         private bool _syncing;
         private bool _expanding;
+        private IVsSolution _solution;
+        private uint _solutionEventsCookie;
 
         public NavigatorCtrl()
         {
@@ -337,7 +342,88 @@ namespace VALRELIO.Studio.Controls.IStudio.Navigator
                 return;
             }
             _container.AfterRefresh += delegate { Reload(); };
+            // 解决方案打开或关闭时刷新容器，树随之重新加载
+            _solution = Package.GetGlobalService(typeof(SVsSolution)) as IVsSolution;
+            if (_solution != null)
+            {
+                _solution.AdviseSolutionEvents(new SolutionEvents(_container), out _solutionEventsCookie);
+            }
             Reload();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _solution != null)
+            {
+                _solution.UnadviseSolutionEvents(_solutionEventsCookie);
+                _solution = null;
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// 解决方案打开、关闭之后刷新导航树容器
+        /// </summary>
+        private class SolutionEvents : IVsSolutionEvents
+        {
+            private readonly IStudioSlnContainerService _container;
+
+            public SolutionEvents(IStudioSlnContainerService container)
+            {
+                _container = container;
+            }
+
+            public int OnAfterOpenSolution(object pUnkReserved, int fNewSolution)
+            {
+                _container.Refresh();
+                return VSConstants.S_OK;
+            }
+
+            public int OnAfterCloseSolution(object pUnkReserved)
+            {
+                _container.Refresh();
+                return VSConstants.S_OK;
+            }
+
+            public int OnAfterOpenProject(IVsHierarchy pHierarchy, int fAdded)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnQueryCloseProject(IVsHierarchy pHierarchy, int fRemoving, ref int pfCancel)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnBeforeCloseProject(IVsHierarchy pHierarchy, int fRemoved)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnAfterLoadProject(IVsHierarchy pStubHierarchy, IVsHierarchy pRealHierarchy)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnQueryUnloadProject(IVsHierarchy pRealHierarchy, ref int pfCancel)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnBeforeUnloadProject(IVsHierarchy pRealHierarchy, IVsHierarchy pStubHierarchy)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnQueryCloseSolution(object pUnkReserved, ref int pfCancel)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnBeforeCloseSolution(object pUnkReserved)
+            {
+                return VSConstants.S_OK;
+            }
         }
 
         /// <summary>
