@@ -22,7 +22,10 @@ namespace Designer.Tests
                     saved = File.ReadAllText(file);
                     File.WriteAllText(file, saved.Replace("T_ORDER", "T_OUTSIDE"));
                 },
-                "node root 310", "edit 258", "fields");
+                "node root 310", "edit 258", "fields",
+                "node root 262", "set Namespace Demo.Sales", "set Name_ Base", "ok", "close",
+                "node root 262", "set Namespace Demo.Sales", "set Name_ OrderPage", "set ParentPageName Demo.Sales.Base", "ok", "close",
+                "edit 260", "set Name Base2", "answer ok", "save");
             Assert.Contains("[window] Order.entity", output);
             Assert.Contains("[saved] " + file, output);
             Assert.Contains("<TableName>T_ORDER</TableName>", saved);
@@ -33,6 +36,10 @@ namespace Designer.Tests
             // shows the file as changed outside.
             Assert.Contains("[window closed] Order.entity", output);
             Assert.Contains("TableName [Misc] = 'T_OUTSIDE'", output);
+            // Renaming the object in its editor rewrites the objects that refer to it (found through the engine's
+            // references) and saving the editor saves them too (SaveInflunceEditor).
+            Assert.Contains("Demo.Sales.OrderPage/ParentPageName: Demo.Sales.Base -> Demo.Sales.Base2", output);
+            Assert.Contains("<ParentPageName>Demo.Sales.Base2</ParentPageName>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderPage.page")));
         }
 
         [Fact]

@@ -6,11 +6,13 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
+using VALRELIO.Runtime.Metadata.Listener;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Validation;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.Common.Utils;
 using VALRELIO.Studio.Metadata.Engine;
+using VALRELIO.Studio.Metadata.References;
 
 namespace VALRELIO.Studio.Controls.Common
 {
@@ -126,6 +128,7 @@ namespace VALRELIO.Studio.Controls.Common
         private readonly PropertyGrid _grid;
         private readonly ListBox _messages;
         private IRootMetadataObject _model;
+        private string _modelFullName;
         private bool _readOnly;
 
         public StudioModelEditorBaseCtrl()
@@ -159,8 +162,43 @@ namespace VALRELIO.Studio.Controls.Common
         /// </summary>
         public void ModelToEditor(IRootMetadataObject model)
         {
+            if (_model is IValueChangeNotifier)
+            {
+                (_model as IValueChangeNotifier).MetadataPropertyChanged -= OnModelPropertyChanged;
+            }
             _model = model;
+            _modelFullName = model == null ? null : model.FullName;
+            if (_model is IValueChangeNotifier)
+            {
+                (_model as IValueChangeNotifier).MetadataPropertyChanged += OnModelPropertyChanged;
+            }
             ShowModel();
+        }
+
+        /// <summary>
+        /// 模型改名（名称或命名空间）后，经引擎的引用管理找出引用旧全名的对象，确认后改为新全名，
+        /// 并把它们作为受影响的对象登记在上下文中，随此编辑器一起保存（或在不保存关闭时重新加载）
+        /// </summary>
+        private void OnModelPropertyChanged(object sender, PropertyChangedArgs args)
+        {
+            string oldFullName = _modelFullName;
+            _modelFullName = _model.FullName;
+            if (_readOnly || !StudioGlobalContext.RefactoringEnabled || oldFullName == _modelFullName)
+            {
+                return;
+            }
+            var command = new DefaultRefactorCommand(Context.Engine.RefManager,
+                new MetadataDescription(oldFullName, _model.ObjectType, "/FullName", oldFullName, _modelFullName));
+            if (!command.HasChanges || !RefactorExuteHandler.Handler(command.ChangePreview, oldFullName, _modelFullName))
+            {
+                return;
+            }
+            foreach (IRootMetadataObject referrer in command.Apply())
+            {
+                DirtyState kind = referrer.ObjectType == RootObjectType.Entity ? DirtyState.Entity
+                    : referrer.ObjectType == RootObjectType.Page ? DirtyState.UI : DirtyState.None;
+                Context.DirtyObjects.Add(_model, referrer, DirtyState.Dirty | kind);
+            }
         }
 
         private void ShowModel()

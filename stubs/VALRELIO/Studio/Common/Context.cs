@@ -94,6 +94,20 @@ namespace VALRELIO.Studio.Common.Context
             return list.Where(p => (p.Value & state) != 0 && p.Key is T).Select(p => (T)p.Key).Distinct().ToArray();
         }
 
+        /// <summary>
+        /// 登记 owner 的编辑所影响的对象及其状态
+        /// </summary>
+        internal void Add(object owner, object obj, DirtyState state)
+        {
+            List<KeyValuePair<object, DirtyState>> list;
+            if (!_items.TryGetValue(owner, out list))
+            {
+                list = new List<KeyValuePair<object, DirtyState>>();
+                _items.Add(owner, list);
+            }
+            list.Add(new KeyValuePair<object, DirtyState>(obj, state));
+        }
+
         public int GetRefCount<T>(object owner)
         {
             List<KeyValuePair<object, DirtyState>> list;

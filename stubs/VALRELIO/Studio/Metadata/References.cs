@@ -368,16 +368,10 @@ namespace VALRELIO.Studio.Metadata.References
             var manager = _refManager as ReferenceManager;
             try
             {
-                var changed = new Dictionary<string, IRootMetadataObject>(StringComparer.OrdinalIgnoreCase);
-                foreach (var change in _changes)
-                {
-                    MetadataReference reference = change.Key;
-                    reference.SetValue(change.Value);
-                    changed[reference.Referrer.FullName] = reference.Referrer;
-                }
+                IRootMetadataObject[] changed = Apply();
                 if (manager != null)
                 {
-                    foreach (IRootMetadataObject obj in changed.Values)
+                    foreach (IRootMetadataObject obj in changed)
                     {
                         manager.Engine.SaveObject(obj);
                     }
@@ -388,6 +382,29 @@ namespace VALRELIO.Studio.Metadata.References
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 是否有引用要改写
+        /// </summary>
+        internal bool HasChanges
+        {
+            get { return _changes.Count > 0; }
+        }
+
+        /// <summary>
+        /// 改写各处引用（不保存），给出被改写的对象
+        /// </summary>
+        internal IRootMetadataObject[] Apply()
+        {
+            var changed = new Dictionary<string, IRootMetadataObject>(StringComparer.OrdinalIgnoreCase);
+            foreach (var change in _changes)
+            {
+                MetadataReference reference = change.Key;
+                reference.SetValue(change.Value);
+                changed[reference.Referrer.FullName] = reference.Referrer;
+            }
+            return changed.Values.ToArray();
         }
 
         private void BuildChanges()
