@@ -290,6 +290,12 @@ namespace StudioHost
                 return Stub.Of<VSLangProj.VSProjectItem>(this);
             }
 
+            /// <summary>Opens the file in its editor (ItemOperations.OpenFile): its window.</summary>
+            public Window Open(string viewKind)
+            {
+                return Dte.Instance.ItemOperations.OpenFile(_project.PathOf(_item), viewKind);
+            }
+
             /// <summary>Removes the item (and those depending on it) from the project and deletes its file.</summary>
             public void Delete()
             {

@@ -863,6 +863,17 @@ namespace StudioHost
                 return Stub.Of<Window>(this);
             }
 
+            // The document's window: Window.Document, and Activate on either brings the window to the front.
+            public Document get_Document()
+            {
+                return Stub.Of<Document>(this);
+            }
+
+            public void Activate()
+            {
+                _frame.Show();
+            }
+
             /// <summary>The document's text (TextDocument) when it is open in the text editor; null for other editors.</summary>
             public object Object(string modelKind)
             {

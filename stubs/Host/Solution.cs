@@ -20,7 +20,6 @@ namespace StudioHost
         private readonly Dictionary<IVsHierarchy, Guid> _types = new Dictionary<IVsHierarchy, Guid>();
         private static readonly Guid FolderType = new Guid("2150e333-8fdc-42a3-9474-1a3956d46de8");
         private static readonly Guid CSharpType = new Guid("fae04ec0-301f-11d3-bf4b-00c04f79efbc");
-        private readonly List<Microsoft.Build.Evaluation.Project> _msbuildOnly = new List<Microsoft.Build.Evaluation.Project>();
         private readonly List<Folder> _folders = new List<Folder>();
         // The solution folder each project (IVsHierarchy) or folder sits in; none for the top level.
         private readonly Dictionary<object, Folder> _parents = new Dictionary<object, Folder>();
@@ -91,15 +90,8 @@ namespace StudioHost
                     else if (m.Success)
                     {
                         string file = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), m.Groups["path"].Value.Replace('\\', Path.DirectorySeparatorChar)));
-                        if (File.Exists(file) && new Guid(m.Groups["type"].Value) == CSharpType)
-                        {
-                            // A C# project the solution file lists is loaded for MSBuild only, as VS's loads it into the
-                            // global project collection, and not shown in the tree; one added to the open solution (DTE's
-                            // AddFromFile) is opened by the host's C# project system (CSharpProject), on the same MSBuild project.
-                            _msbuildOnly.Add(Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.LoadProject(file));
-                            Console.WriteLine("[host] {0}: loaded for MSBuild only", Path.GetFileName(file));
-                        }
-                        else if (File.Exists(file))
+                        // A C# project the solution lists is opened by the host's C# project system (CSharpProject).
+                        if (File.Exists(file))
                         {
                             byId[new Guid(m.Groups["id"].Value)] = OpenProject(file, new Guid(m.Groups["type"].Value), new Guid(m.Groups["id"].Value), false);
                         }
@@ -350,8 +342,6 @@ namespace StudioHost
             }
             _projects.Clear();
             _types.Clear();
-            _msbuildOnly.ForEach(Microsoft.Build.Evaluation.ProjectCollection.GlobalProjectCollection.UnloadProject);
-            _msbuildOnly.Clear();
             _folders.Clear();
             _parents.Clear();
             SelectedHierarchy = null;

@@ -247,7 +247,7 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
 namespace VALRELIO.Runtime.Metadata.CodeGen
 {
     /// <summary>
-    /// 实体、枚举、服务、命名 SQL、资源的代码生成：每个对象一个 C#（或 .resx / .js）文件，内容取自模型
+    /// 实体、枚举、服务、命名 SQL、资源的代码生成：每个对象一个 C#（或 .resx / .js）文件，实体及其服务接口为分部类型的两个文件（X.cs、X.Readonly.cs），内容取自模型
     /// </summary>
     internal class PlainCodeGenerator : IEntityCodeGenerator, IEnumCodeGenerator, IServiceCodeGenerator, INamedSqlCodeGenerator,
         IPocoCodeGenerator, IClientResourceGenerator, IServerResourceGenerator
@@ -281,16 +281,33 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
             return writer.WriteTo(path);
         }
 
+        /// <summary>
+        /// 分部类型中留给开发者的部分（X.cs）：只在没有时写出，生成的成员在 X.Readonly.cs，每次重写
+        /// </summary>
+        private static string WriteOwnPart(IRootMetadataObject rootObject, string declaration, string path)
+        {
+            return File.Exists(path) ? path : CloseType(OpenType(rootObject, declaration), path);
+        }
+
+        private static string EntityDeclaration(IEntityInfo entity)
+        {
+            var persistent = entity as IPersistentEntityInfo;
+            string modifiers = persistent != null && persistent.IsAbstracted ? "public abstract partial class" : "public partial class";
+            return string.Format("{0} {1}", modifiers, SourceWriter.Identifier(entity.Name));
+        }
+
         #region 实体
 
         public string[] GetGeneratedEntityFiles(IEntityInfo entity, string folder)
         {
-            return entity == null ? new string[0] : new[] { PathOf(folder, entity, ".cs") };
+            string entities = Path.Combine(folder, "Entities");
+            return entity == null ? new string[0] : new[] { PathOf(entities, entity, ".cs"), PathOf(entities, entity, ".Readonly.cs") };
         }
 
         public string[] GetGeneratedServiceFiles(IEntityInfo entity, string folder)
         {
-            return entity == null ? new string[0] : new[] { PathOf(folder, entity, "Service.cs") };
+            string services = Path.Combine(folder, "Services");
+            return entity == null ? new string[0] : new[] { PathOf(services, entity, "Service.cs"), PathOf(services, entity, "Service.Readonly.cs") };
         }
 
         public string[] GenerateEntity(IEntityInfo entity, string folder)
@@ -299,7 +316,8 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
             {
                 return new string[0];
             }
-            return new[] { WriteEntity(entity, GetGeneratedEntityFiles(entity, folder)[0]) };
+            string[] files = GetGeneratedEntityFiles(entity, folder);
+            return new[] { WriteOwnPart(entity, EntityDeclaration(entity), files[0]), WriteEntity(entity, files[1]) };
         }
 
         public string[] GenerateService(IEntityInfo entity, string folder)
@@ -309,11 +327,13 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
                 return new string[0];
             }
             string name = SourceWriter.Identifier(entity.Name);
-            SourceWriter writer = OpenType(entity, string.Format("public partial interface I{0}Service", name));
+            string declaration = string.Format("public partial interface I{0}Service", name);
+            string[] files = GetGeneratedServiceFiles(entity, folder);
+            SourceWriter writer = OpenType(entity, declaration);
             writer.Line("{0} Get{0}(object id);", name);
             writer.Line("void Save{0}({0} entity);", name);
             writer.Line("void Delete{0}(object id);", name);
-            return new[] { CloseType(writer, GetGeneratedServiceFiles(entity, folder)[0]) };
+            return new[] { WriteOwnPart(entity, declaration, files[0]), CloseType(writer, files[1]) };
         }
 
         /// <summary>
@@ -337,8 +357,7 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
         private string WriteEntity(IEntityInfo entity, string path)
         {
             var persistent = entity as IPersistentEntityInfo;
-            string modifiers = persistent != null && persistent.IsAbstracted ? "public abstract partial class" : "public partial class";
-            SourceWriter writer = OpenType(entity, string.Format("{0} {1}", modifiers, SourceWriter.Identifier(entity.Name)));
+            SourceWriter writer = OpenType(entity, EntityDeclaration(entity));
             if (persistent != null && !string.IsNullOrEmpty(persistent.TableName))
             {
                 writer.Line("public const string TableName = \"{0}\";", persistent.TableName).Line(string.Empty);
@@ -408,7 +427,7 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
 
         public string[] GetGeneratedFiles(IServiceInfo service, string folder)
         {
-            return service == null ? new string[0] : new[] { PathOf(folder, service, "Service.cs") };
+            return service == null ? new string[0] : new[] { PathOf(Path.Combine(folder, "Services"), service, "Service.cs") };
         }
 
         public string[] Generate(IServiceInfo service, string folder)
@@ -432,7 +451,7 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
 
         public string[] GetGeneratedFiles(INamedSqlInfo namedSql, string folder)
         {
-            return namedSql == null ? new string[0] : new[] { PathOf(folder, namedSql, "Utils.cs") };
+            return namedSql == null ? new string[0] : new[] { PathOf(Path.Combine(folder, "Utils"), namedSql, "Utils.cs") };
         }
 
         public string[] Generate(INamedSqlInfo namedSql, string folder)
@@ -556,7 +575,7 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
 
         public string[] GetGeneratedServiceFiles(IPageInfo page, string folder)
         {
-            return page == null ? new string[0] : new[] { Path.Combine(folder, SourceWriter.Identifier(page.Name) + "UIController.cs") };
+            return page == null ? new string[0] : new[] { Path.Combine(folder, "Controllers", SourceWriter.Identifier(page.Name) + "UIController.cs") };
         }
 
         public string[] GenerateController(IPageInfo page, string folder)

@@ -38,7 +38,6 @@ namespace VALRELIO.Studio.Common
         Service,
         ServiceTree,
         Page,
-        BizPage,
         BizForm,
         BizFormNode,
         PackageDefinition,
@@ -79,6 +78,7 @@ namespace VALRELIO.Studio.Common
         // 文件节点以元数据类型的另一套名称给出类型（MetadataFileNode.GetNodeType），命令以下列名称判断：同一个值
         EntityType = Entity,
         BusinessDataView = Page,
+        BizPage = Page,
         DataStore = DataTable
     }
 
