@@ -175,13 +175,21 @@ namespace Designer.Tests
         }
 
         [Fact]
-        public void LocateBetweenUIControllerAndJsAreDisabledOutsideSuchFiles()
+        public void LocateBetweenUIControllerAndJsOpensTheOtherFile()
         {
-            // 531/532 jump between a .Biz project's UIController.cs and the WebSite's .js: both need C# projects, which
-            // the host has no project system for. With a metadata editor active they are hidden.
+            // 531/532 jump between a .Biz project's UIController.cs and the WebSite's .js. With a metadata editor active
+            // they are hidden.
             string output = new Host().Run(Script(DemoWithOrder, "menu 531", "menu 532"));
             Assert.Contains("[host] menu command 531 is not enabled", output);
             Assert.Contains("[host] menu command 532 is not enabled", output);
+            // The page Demo.Sales.Home generated into the solution's C# projects: from its controller to its script and back.
+            Host generated = NodeCommandTests.GeneratedSolution();
+            string controller = generated.Path_("Demo.Biz/Sales/Controllers/HomeUIController.cs");
+            output = new Host().Run("answer no", "open " + generated.Path_("Demo.sln"), "edit " + controller, "menu 531",
+                "close " + controller, "menu 532");
+            Assert.Contains("[window] Home.js", After(output, "menu 531"));
+            Assert.Contains("[window] HomeUIController.cs", After(output, "menu 532"));
+            Assert.DoesNotContain("[message]", After(output, "open "));
         }
 
         [Fact]

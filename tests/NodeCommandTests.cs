@@ -15,6 +15,23 @@ namespace Designer.Tests
             "new $work Demo", "node root 257", "set Namespace Demo.Sales", "set Name_ Order", "ok", "save",
         };
 
+        // The page Demo.Sales.Home beside Order (259), which generates its own UI controller (a node property).
+        private static readonly string[] PageWithController =
+        {
+            "node root 262", "set Namespace Demo.Sales", "set Name_ Home", "ok", "properties 259", "set GenerateController True",
+        };
+
+        /// <summary>
+        /// IStudio: Order and Home generated (304 on the folder Sales) into the Biz and WebSite projects, which Demo.sln lists
+        /// after Demo.Metadata (ids 1/258 Order, 1/259 Home). Their generated files are then located in TPlatform mode.
+        /// </summary>
+        internal static Host GeneratedSolution()
+        {
+            var host = new Host(iStudio: true);
+            host.Run(NewProjectWithOrder.Concat(PageWithController).Concat(new[] { "node 257 304", "ok", "saveall" }).ToArray());
+            return host;
+        }
+
         private static string RunTPlatform(Host host, params string[] lines)
         {
             return host.Run(new[] { "answer no" }.Concat(NewProjectWithOrder).Concat(lines).ToArray());
@@ -29,12 +46,14 @@ namespace Designer.Tests
         public void GenerateCodeAndRegenerateCreateTheBizProjectFromItsTemplate()
         {
             // IStudio mode only. The Biz project is made from the package's template (variables replaced) and added to the
-            // solution; the entity's class and service interface are generated into its Sales folder and listed in the
-            // .csproj (saved by Save All). Then the class is edited outside: 341 asks, then rewrites it (regenerate mode).
+            // solution; the entity's class and service interface are generated into its Sales folder (Entities, Services,
+            // the generated members in the .Readonly.cs part under the class), the page's UI controller into Controllers,
+            // its .aspx and .js into the WebSite project, all listed in the .csproj files (saved by Save All). Then the
+            // generated part is edited outside: 341 asks, then rewrites it (regenerate mode).
             var host = new Host(iStudio: true);
-            string order = host.Path_("Demo.Biz/Sales/Order.cs");
+            string order = host.Path_("Demo.Biz/Sales/Entities/Order.Readonly.cs");
             string csproj = null, generated = null;
-            string output = host.Run(NewProjectWithOrder.Concat(new[] { "node 258 304", "ok", "saveall" }).ToArray(), () =>
+            string output = host.Run(NewProjectWithOrder.Concat(PageWithController).Concat(new[] { "node 257 304", "ok", "saveall" }).ToArray(), () =>
             {
                 csproj = File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj"));
                 generated = File.ReadAllText(order);
@@ -44,10 +63,20 @@ namespace Designer.Tests
             Assert.Contains("[status] 正在创建Biz工程", output);
             Assert.Contains("<RootNamespace>Demo</RootNamespace>", csproj);
             Assert.Contains("<AssemblyName>Demo.Biz</AssemblyName>", csproj);
-            Assert.Contains("<Compile Include=\"Sales\\Order.cs\" />", csproj);
-            Assert.Contains("<Compile Include=\"Sales\\OrderService.cs\" />", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\Entities\\Order.cs\" />", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\Entities\\Order.Readonly.cs\">", csproj);
+            Assert.Contains("<DependentUpon>Order.cs</DependentUpon>", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\Services\\OrderService.Readonly.cs\">", csproj);
+            Assert.Contains("<DependentUpon>OrderService.cs</DependentUpon>", csproj);
+            Assert.Contains("<Compile Include=\"Sales\\Controllers\\HomeUIController.cs\" />", csproj);
             Assert.Contains("public partial class Order", generated);
-            Assert.Contains("Order GetOrder(object id);", File.ReadAllText(host.Path_("Demo.Biz/Sales/OrderService.cs")));
+            Assert.Contains("public partial class Order", File.ReadAllText(host.Path_("Demo.Biz/Sales/Entities/Order.cs")));
+            Assert.Contains("Order GetOrder(object id);", File.ReadAllText(host.Path_("Demo.Biz/Sales/Services/OrderService.Readonly.cs")));
+            Assert.Contains("public const string PageName = \"Demo.Sales.Home\";", File.ReadAllText(host.Path_("Demo.Biz/Sales/Controllers/HomeUIController.cs")));
+            string web = File.ReadAllText(host.Path_("Demo.WebSite/Demo.WebSite.csproj"));
+            Assert.Contains("<Content Include=\"Demo\\Sales\\Home\\Home.aspx\" />", web);
+            Assert.Contains("<Content Include=\"Demo\\Sales\\Home\\Home.js\" />", web);
+            Assert.Contains("<script src=\"Home.js\"></script>", File.ReadAllText(host.Path_("Demo.WebSite/Demo/Sales/Home/Home.aspx")));
             Assert.Contains("其余代码(*.aspx、*.jsx、*.Readonly.cs)都将被覆盖", output);
             Assert.Equal(generated, File.ReadAllText(order));
             // The files already in the project are not added again.
@@ -164,6 +193,20 @@ namespace Designer.Tests
             Assert.Contains("OrderService.Readonly.cs", output);
             // Nothing was generated: the Biz project is not in the solution.
             Assert.Contains("目标文件：Order.cs 不存在，无法定位！", output);
+            // Generated: the Biz and WebSite projects of the solution hold the files, and the chosen one opens.
+            Host generated = GeneratedSolution();
+            output = new Host().Run("answer no", "open " + generated.Path_("Demo.sln"), "node 1/258 327", "ok", "node 1/259 327", "ok");
+            Assert.Contains("[solution] Demo.sln (3 projects)", output);
+            string entity = output.Substring(output.IndexOf("> node 1/258 327", System.StringComparison.Ordinal));
+            Assert.Contains("    Order.Readonly.cs | Visual C# Source File", entity);
+            Assert.Contains("[window] Order.cs", entity);
+            // A page: its controller, .aspx and .js.
+            string page = output.Substring(output.IndexOf("> node 1/259 327", System.StringComparison.Ordinal));
+            Assert.Contains("    Home.aspx | ASP.NET Server Page", page);
+            Assert.Contains("    Home.js | JScript", page);
+            Assert.Contains("[window] HomeUIController.cs", page);
+            // Neither an error nor "not found": the opened file's window is activated.
+            Assert.DoesNotContain("[message]", output.Substring(output.IndexOf("> open", System.StringComparison.Ordinal)));
         }
 
         [Fact]

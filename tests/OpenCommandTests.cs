@@ -14,8 +14,8 @@ namespace Designer.Tests
     {
         /// <summary>
         /// Demo.Metadata (from the template) with its Demo.Biz and Demo.WebSite C# projects beside it in Demo.sln, their
-        /// built assemblies in bin\Debug and a page script Demo.WebSite\Sales\Order.js. The host loads C# projects listed in
-        /// a .sln for MSBuild only, as the deploy commands find them.
+        /// built assemblies in bin\Debug and a page script Demo.WebSite\Sales\Order.js. The metadata project is the
+        /// solution's first project (1/...).
         /// </summary>
         private static Host DeployableSolution()
         {
@@ -42,7 +42,7 @@ namespace Designer.Tests
 
         // An add-in runs open commands from its node command on the project, which makes that the current metadata
         // project; here another node command on the project (310, refresh) does that.
-        private static readonly string[] OpenAndUseTheProject = { "answer no", "open $work/Demo.sln", "node root 310" };
+        private static readonly string[] OpenAndUseTheProject = { "answer no", "open $work/Demo.sln", "node 1/root 310" };
 
         private static readonly string[] SetAppFolder = { "options App", "set AppInstallPath $work/app", "ok" };
 
@@ -91,7 +91,7 @@ namespace Designer.Tests
         {
             var host = DeployableSolution();
             string output = host.Run(Script(new[] { "answer no", "open $work/Demo.sln", "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" },
-                new[] { "node root 310" }, SetAppFolder, new[] { "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" }));
+                new[] { "node 1/root 310" }, SetAppFolder, new[] { "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" }));
             Assert.Contains("[addin] DeployToFolder: failed 执行命令DeployToFolder时出错，当前没有选中元数据工程", output);
             Match done = Regex.Match(output, @"\[addin\] DeployToFolder: ok (.+)");
             Assert.True(done.Success, output);
