@@ -64,6 +64,18 @@ namespace StudioHost
             return Stub.Of<Debugger>(new NoDebugger());
         }
 
+        public Events get_Events()
+        {
+            return Stub.Of<Events>(new BuildEventSource());
+        }
+
+        /// <summary>The projects selected in Solution Explorer.</summary>
+        public object get_ActiveSolutionProjects()
+        {
+            IVsHierarchy selected = Program.Solution.SelectedHierarchy;
+            return selected == null ? new object[0] : new[] { ExtObject(selected, Root) };
+        }
+
         /// <summary>The named IDE commands the package runs; any other is not available here, as VS says of an unknown one.</summary>
         public void ExecuteCommand(string name, string args)
         {
@@ -451,6 +463,58 @@ namespace StudioHost
             public string get_Name()
             {
                 return "Debug";
+            }
+        }
+
+        /// <summary>DTE.Events and its BuildEvents: raised around the builds the host runs (Program's node command).</summary>
+        internal sealed class BuildEventSource
+        {
+            private static _dispBuildEvents_OnBuildBeginEventHandler _begin;
+            private static _dispBuildEvents_OnBuildDoneEventHandler _done;
+
+            public BuildEvents get_BuildEvents()
+            {
+                return Stub.Of<BuildEvents>(this);
+            }
+
+            public void add_OnBuildBegin(_dispBuildEvents_OnBuildBeginEventHandler handler)
+            {
+                _begin += handler;
+            }
+
+            public void remove_OnBuildBegin(_dispBuildEvents_OnBuildBeginEventHandler handler)
+            {
+                _begin -= handler;
+            }
+
+            public void add_OnBuildDone(_dispBuildEvents_OnBuildDoneEventHandler handler)
+            {
+                _done += handler;
+            }
+
+            public void remove_OnBuildDone(_dispBuildEvents_OnBuildDoneEventHandler handler)
+            {
+                _done -= handler;
+            }
+
+            /// <summary>Runs a build between OnBuildBegin and OnBuildDone, as VS raises them.</summary>
+            internal static void Raise(vsBuildScope scope, vsBuildAction action, Action build)
+            {
+                if (_begin != null)
+                {
+                    _begin(scope, action);
+                }
+                try
+                {
+                    build();
+                }
+                finally
+                {
+                    if (_done != null)
+                    {
+                        _done(scope, action);
+                    }
+                }
             }
         }
 

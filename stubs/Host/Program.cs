@@ -383,6 +383,22 @@ namespace StudioHost
             Guid group = words.Length < 3 ? GuidOf("guidNodeCmdSet") : words[2] == "std97" ? new Guid("5efc7975-14bc-11cf-9b2b-00aa00573819")
                 : words[2] == "std2k" ? new Guid("1496a755-94de-11d0-8c3f-00c04fc2aae2") : new Guid(words[2]);
             uint id = uint.Parse(words[1]);
+            // std97 Build/Rebuild/Clean Solution (882/883/885): each project's own build (892/893/895, its context menu's),
+            // all between the solution's build events; a project's build between its own, as VS raises them.
+            bool std97 = group == new Guid("5efc7975-14bc-11cf-9b2b-00aa00573819");
+            int solutionBuild = std97 ? Array.IndexOf(new uint[] { 882, 883, 885 }, id) : -1;
+            int projectBuild = std97 ? Array.IndexOf(new uint[] { 892, 893, 895 }, id) : -1;
+            if (solutionBuild >= 0)
+            {
+                Dte.BuildEventSource.Raise(EnvDTE.vsBuildScope.vsBuildScopeSolution, (EnvDTE.vsBuildAction)(solutionBuild + 1), () =>
+                {
+                    foreach (var project in Solution.Projects.OfType<IOleCommandTarget>().ToList())
+                    {
+                        project.Exec(ref group, new uint[] { 892, 893, 895 }[solutionBuild], 0, IntPtr.Zero, IntPtr.Zero);
+                    }
+                });
+                return;
+            }
             var cmds = new[] { new OLECMD { cmdID = id } };
             // As the context menu asks: with an OLECMDTEXT (flags, cwActual, cwBuf, then the text) for a command that
             // gives its own text; the text, when one is given, is what the menu shows.
@@ -412,7 +428,15 @@ namespace StudioHost
             {
                 Console.WriteLine("[host] node command {0}: {1}", id, text);
             }
-            int hr = target.Exec(ref group, id, 0, IntPtr.Zero, IntPtr.Zero);
+            int hr = 0;
+            if (projectBuild >= 0)
+            {
+                Dte.BuildEventSource.Raise(EnvDTE.vsBuildScope.vsBuildScopeProject, (EnvDTE.vsBuildAction)(projectBuild + 1), () => hr = target.Exec(ref group, id, 0, IntPtr.Zero, IntPtr.Zero));
+            }
+            else
+            {
+                hr = target.Exec(ref group, id, 0, IntPtr.Zero, IntPtr.Zero);
+            }
             if (hr < 0)
             {
                 Console.WriteLine("[host] node command {0} failed: 0x{1:X8}", id, hr);
