@@ -46,7 +46,10 @@ namespace VALRELIO.Studio.VSExtension.Designer
         public MetadataSolutionListener(IServiceProvider serviceProviderParameter)
             : base(serviceProviderParameter)
         {
-
+            _dte = serviceProviderParameter.GetService(typeof(DTE)) as DTE;
+            _buildEvents = _dte.Events.BuildEvents;
+            _buildEvents.OnBuildBegin += buildEvents_OnBuildBegin;
+            _buildEvents.OnBuildDone += buildEvents_OnBuildDone;
         }
 
         #region Event Handling
