@@ -105,10 +105,10 @@ namespace VALRELIO.Studio.VSExtension.Designer
         internal static string GetMetadataFileFolder(this ProjectNode node, string nameSpace)
         {
             var diff = string.Empty;
-            if (string.IsNullOrEmpty(GetRootNamespace(node)))
+            if (string.IsNullOrEmpty(GetRootNamespace(node)) || !(nameSpace + ".").StartsWith(GetRootNamespace(node) + "."))
                 diff = nameSpace.Trim('.');
             else
-                diff = nameSpace.Replace(GetRootNamespace(node), "").Trim('.');
+                diff = nameSpace.Substring(GetRootNamespace(node).Length).Trim('.');
             var rPath = diff.Replace('.', Path.DirectorySeparatorChar);
 
             return Path.Combine(node.ProjectFolder, rPath);
@@ -118,7 +118,8 @@ namespace VALRELIO.Studio.VSExtension.Designer
         /// <summary>
         /// Only MetadataProjectNode is accepted. The folder comes from the difference between the
         /// object's namespace and the parent's namespace. For example, parent namespace "A.B" and
-        /// object namespace "A.B.C.D" give relative path "C\D" under the parent. If that folder
+        /// object namespace "A.B.C.D" give relative path "C\D" under the parent; an object whose
+        /// namespace is not under the parent's is placed from the project node. If that folder
         /// already exists on disk, its node is looked up; otherwise folder nodes are created along
         /// the logical path.
         /// </summary>
@@ -136,13 +137,19 @@ namespace VALRELIO.Studio.VSExtension.Designer
                 pNode = parentNode;
 
             var pNameSpace = pNode.GetNameSpace();
+            // 不在父节点命名空间下：从工程节点放置
+            if (pNode != projectNode && !(rootObj.Namespace + ".").StartsWith(pNameSpace + "."))
+            {
+                pNode = projectNode;
+                pNameSpace = pNode.GetNameSpace();
+            }
 
             // 计算相对路径
             string relativePath = null;
-            if (string.IsNullOrEmpty(pNameSpace))
+            if (string.IsNullOrEmpty(pNameSpace) || !(rootObj.Namespace + ".").StartsWith(pNameSpace + "."))
                 relativePath = rootObj.Namespace.Trim('.').Replace('.', Path.DirectorySeparatorChar);
             else
-                relativePath = rootObj.Namespace.Replace(pNameSpace, "").Trim('.').Replace('.', Path.DirectorySeparatorChar);
+                relativePath = rootObj.Namespace.Substring(pNameSpace.Length).Trim('.').Replace('.', Path.DirectorySeparatorChar);
 
             // 目标新目录
             if (!string.IsNullOrEmpty(relativePath))
