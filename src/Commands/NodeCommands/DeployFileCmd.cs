@@ -36,7 +36,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, IntPtr pCmdText)
         {
             // 只有元数据文件节点才可见
-            return nodeType == MetadataNodeType.MetadataFileNode ?
+            return nodeType != MetadataNodeType.Project && nodeType != MetadataNodeType.Package
+                && nodeType != MetadataNodeType.MetadataVirtualFolder && nodeType != MetadataNodeType.FakeNode ?
                 QueryStatusResult.SUPPORTED | QueryStatusResult.ENABLED : QueryStatusResult.INVISIBLE;
         }
 
