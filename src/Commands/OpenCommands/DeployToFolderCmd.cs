@@ -58,10 +58,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.OpenCommands
             }
 
             // 第一个参数为要部署的业务表单或工程(如果是部署业务应用)
-            if (args[0] is IBizFormInfo)
-                this._currentBizForm = args[0] as IBizFormInfo;
-            else if (args[0] is List<System.IO.DirectoryInfo>)
-                this._depolyWebSiteFolders = args[0] as List<System.IO.DirectoryInfo>;
+            this._currentBizForm = args[0] as IBizFormInfo;
+            this._depolyWebSiteFolders = args[0] as List<System.IO.DirectoryInfo>;
             // This cast throws if args[1] is not a bool; that happens before the try block, so the
             // exception reaches the caller.
             this._isDeployProject = (bool)args[1];
