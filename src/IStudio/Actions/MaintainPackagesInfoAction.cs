@@ -7,13 +7,15 @@ using VALRELIO.Runtime.Metadata;
 namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
 {
     /// <summary>
-    /// Shown and enabled for Project nodes; Run does nothing.
+    /// Shown and enabled for Project nodes; Run maintains the selected project's packages info
+    /// (node command 326).
     /// </summary>
     internal class MaintainPackagesInfoAction : StudioUIActionBase
     {
         public override void Run()
         {
-
+            var node = this.SelectedNode as MetadataNavigatorNode;
+            Commands.NodeCommands.NodeCommandCenter.ExecCommand(326u, node.NodeTag as Microsoft.VisualStudio.Project.HierarchyNode);
         }
 
         public override string Text
