@@ -17,9 +17,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
 
         protected override void CommandExecute()
         {
-            // The only action here is saving through DynamicSynSolutionToFile; this method does
-            // not generate code or start a build.
             DynamicSynSolutionToFile.Instance.Save();
+            foreach (var project in Package.MetadataProjects)
+            {
+                DynamicGenerateCodeAndBuild.Instance.Execute(project, null);
+            }
         }
 
     }
