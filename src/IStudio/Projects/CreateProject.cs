@@ -84,15 +84,16 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                 /// 
                 if (Package.DTE2.Solution != null)
                 {
-                    // The expected project file path is Solution dir\Name\Name.mdproj, for example
-                    // C:\Sln\Sales\Sales.mdproj for the name "Sales". If a loaded project already
-                    // has that path it is reused, not created again.
-                    string prjFilePath = Path.Combine(ProjectRootLocation, _input.ProjectName, _input.ProjectName + ".mdproj");
-                    foreach (Project prjSln in Package.DTE2.Solution.Projects)
+                    // The project file path the project factory makes is Solution dir\Name.Metadata\Name.Metadata.mdproj,
+                    // for example C:\Sln\Sales.Metadata\Sales.Metadata.mdproj for the name "Sales". If a loaded project
+                    // already has that path it is reused, not created again; the solution's Projects lists only its
+                    // top level, so the loaded metadata projects are searched, those in solution folders too.
+                    string prjFilePath = Path.Combine(ProjectRootLocation, _input.ProjectName + MetadataSolutionListener.META_POSTFIX, _input.ProjectName + MetadataSolutionListener.META_POSTFIX_WITH_EXTENSION);
+                    foreach (MetadataProjectNode prjSln in Package.MetadataProjects)
                     {
-                        if (prjSln.FullName == prjFilePath)
+                        if (prjSln.Url == prjFilePath)
                         {
-                            project = prjSln;
+                            project = prjSln.GetAutomationObject() as Project;
                         }
                     }
                 }
