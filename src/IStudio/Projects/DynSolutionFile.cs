@@ -267,6 +267,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
             var builder = new StringBuilder();
             foreach (Project prj in DTE2.Solution.Projects)
             {
+                // Only solution folders are written here; the projects are written below.
+                if (!prj.IsSolutionFolderNode())
+                {
+                    continue;
+                }
                 // The text after the project name in UniqueName is written as the folder GUID;
                 // this assumes UniqueName starts with Name.
                 builder.AppendFormat("Project(\"{0}\") = \"{1}\", \"{2}\", \"{3}\"", _solutionProjectTypeGuid, prj.Name, prj.Name, prj.UniqueName.Substring(prj.Name.Length));
