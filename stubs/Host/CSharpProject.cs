@@ -209,6 +209,47 @@ namespace StudioHost
             {
                 return Dte.Instance;
             }
+
+            public ConfigurationManager get_ConfigurationManager()
+            {
+                return Stub.Of<ConfigurationManager>(new ActiveConfiguration(_project, null));
+            }
+        }
+
+        /// <summary>
+        /// ConfigurationManager.ActiveConfiguration, its Properties and one Property: the MSBuild project's properties as
+        /// the project file gives them for its configuration.
+        /// </summary>
+        private sealed class ActiveConfiguration
+        {
+            private readonly CSharpProject _project;
+            private readonly string _name;
+
+            public ActiveConfiguration(CSharpProject project, string name)
+            {
+                _project = project;
+                _name = name;
+            }
+
+            public Configuration get_ActiveConfiguration()
+            {
+                return Stub.Of<Configuration>(this);
+            }
+
+            public Properties get_Properties()
+            {
+                return Stub.Of<Properties>(this);
+            }
+
+            public Property Item(object index)
+            {
+                return Stub.Of<Property>(new ActiveConfiguration(_project, (string)index));
+            }
+
+            public object get_Value()
+            {
+                return _project._msbuild.GetPropertyValue(_name);
+            }
         }
 
         /// <summary>The items of the project or of one item (those depending on it): ProjectItems.</summary>

@@ -379,7 +379,6 @@ namespace StudioHost
         private static void NodeCommand(string[] words)
         {
             Solution.Select(words[0].Split(','));
-            var target = (IOleCommandTarget)Solution.SelectedHierarchy;
             Guid group = words.Length < 3 ? GuidOf("guidNodeCmdSet") : words[2] == "std97" ? new Guid("5efc7975-14bc-11cf-9b2b-00aa00573819")
                 : words[2] == "std2k" ? new Guid("1496a755-94de-11d0-8c3f-00c04fc2aae2") : new Guid(words[2]);
             uint id = uint.Parse(words[1]);
@@ -399,6 +398,7 @@ namespace StudioHost
                 });
                 return;
             }
+            var target = (IOleCommandTarget)Solution.SelectedHierarchy;
             var cmds = new[] { new OLECMD { cmdID = id } };
             // As the context menu asks: with an OLECMDTEXT (flags, cwActual, cwBuf, then the text) for a command that
             // gives its own text; the text, when one is given, is what the menu shows.
