@@ -76,18 +76,19 @@ namespace Designer.Tests
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/业务表单", "set Name_ Order", "set Alias 订单表", "ok", "close",
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/业务查询",
                     "navaction Shop/增强标准产品/销售/SP/Sales 维护包信息",
-                    "navaction Shop/增强标准产品/销售 维护包信息",
-                    "navaction Shop/增强标准产品/销售/订单表 验证",
+                    "navaction Shop/增强标准产品/销售/SP/Sales/订单表 验证",
                     "navaction Shop/增强标准产品/销售 属性",
                     "navaction Shop/增强标准产品/销售 在Windows资源浏览器中打开文件夹",
-                    "navaction Shop/增强标准产品/销售/订单表 测试运行",
+                    "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行",
                     "navaction Shop/增强标准产品/销售 重命名", "set txtInput 零售", "ok",
-                    "navaction Shop/增强标准产品/零售/订单表 删除", "answer yes",
+                    "navaction Shop/增强标准产品/零售/SP/Sales/订单表 删除", "answer yes",
                     "navaction Shop/增强标准产品/零售/SP/Sales/订单 删除", "answer yes",
+                    "navaction Shop/增强标准产品/零售 维护包信息",
                     "navaction Shop/修改标准产品 新建/项目", "set Code Std", "set DisplayName 标准", "ok",
                     "navaction Shop/修改标准产品/标准 重命名",
                     "navaction Shop/增强标准产品/零售 导入业务组件",
                     "navaction Shop/修改标准产品/标准 导入业务组件", "cancel",
+                    "navaction Shop/增强标准产品 新建/项目", "set Code Sales", "set DisplayName 零售", "ok", "tree",
                     "navtree", "saveall"));
             }
         }
@@ -98,6 +99,9 @@ namespace Designer.Tests
             Assert.Contains("  Shop\n    修改标准产品\n    增强标准产品\n      销售\n        SP\n          Sales", After(_run.Output, "navtree").Replace("\r", ""));
             string project = File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP.Sales.Metadata.mdproj"));
             Assert.Contains("<RootNamespace>SP.Sales</RootNamespace>", project);
+            // A code used before takes the project made for it, not a second one.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(After(_run.Output, "tree"), "root SP.Sales.Metadata"));
+            Assert.DoesNotContain("[host] quit", _run.Output);
             // The root package takes the solution's prefix name.
             Assert.Matches("(?s)<FullName>SP</FullName>((?!</Item>).)*<Value Culture=\"zh-CN\">商店</Value>",
                 File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP/Sales/Packages.Packages")));
@@ -142,13 +146,13 @@ namespace Designer.Tests
         public void MaintainPackagesInfoIsOfferedOnProjectsOnly()
         {
             Assert.Contains("[host] no menu item 维护包信息", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales 维护包信息"));
-            Assert.DoesNotContain("[host]", After(_run.Output, "navaction Shop/增强标准产品/销售 维护包信息"));
+            Assert.Contains("[window] Packages.Packages", After(_run.Output, "navaction Shop/增强标准产品/零售 维护包信息"));
         }
 
         [Fact]
         public void ValidatePassesTheNewBizForm()
         {
-            Assert.Contains("[status] 校验通过", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 验证"));
+            Assert.Contains("[status] 校验通过", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 验证"));
         }
 
         [Fact]
@@ -157,8 +161,8 @@ namespace Designer.Tests
             Assert.Contains("[message] 提示: 暂时还未实现.", After(_run.Output, "navaction Shop/增强标准产品/销售 属性"));
             // No Windows explorer and no web browser here: both actions run up to starting them.
             Assert.Contains("ExplorerFolderAction.Run", After(_run.Output, "navaction Shop/增强标准产品/销售 在Windows资源浏览器中打开文件夹"));
-            Assert.Contains("[message] 错误:", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 测试运行"));
-            Assert.DoesNotContain("应用Url获取失败", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 测试运行"));
+            Assert.Contains("[message] 错误:", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行"));
+            Assert.DoesNotContain("应用Url获取失败", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行"));
         }
 
         [Fact]
@@ -172,7 +176,7 @@ namespace Designer.Tests
         public void DeleteRemovesTheBizFormAndThePackage()
         {
             Assert.Contains("[host] no menu item 删除", After(_run.Output, "navaction Shop/增强标准产品 删除"));
-            Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/订单表 删除"));
+            Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/SP/Sales/订单表 删除"));
             Assert.DoesNotContain("订单表", _run.Output.Substring(_run.Output.LastIndexOf("> navtree", StringComparison.Ordinal)));
             Assert.Empty(Directory.GetFiles(_run.Host.Path_("Shop/SP.Sales.Metadata"), "*.bizform", SearchOption.AllDirectories));
             // A package goes with its folder.

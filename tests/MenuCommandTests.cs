@@ -273,6 +273,9 @@ namespace Designer.Tests
             Assert.Matches(@"Project\(""\{B4F86300-037A-42D3-9A39-3E6628BB3C46\}""\) = ""\d+\.Metadata""", tsln);
             Assert.Matches(@"GlobalSection\(NestedProjects\) = preSolution\r?\n\t\t\{[0-9A-F-]+\} = \{[0-9A-F-]+\}", tsln);
             Assert.Contains("[status] 解决方案文件保存成功", After(output, "menu 772"));
+            // Then each metadata project is generated and built, with its Biz and WebSite projects.
+            Assert.Matches(@"\d+\.Biz\.csproj"" ：编译成功", After(output, "menu 772"));
+            Assert.Matches(@"\d+\.WebSite\.csproj"" ：编译成功", After(output, "menu 772"));
         }
 
         [Fact]
@@ -280,9 +283,14 @@ namespace Designer.Tests
         {
             var host = IStudioHost();
             host.Run("new $work Demo");
-            string output = host.Run(Script(MaintainOptions, "menu 773", "set FileName $work/Demo.Metadata/Demo.Metadata.mdproj", "ok", "tree"));
+            string output = host.Run(Script(MaintainOptions, "menu 773", "set FileName $work/Demo.Metadata/Demo.Metadata.mdproj", "ok", "tree",
+                "menu 772", "closesolution", "open $work/Demo.Metadata/Demo.Metadata.tsln"));
             Assert.Contains("[dialog] 打开项目", output);
             Assert.Contains("root Demo.Metadata", After(output, "tree"));
+            // 772 writes the project at the top level of the .tsln as a project only, not also as a solution folder,
+            // and the .tsln opens again.
+            Assert.DoesNotContain("{2150E333-8FDC-42A3-9474-1A3956D46DE8}", File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.tsln")));
+            Assert.Contains("[solution] Demo.Metadata.tsln (1 projects)", After(output, "open"));
         }
 
         [Fact]

@@ -38,7 +38,11 @@ namespace Designer.Tests
             {
                 script.AddRange(new[] { "node root " + kind[0], "set Namespace Demo.Sales", "set Name_ " + kind[1], "ok" });
             }
-            script.AddRange(new[] { "tree", "saveall", "closesolution", "open $work/Demo.sln", "tree" });
+            // A namespace holding the root's text further on (Demo.DemoData), and one not under the folder it is made from
+            // (Demo.Purchase from folder 257 Sales): each in the folder of its own namespace.
+            script.AddRange(new[] { "node root 257", "set Namespace Demo.DemoData", "set Name_ Cust", "ok",
+                "node 257 257", "set Namespace Demo.Purchase", "set Name_ Bill", "ok" });
+            script.AddRange(new[] { "tree", "saveall", "closesolution", "open $work/Demo.sln", "tree", "call MetadataLocateByNameCmd metadata:Demo.DemoData.Cust" });
             string output = host.Run(script.ToArray());
             int reopened = output.IndexOf("> open");
             Assert.True(reopened > 0, output);
@@ -58,6 +62,10 @@ namespace Designer.Tests
                 Assert.Contains(" " + kind[1] + "\n", output.Substring(0, reopened));
                 Assert.Contains(" " + kind[1] + "\n", output.Substring(reopened));
             }
+            Assert.True(File.Exists(host.Path_("Demo.Metadata/DemoData/Cust.entity")), output);
+            Assert.True(File.Exists(host.Path_("Demo.Metadata/Purchase/Bill.entity")), output);
+            Assert.False(Directory.Exists(host.Path_("Demo.Metadata/Sales/Demo")), output);
+            Assert.Contains("[window] Cust.entity", output.Substring(output.LastIndexOf("> call")));
             // the table gets its key column and primary key from its name
             Assert.Contains("<Name>PK_T_ORDER</Name>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/T_ORDER.table")));
         }

@@ -39,7 +39,8 @@ namespace Designer.Tests
                 csproj = File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj"));
                 generated = File.ReadAllText(order);
                 File.WriteAllText(order, "// edited");
-            }, "node 1/258 341", "answer yes", "ok", "saveall"); // 304 selected the WebSite project: 1/258 is Order
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(host.Path_("Demo.WebSite/bin")).FullName, "Demo.Biz.dll"), "built");
+            }, "node 1/258 341", "answer yes", "ok", "saveall", "node 1/root 882 std97"); // 304 selected the WebSite project: 1/258 is Order
             Assert.Contains("[dialog] 代码生成选项", output);
             Assert.Contains("[status] 正在创建Biz工程", output);
             Assert.Contains("<RootNamespace>Demo</RootNamespace>", csproj);
@@ -52,6 +53,9 @@ namespace Designer.Tests
             Assert.Equal(generated, File.ReadAllText(order));
             // The files already in the project are not added again.
             Assert.Equal(csproj, File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj")));
+            // A solution build (its build events) moves the web project's output assemblies into its Workspace.
+            Assert.Equal("built", File.ReadAllText(host.Path_("Demo.WebSite/Workspace/Biz/Assembly/System/Demo.Biz.dll")));
+            Assert.False(File.Exists(host.Path_("Demo.WebSite/bin/Demo.Biz.dll")), output);
         }
 
         [Fact]
@@ -192,13 +196,15 @@ namespace Designer.Tests
         public void CommandsAreOfferedOnlyWhereTheCodeSays()
         {
             // TPlatform: 304/329 are IStudio commands; 308 needs an entity, 307 a table; 310/324 the project, 325 a
-            // folder; 336 (activity), 338 (a plain metadata file) and 2457 (experimental hive) no node here has.
+            // folder; 336 (activity) and 2457 (experimental hive) no node here has; 338 is offered on metadata files, not folders.
             string output = RunTPlatform(new Host(), "node 258 304", "node 258 329", "node 257 308", "node 258 307",
-                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 258 338", "node 258 2457");
+                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 257 338", "node 258 2457", "node 258 338");
             foreach (string id in new[] { "304", "329", "308", "307", "310", "324", "325", "336", "338", "2457" })
             {
                 Assert.Contains("node command " + id + " is not enabled on this node", output);
             }
+            // On the entity 338 runs: it asks for the App folder first.
+            Assert.Contains("[message] 提示: 无法部署：App安装路径为空。", output.Substring(output.IndexOf("> node 258 338")));
             // IStudio: 305, 312 and 313 are TPlatform commands.
             output = RunIStudio(new Host(iStudio: true), "node 258 305", "node 258 312", "node 258 313");
             foreach (string id in new[] { "305", "312", "313" })

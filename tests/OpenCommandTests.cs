@@ -91,20 +91,25 @@ namespace Designer.Tests
         {
             var host = DeployableSolution();
             string output = host.Run(Script(new[] { "answer no", "open $work/Demo.sln", "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" },
-                new[] { "node root 310" }, SetAppFolder, new[] { "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" }));
+                new[] { "node root 310" }, SetAppFolder, new[] { "addin DeployToFolder dirs:$work/Demo.WebSite/Sales true" },
+                new[] { "addin DeployToFolder nothing true" }));
             Assert.Contains("[addin] DeployToFolder: failed 执行命令DeployToFolder时出错，当前没有选中元数据工程", output);
-            Match done = Regex.Match(output, @"\[addin\] DeployToFolder: ok (.+)");
-            Assert.True(done.Success, output);
-            string folder = done.Groups[1].Value.Trim();
+            MatchCollection done = Regex.Matches(output, @"\[addin\] DeployToFolder: ok (.+)");
+            Assert.True(done.Count == 2, output);
+            string folder = done[0].Groups[1].Value.Trim(), next = done[1].Groups[1].Value.Trim();
             try
             {
                 Assert.Equal("var order;", File.ReadAllText(Path.Combine(folder, "Web", "Sales", "Order.js")));
                 Assert.Equal("Biz", File.ReadAllText(Path.Combine(folder, "Biz", "Assembly", "System", "Demo.Biz.dll")));
                 Assert.Equal("WebSite", File.ReadAllText(Path.Combine(folder, "Web", "Bin", "Demo.WebSite.dll")));
+                // The next call, without folders, packs the assemblies only.
+                Assert.True(File.Exists(Path.Combine(next, "Biz", "Assembly", "System", "Demo.Biz.dll")), output);
+                Assert.False(Directory.Exists(Path.Combine(next, "Web", "Sales")), output);
             }
             finally
             {
                 Directory.Delete(folder, true);
+                Directory.Delete(next, true);
             }
         }
     }
