@@ -64,7 +64,7 @@ namespace Designer.Tests
             }
             Assert.True(File.Exists(host.Path_("Demo.Metadata/DemoData/Cust.entity")), output);
             Assert.True(File.Exists(host.Path_("Demo.Metadata/Purchase/Bill.entity")), output);
-            Assert.False(Directory.Exists(host.Path_("Demo.Metadata/Sales/Demo")), output);
+            Assert.DoesNotContain(@"Sales\Demo", project);
             Assert.Contains("[window] Cust.entity", output.Substring(output.LastIndexOf("> call")));
             // the table gets its key column and primary key from its name
             Assert.Contains("<Name>PK_T_ORDER</Name>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/T_ORDER.table")));

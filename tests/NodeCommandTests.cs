@@ -76,15 +76,17 @@ namespace Designer.Tests
             var host = new Host();
             string output = RunTPlatform(host, "node 258 308",
                 "node 259 307", "ok", "answer ok",
-                "node 259 307", "set tbFullName Demo.Sales.OrderEntity", "ok",
+                "node 259 307", "set tbFullName Demo.Purchase.OrderEntity", "ok",
                 "node 259 305", "fields");
             // 308: the entity's table, beside it.
             string table = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderTable.table"));
             Assert.Contains("<DbTableName>OrderTable</DbTableName>", table);
             Assert.Contains("<Namespace>Demo.Sales</Namespace>", table);
-            // 307: the dialog refuses a full name that exists (the table's own); a new one gives the entity.
+            // 307: the dialog refuses a full name that exists (the table's own); a new one gives the entity, in the folder
+            // of its own namespace.
             Assert.Contains("元数据 [Demo.Sales.OrderTable] 已存在", output);
-            string entity = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderEntity.entity"));
+            string entity = File.ReadAllText(host.Path_("Demo.Metadata/Purchase/OrderEntity.entity"));
+            Assert.DoesNotContain(@"Sales\Demo", File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.mdproj")));
             Assert.Contains("<Name>OrderEntity</Name>", entity);
             // 305: the table has no columns: the validation window lists the error.
             Assert.Contains("[window] 元数据校验错误列表", output);
@@ -133,9 +135,12 @@ namespace Designer.Tests
         public void CopyNewMakesACopyAndCopyFullNameReachesTheClipboard()
         {
             var host = new Host();
-            string output = RunTPlatform(host, "node 258 312", "ok", "save", "node 258 313");
+            string output = RunTPlatform(host, "node 258 312", "ok", "save", "node 258 312", "set Namespace Demo.DemoData", "set Name_ Archived", "ok",
+                "node 258 313");
             Assert.Contains("[window] Order_Copy.entity", output);
             Assert.Contains("<Name>Order_Copy</Name>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Order_Copy.entity")));
+            // A copy into another namespace goes to that namespace's folder.
+            Assert.Contains("<Namespace>Demo.DemoData</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/DemoData/Archived.entity")));
             // 313 puts the full name on the WPF clipboard (System.Windows.Clipboard), which Mono lacks.
             Assert.Contains("CopyFullNameCmd]时发生错误", output);
             Assert.Contains("PresentationCore", output);
