@@ -71,19 +71,20 @@ namespace Designer.Tests
                     "navaction Shop/增强标准产品/销售 新建/业务表单", "set Name_ Bill", "set Alias 账单", "ok", "close",
                     "navaction Shop/增强标准产品/销售/SP/Sales 新建/业务查询",
                     "navaction Shop/增强标准产品/销售/SP/Sales 维护包信息",
-                    "navaction Shop/增强标准产品/销售 维护包信息",
-                    "navaction Shop/增强标准产品/销售/订单表 验证",
+                    "navaction Shop/增强标准产品/销售/SP/Sales/订单表 验证",
                     "navaction Shop/增强标准产品/销售 属性",
                     "navaction Shop/增强标准产品/销售 在Windows资源浏览器中打开文件夹",
-                    "navaction Shop/增强标准产品/销售/订单表 测试运行",
+                    "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行",
                     "navaction Shop/增强标准产品/销售 重命名", "set txtInput 零售", "ok",
-                    "navaction Shop/增强标准产品/零售/订单表 删除", "answer yes",
+                    "navaction Shop/增强标准产品/零售/SP/Sales/订单表 删除", "answer yes",
                     "navaction Shop/增强标准产品/零售/账单 删除", "answer yes",
                     "navaction Shop/增强标准产品/零售/SP/Sales/订单 删除", "answer yes",
+                    "navaction Shop/增强标准产品/零售 维护包信息",
                     "navaction Shop/修改标准产品 新建/项目", "set Code Std", "set DisplayName 标准", "ok",
                     "navaction Shop/修改标准产品/标准 重命名",
                     "navaction Shop/增强标准产品/零售 导入业务组件",
                     "navaction Shop/修改标准产品/标准 导入业务组件", "cancel",
+                    "navaction Shop/增强标准产品 新建/项目", "set Code Sales", "set DisplayName 零售", "ok", "tree",
                     "navtree", "saveall", "closesolution", "navtree"));
                 Reopened = Host.Run("open $work/Shop/Shop.tsln", "menu 769", "navtree");
             }
@@ -100,6 +101,9 @@ namespace Designer.Tests
             Assert.Equal("> navtree", After(closed, "navtree").Trim());
             string project = File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP.Sales.Metadata.mdproj"));
             Assert.Contains("<RootNamespace>SP.Sales</RootNamespace>", project);
+            // A code used before takes the project made for it, not a second one.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(After(_run.Output, "tree"), "root SP.Sales.Metadata"));
+            Assert.DoesNotContain("[host] quit", _run.Output);
             // The root package takes the solution's prefix name.
             Assert.Matches("(?s)<FullName>SP</FullName>((?!</Item>).)*<Value Culture=\"zh-CN\">商店</Value>",
                 File.ReadAllText(_run.Host.Path_("Shop/SP.Sales.Metadata/SP/Sales/Packages.Packages")));
@@ -144,13 +148,13 @@ namespace Designer.Tests
         public void MaintainPackagesInfoIsOfferedOnProjectsOnly()
         {
             Assert.Contains("[host] no menu item 维护包信息", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales 维护包信息"));
-            Assert.DoesNotContain("[host]", After(_run.Output, "navaction Shop/增强标准产品/销售 维护包信息"));
+            Assert.Contains("[window] Packages.Packages", After(_run.Output, "navaction Shop/增强标准产品/零售 维护包信息"));
         }
 
         [Fact]
         public void ValidatePassesTheNewBizForm()
         {
-            Assert.Contains("[status] 校验通过", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 验证"));
+            Assert.Contains("[status] 校验通过", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 验证"));
         }
 
         [Fact]
@@ -159,8 +163,8 @@ namespace Designer.Tests
             Assert.Contains("[message] 提示: 暂时还未实现.", After(_run.Output, "navaction Shop/增强标准产品/销售 属性"));
             // No Windows explorer and no web browser here: both actions run up to starting them.
             Assert.Contains("ExplorerFolderAction.Run", After(_run.Output, "navaction Shop/增强标准产品/销售 在Windows资源浏览器中打开文件夹"));
-            Assert.Contains("[message] 错误:", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 测试运行"));
-            Assert.DoesNotContain("应用Url获取失败", After(_run.Output, "navaction Shop/增强标准产品/销售/订单表 测试运行"));
+            Assert.Contains("[message] 错误:", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行"));
+            Assert.DoesNotContain("应用Url获取失败", After(_run.Output, "navaction Shop/增强标准产品/销售/SP/Sales/订单表 测试运行"));
         }
 
         [Fact]
@@ -174,7 +178,7 @@ namespace Designer.Tests
         public void DeleteRemovesTheBizFormAndThePackage()
         {
             Assert.Contains("[host] no menu item 删除", After(_run.Output, "navaction Shop/增强标准产品 删除"));
-            Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/订单表 删除"));
+            Assert.Contains("[message] 确认: 确定删除选择的节点?", After(_run.Output, "navaction Shop/增强标准产品/零售/SP/Sales/订单表 删除"));
             string last = After(_run.Output.Substring(_run.Output.LastIndexOf("> navaction", StringComparison.Ordinal)), "navtree");
             Assert.DoesNotContain("订单表", last);
             // A form made on the project sits in a virtual folder of its name: it leaves the navigator with that folder.

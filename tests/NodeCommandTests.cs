@@ -59,7 +59,8 @@ namespace Designer.Tests
                 csproj = File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj"));
                 generated = File.ReadAllText(order);
                 File.WriteAllText(order, "// edited");
-            }, "node 1/258 341", "answer yes", "ok", "saveall"); // 304 selected the WebSite project: 1/258 is Order
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(host.Path_("Demo.WebSite/bin")).FullName, "Demo.Biz.dll"), "built");
+            }, "node 1/258 341", "answer yes", "ok", "saveall", "node 1/root 882 std97"); // 304 selected the WebSite project: 1/258 is Order
             Assert.Contains("[dialog] 代码生成选项", output);
             Assert.Contains("[status] 正在创建Biz工程", output);
             Assert.Contains("<RootNamespace>Demo</RootNamespace>", csproj);
@@ -82,6 +83,9 @@ namespace Designer.Tests
             Assert.Equal(generated, File.ReadAllText(order));
             // The files already in the project are not added again.
             Assert.Equal(csproj, File.ReadAllText(host.Path_("Demo.Biz/Demo.Biz.csproj")));
+            // A solution build (its build events) moves the web project's output assemblies into its Workspace.
+            Assert.Equal("built", File.ReadAllText(host.Path_("Demo.WebSite/Workspace/Biz/Assembly/System/Demo.Biz.dll")));
+            Assert.False(File.Exists(host.Path_("Demo.WebSite/bin/Demo.Biz.dll")), output);
         }
 
         [Fact]
@@ -102,15 +106,17 @@ namespace Designer.Tests
             var host = new Host();
             string output = RunTPlatform(host, "node 258 308",
                 "node 259 307", "ok", "answer ok",
-                "node 259 307", "set tbFullName Demo.Sales.OrderEntity", "ok",
+                "node 259 307", "set tbFullName Demo.Purchase.OrderEntity", "ok",
                 "node 259 305", "fields");
             // 308: the entity's table, beside it.
             string table = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderTable.table"));
             Assert.Contains("<DbTableName>OrderTable</DbTableName>", table);
             Assert.Contains("<Namespace>Demo.Sales</Namespace>", table);
-            // 307: the dialog refuses a full name that exists (the table's own); a new one gives the entity.
+            // 307: the dialog refuses a full name that exists (the table's own); a new one gives the entity, in the folder
+            // of its own namespace.
             Assert.Contains("元数据 [Demo.Sales.OrderTable] 已存在", output);
-            string entity = File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderEntity.entity"));
+            string entity = File.ReadAllText(host.Path_("Demo.Metadata/Purchase/OrderEntity.entity"));
+            Assert.DoesNotContain(@"Sales\Demo", File.ReadAllText(host.Path_("Demo.Metadata/Demo.Metadata.mdproj")));
             Assert.Contains("<Name>OrderEntity</Name>", entity);
             // 305: the table has no columns: the validation window lists the error.
             Assert.Contains("[window] 元数据校验错误列表", output);
@@ -179,9 +185,12 @@ namespace Designer.Tests
         public void CopyNewMakesACopyAndCopyFullNameReachesTheClipboard()
         {
             var host = new Host();
-            string output = RunTPlatform(host, "node 258 312", "ok", "save", "node 258 313");
+            string output = RunTPlatform(host, "node 258 312", "ok", "save", "node 258 312", "set Namespace Demo.DemoData", "set Name_ Archived", "ok",
+                "node 258 313");
             Assert.Contains("[window] Order_Copy.entity", output);
             Assert.Contains("<Name>Order_Copy</Name>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Order_Copy.entity")));
+            // A copy into another namespace goes to that namespace's folder.
+            Assert.Contains("<Namespace>Demo.DemoData</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/DemoData/Archived.entity")));
             // 313 puts the full name on the WPF clipboard (System.Windows.Clipboard), which Mono lacks.
             Assert.Contains("CopyFullNameCmd]时发生错误", output);
             Assert.Contains("PresentationCore", output);
@@ -269,14 +278,16 @@ namespace Designer.Tests
         public void CommandsAreOfferedOnlyWhereTheCodeSays()
         {
             // TPlatform: 304/329 are IStudio commands; 308 needs an entity, 307 a table; 310/324 the project, 325 a
-            // folder; 336 (activity), 338 (a plain metadata file) and 2457 (experimental hive) no node here has.
+            // folder; 336 (activity) and 2457 (experimental hive) no node here has; 338 is offered on metadata files, not folders.
             string output = RunTPlatform(new Host(), "node 258 304", "node 258 329", "node 257 308", "node 258 307",
-                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 258 338", "node 258 2457",
+                "node 257 310", "node 258 324", "node 258 325", "node 258 336", "node 257 338", "node 258 2457", "node 258 338",
                 "node root 277", "set Name_ OrderForm", "ok", "fields", "click 测试运行");
             foreach (string id in new[] { "304", "329", "308", "307", "310", "324", "325", "336", "338", "2457" })
             {
                 Assert.Contains("node command " + id + " is not enabled on this node", output);
             }
+            // On the entity 338 runs: it asks for the App folder first.
+            Assert.Contains("[message] 提示: 无法部署：App安装路径为空。", output.Substring(output.IndexOf("> node 258 338")));
             // The biz-form editor's toolbar button 测试运行 runs 336 on the form's node all the same: it saves, validates
             // and stops at the new form's missing default activity.
             Assert.Contains("TestRun (ToolStripButton) = '测试运行'", output);
