@@ -261,7 +261,11 @@ namespace StudioHost
                 {
                     object label;
                     hier.GetProperty(Program.Solution.SelectedItems[0], (int)__VSHPROPID.VSHPROPID_EditLabel, out label);
-                    Console.WriteLine("[explorer] editing the name of '{0}' (rename <new name>)", label);
+                    // As VS: a node that gives no edit label is not put into label editing.
+                    if (label != null)
+                    {
+                        Console.WriteLine("[explorer] editing the name of '{0}' (rename <new name>)", label);
+                    }
                     return;
                 }
                 ErrorCheck(((IOleCommandTarget)hier).Exec(ref group, nCmdID, nCmdexecopt, IntPtr.Zero, IntPtr.Zero));
