@@ -28,8 +28,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Model
 
         IList Nodes { get; }
 
-        int Count { get; }
-
         bool HasChild { get; }
 
         bool IsExpanded { get; }
@@ -76,11 +74,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Model
         public NavigatorNodeCollection(INavigatorNode owner)
         {
             _owner = owner;
-        }
-
-        public INavigatorNode Owner
-        {
-            get { return _owner; }
         }
 
         public event EventHandler<NodeCollectionChangedEvent> NodeAdded;
@@ -331,11 +324,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Model
         public event EventHandler<NodeCollectionChangedEvent> NodeExpanded;
 
         public event EventHandler SelectionChanged;
-
-        public bool IsNodeInsertEventSuspended
-        {
-            get { return _suspendInsert > 0; }
-        }
 
         /// <summary>
         /// 批量加节点时暂停插入通知；结束时整体通知一次（以根节点为参数）

@@ -556,16 +556,6 @@ namespace VALRELIO.Studio.Controls.IStudio.Navigator
             return null;
         }
 
-        private TreeNodeCollection ChildrenOf(INavigatorNode node)
-        {
-            if (node == null || node == _model.Root)
-            {
-                return _tree.Nodes;
-            }
-            TreeNode treeNode = FindTreeNode(_tree.Nodes, node);
-            return treeNode == null ? null : treeNode.Nodes;
-        }
-
         private void OnModelNodeInserted(object sender, NodeCollectionChangedEvent e)
         {
             RefreshChildren(sender as INavigatorNode);

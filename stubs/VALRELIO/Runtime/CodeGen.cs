@@ -86,14 +86,6 @@ namespace VALRELIO.Runtime.Metadata.CodeGen
     {
         private static readonly List<string> _vmPaths = new List<string>();
 
-        /// <summary>
-        /// 页面布局模板所在的目录
-        /// </summary>
-        public static string[] VmPaths
-        {
-            get { return _vmPaths.ToArray(); }
-        }
-
         public static void AddVmPath(string path)
         {
             if (!string.IsNullOrEmpty(path) && !_vmPaths.Contains(path, StringComparer.OrdinalIgnoreCase))

@@ -56,8 +56,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
         public event MetadataAddedHandler MetadataAdded;
         public event MetadataRemovedHandler MetadataRemoved;
         public event MetadataSavedHandler MetadataSaved;
-        public event MetadataAddedHandler MetadataLoaded;
-        public event MetadataRemovedHandler MetadataRefreshed;
         public event EventHandler AllMetadataRefreshed;
 
         public string Key { get; private set; }
@@ -110,7 +108,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
             {
                 _cache[fullName] = result;
             }
-            Raise(MetadataLoaded, result);
             return result;
         }
 
@@ -175,10 +172,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
             lock (_lock)
             {
                 _cache.Remove(fullName);
-            }
-            if (MetadataRefreshed != null)
-            {
-                MetadataRefreshed(this, fullName);
             }
         }
 
@@ -308,8 +301,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
                 _default.MetadataAdded += (s, o) => { if (MetadataAdded != null) MetadataAdded(this, o); };
                 _default.MetadataRemoved += (s, n) => { if (MetadataRemoved != null) MetadataRemoved(this, n); };
                 _default.MetadataSaved += (s, o) => { if (MetadataSaved != null) MetadataSaved(this, o); };
-                _default.MetadataLoaded += (s, o) => { if (MetadataLoaded != null) MetadataLoaded(this, o); };
-                _default.MetadataRefreshed += (s, n) => { if (MetadataRefreshed != null) MetadataRefreshed(this, n); };
                 _default.AllMetadataRefreshed += (s, e) => { if (AllMetadataRefreshed != null) AllMetadataRefreshed(this, e); };
             }
         }
@@ -317,8 +308,6 @@ namespace VALRELIO.Runtime.Metadata.Engine.Containers
         public event MetadataAddedHandler MetadataAdded;
         public event MetadataRemovedHandler MetadataRemoved;
         public event MetadataSavedHandler MetadataSaved;
-        public event MetadataAddedHandler MetadataLoaded;
-        public event MetadataRemovedHandler MetadataRefreshed;
         public event EventHandler AllMetadataRefreshed;
 
         public string Key { get; private set; }

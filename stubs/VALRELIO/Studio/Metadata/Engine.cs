@@ -18,8 +18,6 @@ namespace VALRELIO.Studio.Metadata.Engine
         event MetadataAddedHandler MetadataAdded;
         event MetadataRemovedHandler MetadataRemoved;
         event MetadataSavedHandler MetadataSaved;
-        event MetadataAddedHandler MetadataLoaded;
-        event MetadataRemovedHandler MetadataRefreshed;
         event EventHandler AllMetadataRefreshed;
 
         IReferenceManager RefManager { get; }
@@ -90,8 +88,6 @@ namespace VALRELIO.Studio.Metadata.Engine
             _container.MetadataAdded += (s, o) => { if (MetadataAdded != null) MetadataAdded(this, o); };
             _container.MetadataRemoved += (s, n) => { if (MetadataRemoved != null) MetadataRemoved(this, n); };
             _container.MetadataSaved += (s, o) => { if (MetadataSaved != null) MetadataSaved(this, o); };
-            _container.MetadataLoaded += (s, o) => { if (MetadataLoaded != null) MetadataLoaded(this, o); };
-            _container.MetadataRefreshed += (s, n) => { if (MetadataRefreshed != null) MetadataRefreshed(this, n); };
             _container.AllMetadataRefreshed += (s, e) => { if (AllMetadataRefreshed != null) AllMetadataRefreshed(this, e); };
             _refManager = new ReferenceManager(this);
         }
@@ -99,8 +95,6 @@ namespace VALRELIO.Studio.Metadata.Engine
         public event MetadataAddedHandler MetadataAdded;
         public event MetadataRemovedHandler MetadataRemoved;
         public event MetadataSavedHandler MetadataSaved;
-        public event MetadataAddedHandler MetadataLoaded;
-        public event MetadataRemovedHandler MetadataRefreshed;
         public event EventHandler AllMetadataRefreshed;
 
         /// <summary>
@@ -109,11 +103,6 @@ namespace VALRELIO.Studio.Metadata.Engine
         internal string Key
         {
             get { return _key; }
-        }
-
-        public override bool DesignMode
-        {
-            get { return true; }
         }
 
         protected override IMetadataContainer Container
