@@ -13,13 +13,15 @@ namespace Designer.Tests
     public class ServicesAndAddinTests
     {
         // An add-in as a third party writes one: a class marked [StudioAddin] offering one node command, which appends the
-        // full names of the metadata it is given to a file (its path compiled in as OUTPUT).
+        // full names of the metadata it is given to a file (its path compiled in as OUTPUT), then what it reads of the
+        // studio through the add-in API: a setting, an open command and the pinyin service.
         private const string AddinSource = @"
 using System.IO;
 using System.Linq;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Extensibility;
+using VALRELIO.Studio.Controls.IStudio.Services;
 using VALRELIO.Studio.Extensibility.Service;
 
 [StudioAddin]
@@ -29,9 +31,11 @@ public class ExportAddin : IStudioAddin
     public IStudioServiceProvider GetServiceProvider() { return null; }
 }
 
-public class ExportNames : IStudioNodeCommand
+public class ExportNames : IStudioNodeCommand, IStudioEnviromentAware
 {
     public static string Output = OUTPUT;
+    private IStudioEnviroment _env;
+    public void SetStudioEnviroment(IStudioEnviroment enviroment) { _env = enviroment; }
     public string ID { get { return ""Export""; } }
     public string Text { get { return ""导出全名""; } }
     public int Priority { get { return 0; } }
@@ -40,7 +44,9 @@ public class ExportNames : IStudioNodeCommand
     public bool AccessNodeType(ExtenMetadataNodeType nodeType) { return nodeType == ExtenMetadataNodeType.Entity; }
     public void Execute(IRootMetadataObject[] rootObjects, IMetadataEngine engine, object param)
     {
-        File.AppendAllText(Output, string.Join("","", rootObjects.Select(o => o.FullName).ToArray()) + ""\n"");
+        File.AppendAllText(Output, string.Join("","", rootObjects.Select(o => o.FullName).ToArray()) + ""|"" +
+            string.Join("";"", _env.StudioConfig.ResourcePath) + ""|"" + _env.HasOpenCommand(StudioOpenCmdNames.DeployToFolderCmdName) + ""|"" +
+            StudioServiceManager.GetService<IStudioPinyinService>().GetPascalStylePinyin(""订单"") + ""\n"");
     }
 }";
 
@@ -92,8 +98,10 @@ public class ExportNames : IStudioNodeCommand
             string output = host.Run("new $work Demo", "node root 257", "set Namespace Demo.Sales", "set Name_ Order", "ok", "save",
                 "node 258 1025", "node 257 1025", "node 258 308", "node root 1025");
             Assert.Contains("[host] node command 1025: 导出全名", output);
-            // On the entity: that entity; on the project: the metadata of the kinds the add-in takes (not the table).
-            Assert.Equal(new[] { "Demo.Sales.Order", "Demo.Sales.Order" }, File.ReadAllLines(exported));
+            // On the entity: that entity; on the project: the metadata of the kinds the add-in takes (not the table). The
+            // add-in reads the resource folder option, finds the DeployToFolder open command and gets the pinyin (initials) of 订单.
+            string read = "|" + host.Path_("res") + "|True|DD";
+            Assert.Equal(new[] { "Demo.Sales.Order" + read, "Demo.Sales.Order" + read }, File.ReadAllLines(exported));
             // Not offered where the add-in says no (a folder).
             Assert.Contains("node command 1025 is not enabled on this node", output);
         }

@@ -340,6 +340,9 @@ namespace VALRELIO.Studio.Controls.Common.Service
     /// </summary>
     public interface IStudioQueryFullNameDialogService
     {
+        string[] GetValidateFileNodeNames(string parentFullName);
+
+        string[] GetValidateFolderNodeNames(string parentFullName);
     }
 }
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -151,6 +152,11 @@ namespace VALRELIO.Studio.Controls.IStudio.Services
     /// </summary>
     public interface IStudioPinyinService
     {
+        string GetPascalStylePinyin(string chineseChars);
+
+        string GetLowerStylePinyin(string chineseChars);
+
+        string GetShortPinyin(string chineseChars);
     }
 
     /// <summary>
@@ -158,6 +164,7 @@ namespace VALRELIO.Studio.Controls.IStudio.Services
     /// </summary>
     public interface ISysMetadataObjectFileService
     {
+        Stream GetObjectStream(string metadataFullName);
     }
 
     /// <summary>

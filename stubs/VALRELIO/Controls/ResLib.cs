@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Common.Context;
 using VALRELIO.Studio.Controls.Common;
 
@@ -35,6 +36,7 @@ namespace VALRELIO.Studio.Controls.Editor.Page.ResLib
     /// </summary>
     public interface IStudioUIResLibService
     {
+        Reslibrary GetUIResLib(IRootMetadataObject rootMetadataObject, string propName);
     }
 
     /// <summary>

@@ -1,5 +1,8 @@
 // Stand-in for the maker's add-in API (VALRELIO.Studio.Extensibility): what an add-in sees of the studio and what it offers.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Forms;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Extensibility.Service;
@@ -127,7 +130,15 @@ namespace VALRELIO.Studio.Extensibility
     public interface IStudioConfig
     {
         string AssembliesPath { get; }
+        CultureInfo CurrentCulture { get; }
+        ImeMode ImeMode { get; }
+        string[] ResourcePath { get; }
+        List<CultureInfo> SupportCultures { get; }
+        string AppAddress { get; }
+        string AppPort { get; }
+        string AppInstallPath { get; }
         PublishContext PublishContext { get; set; }
+        object GetConfig(string key);
     }
 
     /// <summary>
@@ -138,6 +149,8 @@ namespace VALRELIO.Studio.Extensibility
         IStudioConfig StudioConfig { get; set; }
 
         ExecuteCommandResult ExecuteOpenCommand(string commandName, params object[] args);
+
+        bool HasOpenCommand(string commandName);
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using VALRELIO.Runtime.Metadata.Model.Table;
 
 namespace VALRELIO.Studio.Extensibility.Service
 {
@@ -184,5 +185,6 @@ namespace VALRELIO.Studio.Extensibility.Service.Interfaces
     /// </summary>
     public interface IStudioCreateDeltaScriptService
     {
+        IDataTableInfo GetDeltaAssemblyTable(string fullName);
     }
 }

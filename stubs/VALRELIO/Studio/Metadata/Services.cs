@@ -1,4 +1,5 @@
 // Stand-in for the maker's metadata service interfaces (VALRELIO.Studio.Metadata.Service) that the package implements for the controls.
+using VALRELIO.Runtime.Metadata.Model;
 
 namespace VALRELIO.Studio.Metadata.Service
 {
@@ -7,6 +8,10 @@ namespace VALRELIO.Studio.Metadata.Service
     /// </summary>
     public interface IStudioMetadataConvertService
     {
+        /// <summary>
+        /// 元数据所在工程的前缀编码
+        /// </summary>
+        string GetProjectPrefixCode(string fullName);
     }
 
     /// <summary>
@@ -14,5 +19,9 @@ namespace VALRELIO.Studio.Metadata.Service
     /// </summary>
     public interface IStudioMetadataSelectService
     {
+        /// <summary>
+        /// 定位元数据生成的文件
+        /// </summary>
+        void LocateGenerateFile(IRootMetadataObject rootMetadataObject);
     }
 }
