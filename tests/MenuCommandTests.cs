@@ -182,13 +182,21 @@ namespace Designer.Tests
             string output = new Host().Run(Script(DemoWithOrder, "menu 531", "menu 532"));
             Assert.Contains("[host] menu command 531 is not enabled", output);
             Assert.Contains("[host] menu command 532 is not enabled", output);
-            // The page Demo.Sales.Home generated into the solution's C# projects: from its controller to its script and back.
+            // The page Demo.Sales.Home generated into the solution's C# projects: from its controller to its script and back,
+            // each opened file selected in Solution Explorer, as 513 selects the active one. The C# project (last in the
+            // solution, selected) offers none of the package's node commands.
             Host generated = NodeCommandTests.GeneratedSolution();
             string controller = generated.Path_("Demo.Biz/Sales/Controllers/HomeUIController.cs");
-            output = new Host().Run("answer no", "open " + generated.Path_("Demo.sln"), "edit " + controller, "menu 531",
-                "close " + controller, "menu 532");
-            Assert.Contains("[window] Home.js", After(output, "menu 531"));
-            Assert.Contains("[window] HomeUIController.cs", After(output, "menu 532"));
+            output = new Host().Run("answer no", "open " + generated.Path_("Demo.sln"), "node root 310", "edit " + controller, "menu 531",
+                "tree", "close " + controller, "menu 532", "tree", "select 1/root", "menu 513", "tree");
+            Assert.Contains("[host] node command 310 is not enabled on this node", output);
+            string[] trees = output.Split(new[] { "> tree" }, StringSplitOptions.None);
+            Assert.Contains("[window] Home.js", trees[0]);
+            Assert.Contains(@"3/258 Demo\Sales\Home\Home.js  *", trees[1]);
+            Assert.Contains("[window] HomeUIController.cs", trees[1]);
+            Assert.Contains(@"2/261 Sales\Controllers\HomeUIController.cs  *", trees[2]);
+            Assert.Contains(@"2/261 Sales\Controllers\HomeUIController.cs  *", trees[3]);
+            Assert.DoesNotContain("1/root Demo.Metadata  *", trees[3]);
             Assert.DoesNotContain("[message]", After(output, "open "));
         }
 

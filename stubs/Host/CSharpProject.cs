@@ -144,6 +144,31 @@ namespace StudioHost
             return pbstrMkDocument == null ? Shell.E_FAIL : Shell.S_OK;
         }
 
+        /// <summary>No item of a C# project holds another hierarchy.</summary>
+        public int GetNestedHierarchy(uint itemid, ref Guid iidHierarchyNested, out IntPtr ppHierarchyNested, out uint pitemidNested)
+        {
+            ppHierarchyNested = IntPtr.Zero;
+            pitemidNested = Nil;
+            return Shell.E_FAIL;
+        }
+
+        /// <summary>An item's canonical name is its file's path, the project's its project file.</summary>
+        public int GetCanonicalName(uint itemid, out string pbstrName)
+        {
+            return GetMkDocument(itemid, out pbstrName);
+        }
+
+        /// <summary>Solution Explorer's double click: opens a file in its editor (on the project the window expands it).</summary>
+        public int ExecCommand(uint itemid, ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
+        {
+            string file;
+            if (nCmdID == (uint)VsUIHierarchyWindowCmdIds.UIHWCMDID_DoubleClick && itemid != Root && GetMkDocument(itemid, out file) == Shell.S_OK)
+            {
+                Dte.Instance.ItemOperations.OpenFile(file, EnvDTE.Constants.vsViewKindPrimary);
+            }
+            return Shell.S_OK;
+        }
+
         public int Close()
         {
             if (_loadedHere && ProjectCollection.GlobalProjectCollection.GetLoadedProjects(_msbuild.FullPath).Contains(_msbuild))

@@ -549,7 +549,10 @@ namespace StudioHost
                 return Stub.Of<UIHierarchyItems>(new Items(null, 0, Program.Solution.FileName == null ? new UIItem[0] : new[] { new UIItem(null, 0) }));
             }
 
-            /// <summary>The node at a path of names from the solution down, e.g. "Demo\Demo.Metadata\Sales\Order".</summary>
+            /// <summary>
+            /// The node at a path of names from the solution down, e.g. "Demo\Demo.Metadata\Sales\Order"; a name may itself
+            /// hold folders, as a C# project's item does ("Demo\Demo.WebSite\Demo\Sales\Home\Home.js").
+            /// </summary>
             public UIHierarchyItem GetItem(string names)
             {
                 string[] parts = names.Split('\\');
@@ -558,13 +561,20 @@ namespace StudioHost
                 {
                     throw new ArgumentException("no item " + names);
                 }
+                string name = null;
                 foreach (string part in parts.Skip(1))
                 {
-                    item = item.Children().FirstOrDefault(c => string.Equals(c.get_Name(), part, StringComparison.OrdinalIgnoreCase));
-                    if (item == null)
+                    name = name == null ? part : name + "\\" + part;
+                    UIItem child = item.Children().FirstOrDefault(c => string.Equals(c.get_Name(), name, StringComparison.OrdinalIgnoreCase));
+                    if (child != null)
                     {
-                        throw new ArgumentException("no item " + names);
+                        item = child;
+                        name = null;
                     }
+                }
+                if (name != null)
+                {
+                    throw new ArgumentException("no item " + names);
                 }
                 return Stub.Of<UIHierarchyItem>(item);
             }

@@ -407,7 +407,8 @@ namespace StudioHost
                 });
                 return;
             }
-            var target = (IOleCommandTarget)Solution.SelectedHierarchy;
+            // A project that takes no commands of this group (the host's C# project) offers none of them.
+            var target = Solution.SelectedHierarchy as IOleCommandTarget;
             var cmds = new[] { new OLECMD { cmdID = id } };
             // As the context menu asks: with an OLECMDTEXT (flags, cwActual, cwBuf, then the text) for a command that
             // gives its own text; the text, when one is given, is what the menu shows.
@@ -420,7 +421,10 @@ namespace StudioHost
                 System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, (int)OLECMDTEXTF.OLECMDTEXTF_NAME);
                 System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, 4, 0);
                 System.Runtime.InteropServices.Marshal.WriteInt32(cmdText, 8, textChars);
-                target.QueryStatus(ref group, 1, cmds, cmdText);
+                if (target != null)
+                {
+                    target.QueryStatus(ref group, 1, cmds, cmdText);
+                }
                 int actual = System.Runtime.InteropServices.Marshal.ReadInt32(cmdText, 4);
                 text = actual > 1 ? System.Runtime.InteropServices.Marshal.PtrToStringUni(cmdText + textOffset, actual - 1) : null;
             }
