@@ -52,16 +52,7 @@ namespace Designer.Tests
         {
             string script = Path.Combine(Work, "script.txt");
             File.WriteAllLines(script, lines.Select(l => l.Replace("$work", Work)).Concat(new[] { "quit" }));
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder(), "StudioHost.exe") + "\" \"" + script + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = Work,
-            };
-            start.EnvironmentVariables["HOME"] = Home;
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(start))
+            using (Process process = Start(script))
             {
                 var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
@@ -76,17 +67,7 @@ namespace Designer.Tests
         /// </summary>
         public string Run(string[] lines, Action outside, params string[] then)
         {
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder(), "StudioHost.exe") + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = Work,
-            };
-            start.EnvironmentVariables["HOME"] = Home;
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(start))
+            using (Process process = Start(null))
             {
                 var error = process.StandardError.ReadToEndAsync();
                 // "tree" after the lines: its echo shows that the last line is done.
@@ -114,6 +95,22 @@ namespace Designer.Tests
                 Assert.True(process.WaitForExit(120000), "the host did not stop");
                 return output + error.Result;
             }
+        }
+
+        /// <summary>Starts the host in this run's home and work folders: on a script file, or reading typed lines when none is given.</summary>
+        private Process Start(string script)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder(), "StudioHost.exe") + "\"" + (script == null ? "" : " \"" + script + "\""))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = script == null,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Work,
+            };
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(start);
         }
 
         private string Folder()
