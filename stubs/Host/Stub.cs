@@ -32,10 +32,11 @@ namespace StudioHost
 
         public string TypeName { get; set; }
 
-        /// <summary>Also castable to the interfaces that share a base with it (EnvDTE.Solution and EnvDTE80.Solution2 share _Solution).</summary>
+        /// <summary>Also castable to the interfaces that share a base with it (EnvDTE.Solution and EnvDTE80.Solution2 share _Solution);
+        /// IEnumerable alone is no shared base, as a COM collection is no IEnumerable&lt;T&gt;.</summary>
         public bool CanCastTo(Type fromType, object o)
         {
-            return fromType.IsAssignableFrom(_type) || _type.GetInterfaces().Intersect(fromType.GetInterfaces()).Any() || _also.Any(fromType.IsAssignableFrom);
+            return fromType.IsAssignableFrom(_type) || _type.GetInterfaces().Intersect(fromType.GetInterfaces()).Any(i => i != typeof(System.Collections.IEnumerable)) || _also.Any(fromType.IsAssignableFrom);
         }
 
         /// <summary>A stub of T that is also castable to the other interfaces given (VS's solution is also an IVsHierarchy).</summary>

@@ -1,5 +1,6 @@
 using VALRELIO.Studio.VSExtension.Designer.Commands;
 using EnvDTE;
+using System.Linq;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
@@ -16,7 +17,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
             // close all open documents
             if (DTE2.Documents.Count > 0)
             {
-                foreach (Document doc in DTE2.Documents)
+                foreach (Document doc in DTE2.Documents.Cast<Document>().ToList())
                 {
                     if (doc != null && !string.IsNullOrEmpty(doc.FullName))
                     {
