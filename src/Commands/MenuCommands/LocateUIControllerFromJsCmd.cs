@@ -45,10 +45,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
                     if (proj == null)
                         continue;
                     //兼容老版本控制器文件名包含命名空间
-                    if (string.IsNullOrEmpty(proj.RootNamespace))
-                        jsMetadataFullName = jsMetadataFullName.Substring(jsMetadataFullName.IndexOf(".")).TrimStart('.');
+                    var lookupName = jsMetadataFullName;
+                    if (string.IsNullOrEmpty(proj.RootNamespace) && jsMetadataFullName.IndexOf(".") >= 0)
+                        lookupName = jsMetadataFullName.Substring(jsMetadataFullName.IndexOf(".")).TrimStart('.');
 
-                    targetNode = proj.FindNodeByFullName(jsMetadataFullName);
+                    targetNode = proj.FindNodeByFullName(lookupName);
 
                     if (targetNode != null)
                         break;
