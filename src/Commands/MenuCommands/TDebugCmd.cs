@@ -525,8 +525,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
             if (!_tDebuging)
                 return;
             // The timer keeps firing after a session ends; this flag stops all syncing once the
-            // debugger leaves run mode, and the next command run sets it again.
-            _tDebuging = DTE2.Debugger.CurrentMode == dbgDebugMode.dbgRunMode;
+            // debugger returns to design mode, and the next command run sets it again.
+            _tDebuging = DTE2.Debugger.CurrentMode != dbgDebugMode.dbgDesignMode;
             if (!_tDebuging)
             {
                 OutputMessage("T平台调试结束");
@@ -736,7 +736,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         private bool IsLocalAddress(string appAddress)
         {
-            if (appAddress == "127.0.0.1")
+            if (appAddress == "127.0.0.1" || string.Compare(appAddress, "localhost", true) == 0)
                 return true;
 
             string localName = Dns.GetHostName();
