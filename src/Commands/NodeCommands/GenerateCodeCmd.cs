@@ -628,14 +628,14 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                             generators.AddRange(_entityGenerator.GenerateEntity(metaObject as IEntityInfo, folder));
 
                         // The service is considered only when the entity itself needed
-                        // regeneration; the result of GenerateService is then overwritten by the
+                        // regeneration; the result of GenerateService must then also pass the
                         // file timestamp check.
                         var isNeedRegenerateService = isNeedRegenerate;
                         if (isNeedRegenerateService)
                         {
                             isNeedRegenerateService = HierarchyNodeExtension.GenerateService(fileNode);
                             var serviceFiles = _entityGenerator.GetGeneratedServiceFiles(metaObject as IEntityInfo, folder);
-                            isNeedRegenerateService = fileNode.IsNeedRegenerate(serviceFiles, true);
+                            isNeedRegenerateService = isNeedRegenerateService && fileNode.IsNeedRegenerate(serviceFiles, true);
                         }
                         if (isNeedRegenerateService)
                             generators.AddRange(_entityGenerator.GenerateService(metaObject as IEntityInfo, folder));
