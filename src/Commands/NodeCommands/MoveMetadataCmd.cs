@@ -108,7 +108,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                             if (!relationNames.Contains(relationName))
                             {
                                 MetadataFileNode relationNode = metaFileNode.ProjectMgr.FindNodeByFullName(relationName);
-                                if (relationNode != null)
+                                if (relationNode != null && !_metadataFiles.Contains(relationNode))
                                 {
                                     relationNames.Add(relationName);
                                     relationNodes.Add(relationNode as MetadataFileNode);
