@@ -57,8 +57,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
             _fileNode = TargetNode as VALRELIO.Studio.VSExtension.Designer.MetadataProject.MetadataFileNode;
             // _bizForm is read before the try block, so a null _fileNode throws outside the error
-            // dialog; a null _bizForm only surfaces as a second exception inside the catch when
-            // its Name is used.
+            // dialog; a null _bizForm is reported by the error dialog under the node's full name.
             _bizForm = StudioContext.Engine.TryGetObject<VALRELIO.Runtime.Metadata.Model.BizForm.IBizFormInfo>(_fileNode.MetadataFullName);
 
             try
@@ -69,7 +68,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
             }
             catch (Exception ex)
             {
-                VALRELIO.Studio.Common.Utils.UIUtils.ShowError("测试运行业务表单 \"" + _bizForm.Name + "\" 发生异常结束。\r\n详细信息：" + ex.Message);
+                VALRELIO.Studio.Common.Utils.UIUtils.ShowError("测试运行业务表单 \"" + (_bizForm != null ? _bizForm.Name : _fileNode.MetadataFullName) + "\" 发生异常结束。\r\n详细信息：" + ex.Message);
             }
             finally
             {
