@@ -341,15 +341,26 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             try
             {
                 this._isSaving = true;
-                this._editor.DoSave();
+                if (pszFilename == null)
+                {
+                    this._editor.DoSave();
+                }
+                else
+                {
+                    this._editor.DoSaveAs(pszFilename, fRemember != 0);
+                }
+                if (pszFilename != null && fRemember != 0)
+                {
+                    this._fileName = pszFilename;
+                }
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
             {
                 UIUtils.ShowError("保存时出现异常：" + ex.Message);
-                // A failed save is shown to the user and reported as S_FALSE rather than an error
-                // code; the flag is cleared in either case.
-                return VSConstants.S_FALSE;
+                // A failed save is shown to the user and reported as an error code; the flag is
+                // cleared in either case.
+                return VSConstants.E_FAIL;
             }
             finally
             {

@@ -239,6 +239,22 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
             }
          }
 
+        /// <summary>
+        /// 保存到另一个文件；remember 为真时此后关联该文件，否则仍关联原文件、保留修改状态。
+        /// </summary>
+        internal void DoSaveAs(string fileName, bool remember)
+        {
+            string currentFile = _currentFile;
+            bool isDirty = IsDirty;
+            _currentFile = fileName;
+            DoSave();
+            if (!remember)
+            {
+                _currentFile = currentFile;
+                IsDirty = isDirty;
+            }
+        }
+
         #endregion
 
         #region 事件处理
