@@ -77,6 +77,12 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             {
                 return VSConstants.E_INVALIDARG;
             }
+
+            // The pane is its own doc data, so an already loaded doc data cannot be shared.
+            if (punkDocDataExisting != IntPtr.Zero)
+            {
+                return VSConstants.VS_E_INCOMPATIBLEDOCDATA;
+            }
             
             // Create the Editor Instance 
             MetadataEditorPane metadataEditorPane = new MetadataEditorPane(pszMkDocument);

@@ -23,6 +23,7 @@ namespace Microsoft.VisualStudio
         public const int OLE_E_PROMPTSAVECANCELLED = unchecked((int)0x8004000C);
         public const int DV_E_FORMATETC = unchecked((int)0x80040064);
         public const int DISP_E_MEMBERNOTFOUND = unchecked((int)0x80020003);
+        public const int VS_E_INCOMPATIBLEDOCDATA = unchecked((int)0x80041FEA);
         public const int VS_E_UNSUPPORTEDFORMAT = unchecked((int)0x80041FEB);
 
         public const int TRUE = 1;
