@@ -41,14 +41,16 @@ namespace Designer.Tests
             Assert.Contains("Demo.Sales.OrderPage/ParentPageName: Demo.Sales.Base -> Demo.Sales.Base2", output);
             Assert.Contains("<ParentPageName>Demo.Sales.Base2</ParentPageName>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/OrderPage.page")));
 
-            // A save that fails (the folder is now a file) is shown and the pane returns S_FALSE: not saved.
+            // A save that fails (the folder is now a file) is shown and the pane returns an error: not saved.
             output = host.Run(new[] { "answer no", "open $work/Demo.sln", "edit 258", "set Alias Other" }, delegate
             {
                 Directory.Delete(host.Path_("Demo.Metadata/Sales"), true);
                 File.WriteAllText(host.Path_("Demo.Metadata/Sales"), "");
-            }, "save", "answer ok", "close", "answer no");
+            }, "save", "answer ok", "close", "answer yes", "answer ok", "fields", "close", "answer no");
             Assert.Contains("[message] 错误: 保存时出现异常", output);
             Assert.DoesNotContain("[saved]", output);
+            // Nor does closing with Yes: the editor stays open with the edit.
+            Assert.Contains("Alias [Misc] = 'Other'", output);
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
         private IRootMetadataObject _metadataObject;
         private StudioContext _studioContext;
         private bool _isSaving;
+        private bool _saveDeclined;
 
         #endregion Private Fields
 
@@ -459,11 +460,15 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
                 return VSConstants.S_OK;
             }
             // On failure the previous dirty state is restored so the document still shows as
-            // unsaved. The error is shown and S_FALSE is returned instead of throwing.
+            // unsaved. The error is shown and an error code is returned instead of throwing.
             bool oldDirty = this._isDirty;
             try {
                 this._isSaving = true;
+                this._saveDeclined = false;
                 SaveCurrentEditor();
+                if (this._saveDeclined) {
+                    return VSConstants.S_FALSE;
+                }
                 SaveInflunceEditor();
                 int projectIsDirty;
                 _projectNode.IsDirty(out projectIsDirty);
@@ -481,7 +486,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             catch (Exception ex) {
                 this._isDirty = oldDirty;
                 UIUtils.ShowError("保存时出现异常：" + ex.Message);
-                return VSConstants.S_FALSE;
+                return VSConstants.E_FAIL;
             }
             finally {
                 this._isSaving = false;
@@ -492,6 +497,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             // For a page, saving stops here if the user declines to save and close open derived
             // pages; nothing is written in that case.
             if (_fileNode.MetadataType == RootObjectType.PageInfo && !RefreshDerivedPages()){
+                this._saveDeclined = true;
                 return;
             }
             // Pending control edits are committed before EditorToModel, or the last typed value
@@ -733,7 +739,10 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
                 string prompt = "正在关闭的编辑器和其他一些编辑器有关联，必须保存之后才允许关闭。现在要保存吗？";
                 if (UIUtils.ConfirmOKCancel(prompt))
                 {
-                    InnerSave();
+                    if (InnerSave() != VSConstants.S_OK)
+                    {
+                        return VSConstants.E_ABORT;
+                    }
                 }
                 else
                 {

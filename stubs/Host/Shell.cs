@@ -220,7 +220,7 @@ namespace StudioHost
                 }
             }
             int hr = persist.Save(file, grfSave == VSSAVEFLAGS.VSSAVE_SaveCopyAs ? 0 : 1, format);
-            // S_FALSE: the pane reports a failed save so (it has shown the error).
+            // S_FALSE: the pane wrote nothing (its user declined).
             if (hr == S_OK)
             {
                 Console.WriteLine("[saved] {0}", file);
@@ -329,9 +329,11 @@ namespace StudioHost
                 {
                     return PromptSaveCancelled;
                 }
-                if (answer == "yes")
+                // A save that fails keeps the window open, as in VS.
+                int hr = answer == "yes" ? Save(doc) : S_OK;
+                if (hr < 0)
                 {
-                    Save(doc);
+                    return hr;
                 }
             }
             var pane = frame.Pane as IVsWindowPane;
