@@ -667,7 +667,7 @@ namespace VALRELIO.Studio.VSExtension.Designer
             }
             else if (confirmResult == ConfirmResult.NoToAll)
             {
-                return false;
+                return true;
             }
             else
             {
@@ -679,6 +679,8 @@ namespace VALRELIO.Studio.VSExtension.Designer
                     Save(node);
                     return true;
                 }
+                if (confirmResult == ConfirmResult.No || confirmResult == ConfirmResult.NoToAll)
+                    return true;
                 return false;
             }
         }
@@ -731,7 +733,7 @@ namespace VALRELIO.Studio.VSExtension.Designer
         /// <param name="node"></param>
         /// <param name="metadataFullName"></param>
         /// <returns></returns>
-        internal static FileNode FindNodeByName(this MetadataProjectNode node, string metadataFullName)
+        internal static FileNode FindNodeByName(this HierarchyNode node, string metadataFullName)
         {
             if (string.IsNullOrEmpty(metadataFullName))
                 return null;
@@ -747,7 +749,7 @@ namespace VALRELIO.Studio.VSExtension.Designer
                 //如果是目录或者是工程节点，则递归
                 if (tempNode is FolderNode || tempNode is ProjectNode)
                 {
-                    HierarchyNode tempChildNode = FindNodeByFullName(tempNode, metadataFullName);
+                    HierarchyNode tempChildNode = FindNodeByName(tempNode, metadataFullName);
                     if (tempChildNode != null && (tempChildNode is FileNode))
                     {
                         return tempChildNode as FileNode;
