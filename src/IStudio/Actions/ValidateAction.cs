@@ -90,7 +90,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
                     ValidateUtils.Clear(messageContainer, engine, fullName);
                     foreach (var result in allResults)
                     {
-                        validationPath = result.ValidationUri.Key;
+                        validationPath = result.ValidationUri == null ? null : result.ValidationUri.Key;
                         message = new ValidationMessage()
                         {
                             Engine = engine,
