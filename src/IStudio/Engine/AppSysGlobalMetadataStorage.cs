@@ -113,8 +113,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Engine
                 Array.ForEach(storageInfos, (info) =>
                 {
                     // Full names compare without case; a name found in two assemblies, even
-                    // differing only in case, makes Add throw and leaves Reload half done.
-                    _allMetadataFullNames.Add(info.MetadataFullName, info);
+                    // differing only in case, keeps the entry of the first assembly.
+                    if (!_allMetadataFullNames.ContainsKey(info.MetadataFullName))
+                    {
+                        _allMetadataFullNames.Add(info.MetadataFullName, info);
+                    }
                 });
                 // Assembly paths are keyed case-sensitively, unlike full names.
                 _assemblyStorages.Add(assemblyFile, assemblyStorage);
