@@ -128,7 +128,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode
                     VALRELIO.Studio.Common.Context.StudioContext studioContext = node.GetStudioContext();
                     var engine = studioContext.Engine;
                     var metadataObj = engine.TryGetObject(node.MetadataFullName);
-                    metadataObj.Alias.SetValue(studioContext.CurrentCulture, value);
+                    if (metadataObj != null)
+                        metadataObj.Alias.SetValue(studioContext.CurrentCulture, value);
 
                     node.SaveMetadata();
 
@@ -228,8 +229,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode
             if (childNode == null)
                 return;
 
-            // Iterates over a copy because the collection is changed inside the loop. Only the
-            // first match is removed.
+            // Iterates over a copy because the collection is changed inside the loop. Every
+            // match is removed.
             foreach (INavigatorNode node in _nodes.ToArray())
             {
                 if (node is MetadataNavigatorNode)
@@ -239,7 +240,6 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode
                     if (nodeTag == childNode || nodeTag.Parent == childNode)
                     {
                         this._nodes.Remove(node);
-                        break;
                     }
                     
                 }
