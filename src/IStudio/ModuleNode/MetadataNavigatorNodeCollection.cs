@@ -144,13 +144,12 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.ModuleNode
             item.Image = IStudioResource.ImagePackage;
             item.Name = node.Caption;
             string nodeFullName = MaintainPackagesInfoCmd.GetPackageFullName(node.ProjectMgr);
-            // packagesInfo is used without a null check, so the package info must already be
-            // loaded in the engine.
+            // When the package info is not loaded in the engine, the caption is shown.
             IPackagesInfo packagesInfo = node.GetStudioContext().Engine.TryGetObject<IPackagesInfo>(nodeFullName);
             string nodeNamespace = node.GetNameSpace();
             // The package item is matched on its full name against the folder's namespace; without
             // a match the caption is shown.
-            IPackageItemInfo packageItem = packagesInfo.MultilangualFields.Where<IPackageItemInfo>(info => info.FullName == nodeNamespace).FirstOrDefault<IPackageItemInfo>();
+            IPackageItemInfo packageItem = packagesInfo == null ? null : packagesInfo.MultilangualFields.Where<IPackageItemInfo>(info => info.FullName == nodeNamespace).FirstOrDefault<IPackageItemInfo>();
             if (packageItem != null)
             {
                 item.DisplayText = packageItem.Alias.ToString();
