@@ -569,7 +569,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                                 // plus BIZ_POSTFIX; only references following this naming produce
                                 // business references.
                                 bizName = bizName.Remove(bizName.Length - META_POSTFIX.Length) + BIZ_POSTFIX;
-                                if (!IsExistBuilItem(bizMsProject, bizName))
+                                if (!IsExistBuilItem(bizMsProject, bizName) && !IsExistBuilItem(bizMsProject, Path.Combine("..", bizName, bizName + ".csproj")))
                                 {
                                     //当该业务逻辑层工程在该程序中被加载则以项目引用，否则以程序集引用
                                     EnvDTE.Project tmpTargetProject = _solutionItem.FindChildProject(bizName);
@@ -657,7 +657,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                                     {
                                         string bizProjectRelavivePath = Path.Combine("..", Path.GetFileNameWithoutExtension(tmpTargetProject.FullName), Path.GetFileName(tmpTargetProject.FullName));
 
-                                        if (ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).Count > 0)
+                                        if (!IsExistBuilItem(webMsProject, bizProjectRelavivePath) && ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).Count > 0)
                                         {
                                             Project tmpProject = ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).FirstOrDefault();
                                             string guidProjectValue = tmpProject.GetPropertyValue("ProjectGuid");
@@ -682,7 +682,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                                     if (tmpTargetProject != null)
                                     {
                                         string bizProjectRelavivePath = Path.Combine("..", Path.GetFileNameWithoutExtension(tmpTargetProject.FullName), Path.GetFileName(tmpTargetProject.FullName));
-                                        if (ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).Count > 0)
+                                        if (!IsExistBuilItem(webMsProject, bizProjectRelavivePath) && ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).Count > 0)
                                         {
                                             Project tmpProject = ProjectCollection.GlobalProjectCollection.GetLoadedProjects(tmpTargetProject.FullName).FirstOrDefault();
                                             var guidProjectValue = tmpProject.GetPropertyValue("ProjectGuid");
