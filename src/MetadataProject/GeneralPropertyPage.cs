@@ -148,7 +148,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                     {
                         // Only keys that start with the old root are renamed. Other metadata keeps
                         // its name.
-                        if (!metadataKey.StartsWith(orgRootNamespace))
+                        if (!string.IsNullOrEmpty(orgRootNamespace) && metadataKey != orgRootNamespace && !metadataKey.StartsWith(orgRootNamespace + "."))
                             continue;
 
                         IRootMetadataObject rootObject = engine.TryGetObject(metadataKey);
