@@ -416,10 +416,10 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
 
                 string fileNameWithExtension = System.IO.Path.GetFileName(newName);
 
-                fileNameWithExtension = GetMetadataCaption(fileNameWithExtension);
+                string metadataCaption = GetMetadataCaption(fileNameWithExtension);
 
                 // Update running document table, no save routines are expected to come from in here.
-                DocumentManager.UpdateCaption(ProjectMgr.Site, fileNameWithExtension, docData);
+                DocumentManager.UpdateCaption(ProjectMgr.Site, metadataCaption, docData);
 
                 bool fileIsSame = NativeMethods.IsSamePath(oldName, newName);
                 // Two nodes with the same file but different logical paths are treated as
