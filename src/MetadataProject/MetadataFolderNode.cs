@@ -57,14 +57,27 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
             // straight back, so locks, access rights and name clashes surface before any
             // refactoring is applied.
             exception = "";
+            bool moved = false;
             try
             {
                 Directory.Move(oldDir, newDir);
+                moved = true;
                 Directory.Move(newDir, oldDir);
             }
             catch (Exception e)
             {
                 exception = e.Message;
+                if (moved && Directory.Exists(newDir) && !Directory.Exists(oldDir))
+                {
+                    try
+                    {
+                        Directory.Move(newDir, oldDir);
+                    }
+                    catch (Exception e2)
+                    {
+                        exception = e.Message + Environment.NewLine + e2.Message;
+                    }
+                }
                 return false;
             }
 
