@@ -87,7 +87,12 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                     // The location is cut at the last occurrence of the name's first segment and
                     // rebuilt from the name without its extension. Example: "C:\work\Foo\" with
                     // name "Foo.Metadata.mdproj" gives "C:\work\Foo.Metadata\".
-                    location = location.Remove(location.LastIndexOf(name.Split(new char[] { '.' }).First())) + name.Remove(name.LastIndexOf('.')) + "\\";
+                    int cut = location.LastIndexOf(name.Split(new char[] { '.' }).First());
+                    int dot = name.LastIndexOf('.');
+                    if (cut >= 0 && dot >= 0)
+                    {
+                        location = location.Remove(cut) + name.Remove(dot) + "\\";
+                    }
                 }
             }
             //重新打开项目，需要释放BuildProject、Project引用
