@@ -165,7 +165,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 {
                     // The message always names the first selected item, whichever item caused the
                     // refusal.
-                    string fullName = (selectedNodes[0] as MetadataFileNode).MetadataFullName;
+                    string fullName = selectedNodes[0] is MetadataFileNode ? (selectedNodes[0] as MetadataFileNode).MetadataFullName : selectedNodes[0].Caption;
 
                     if (item.Parent == targetNode)
                     {
@@ -680,7 +680,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
 
             // The file is rewritten only when the joined reference list differs. This avoids
             // touching the file on every reference event.
-            if (metadataAssemblyInfo.AssemblyReferences.Equals(assemblyConfig))
+            if (string.Equals(metadataAssemblyInfo.AssemblyReferences, assemblyConfig))
                 return;
 
             metadataAssemblyInfo.AssemblyReferences = assemblyConfig;
@@ -990,11 +990,12 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                 if (string.IsNullOrEmpty(value))
                 {
                     // When neither source has a version, this restores the template
-                    // AssemblyInfo.cs and tries again. The recursion stops only once the template
-                    // yields a readable version.
+                    // AssemblyInfo.cs and reads it once more. It gives up if no readable
+                    // version is found.
                     CompatibleWithOlderVersion();
-                    UpdateAssemblyVersion();
-                    return;
+                    value = GetAssemblyVersionNumberFromFile();
+                    if (string.IsNullOrEmpty(value))
+                        return;
                 }
             }
 
@@ -2728,7 +2729,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                         catch (VALRELIO.Runtime.Metadata.Engine.VALRELIOMetadataException ex)
                         {
                             // Only a wrapped FileNotFoundException removes the node. Any other
-                            // engine error leaves relationInfo null for the next line.
+                            // engine error leaves relationInfo null and the relation is skipped.
                             if (ex.InnerException != null) //遍历子节点的引用的时候有元数据已经删除了
                                 if (ex.InnerException is System.IO.FileNotFoundException)
                                 {
@@ -2739,6 +2740,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                                 }
                         }
 
+                        if (relationInfo == null)
+                            return;
                         string sourceEntityName = relationInfo.SourceEntityName;
                         string destinationEntityName = relationInfo.DestinationEntityName;
                         IPersistentEntityInfo sourceEntity = _studioContext.Engine.TryGetObject<IPersistentEntityInfo>(sourceEntityName);
