@@ -102,8 +102,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.Services
         }
 
         /// <summary>
-        /// Static flag, set on the first SetRuntimeLibraryPath call; until then there is no backup
-        /// to restore.
+        /// Static flag, set on the first SetRuntimeLibraryPath call and cleared on revert; while it
+        /// is unset there is no backup to restore.
         /// </summary>
         private static bool _hasSetRuntimeLibPath = false;
 
@@ -150,6 +150,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Services
                 {
                     DesignerPackage.Instance.GeneralOptions.SaveSettingsToStorage();
                 }
+                _hasSetRuntimeLibPath = false;
             }
         }
 
@@ -257,14 +258,17 @@ namespace VALRELIO.Studio.VSExtension.Designer.Services
 
         private void SetRuntimeLibraryPath(string slnDir)
         {
-            // Every reload overwrites the backups, so the backup holds whatever paths were current
-            // just before this call.
-            _hasSetRuntimeLibPath = true;
+            // The backup is taken only once until reverted, so it holds the paths that were
+            // current before the solution took over.
+            if (!_hasSetRuntimeLibPath)
+            {
+                _hasSetRuntimeLibPath = true;
 
-            //①.备份当前的运行类库路径和运行资源路径
-            _studioRuntimeLibraryPath = StudioGlobalContext.RuntimeLibraryPath;
-            _studioSysResourcePath = StudioGlobalContext.SysResourcePath;
-            _studioUserResourcePath = StudioGlobalContext.UserResourcePath;
+                //①.备份当前的运行类库路径和运行资源路径
+                _studioRuntimeLibraryPath = StudioGlobalContext.RuntimeLibraryPath;
+                _studioSysResourcePath = StudioGlobalContext.SysResourcePath;
+                _studioUserResourcePath = StudioGlobalContext.UserResourcePath;
+            }
 
             //②.修改运行类库路径为当前解决方案的运行类库路径
             //无论它将值设置为空还是设置为其他应该都没问题
