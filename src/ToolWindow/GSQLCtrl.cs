@@ -142,6 +142,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
         private void SwitchConnection(string name)
         {
 
+            _connection = null;
+            _dialect = null;
             foreach (KeyValuePair<string, IVsDataExplorerConnection> item in _connectionManager.Connections)
             {
                 if (string.Compare(name, item.Key, true) == 0)
@@ -162,6 +164,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
                             _dialect = TranslatorFactory.GetTranslator("Oracle");
                             break;
                         default:
+                            _connection = null;
                             throw new Exception(string.Format("不支持的连接类型: {0}", tname));
                     }
                     break;
