@@ -57,13 +57,13 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
 
         private void txtFolderName_TextChanged(object sender, EventArgs e)
         {
-            ValidatePackageName();
+            ValidatePackageName(_projNode != null && _projNode.Package.CurrentEnv == StudioEnv.IStudio);
         }
 
         /// <summary>
         /// Checks run in a fixed order and stop at the first failure, leaving its message in
         /// lblTipInfo and OK disabled. The display-name check runs only when isIStudo is true,
-        /// which only the IStudio handler passes.
+        /// which the handlers pass in IStudio.
         /// </summary>
         private void ValidatePackageName(bool isIStudo = false)
         {
@@ -185,6 +185,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
                     break;
             }
 
+            ValidatePackageName();
             InitUIControlInfo();
         }
 
@@ -271,8 +272,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
             {
                 multiLanguageEditorCtrl1.BindingField.MapChanged -= BindingField_MapChanged;
                 // A lambda cannot be removed later, so OnClosed cannot detach this handler.
-                // Setting the text also fires TextChanged, which validates again without the
-                // display-name check and can overwrite the message just set.
+                // Setting the text also fires TextChanged, which validates again.
                 multiLanguageEditorCtrl1.BindingField.MapChanged += (object sender, MapChangedEventArgs e) =>
                     {
                         ValidatePackageName(true);
