@@ -54,6 +54,17 @@ namespace Designer.Tests
         }
 
         [Fact]
+        public void SavingAPageWhileAPageDerivedFromItIsOpenAsksAndCancelSavesNothing()
+        {
+            var host = new Host();
+            string output = host.Run("answer no", "new $work Demo", "node root 262", "set Namespace Demo.Sales", "set Name_ Base", "ok", "close",
+                "node root 262", "set Namespace Demo.Sales", "set Name_ OrderPage", "set ParentPageName Demo.Sales.Base", "ok",
+                "edit 258", "set Alias Declined", "save", "answer cancel", "close", "answer no");
+            Assert.Contains("发现有此页面的派生页面正在编辑", output);
+            Assert.DoesNotContain("Declined", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Base.page")));
+        }
+
+        [Fact]
         public void ClosingADirtyEditorAsksToSaveAndNoDropsTheEdit()
         {
             var host = new Host();

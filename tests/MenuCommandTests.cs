@@ -172,6 +172,9 @@ namespace Designer.Tests
             string written = File.ReadAllText(config);
             Assert.Contains("<appSetting name=\"debug\">true</appSetting>", written);
             Assert.Contains("<appSetting name=\"debugUserCode\">admin</appSetting>", written);
+            // The site on this machine named localhost is local too.
+            output = host.Run("answer no", "open $work/Demo.sln", "options App", "set Address localhost", "ok", "menu 530");
+            Assert.Contains("[output:T平台调试] 正在启动T平台调试", output);
         }
 
         [Fact]

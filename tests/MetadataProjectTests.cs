@@ -145,6 +145,19 @@ namespace Designer.Tests
         }
 
         [Fact]
+        public void RootNamespaceChangeRenamesOnlyTheMetadataUnderTheOldRoot()
+        {
+            // DemoX.Sales only begins with the letters of the root Demo: it is not under it and is not renamed.
+            var host = new Host();
+            string output = host.Run("answer no", "new $work Demo", "node root 257", "set Namespace Demo.Sales", "set Name_ Order", "ok",
+                "node root 257", "set Namespace DemoX.Sales", "set Name_ Item", "ok", "saveall",
+                "properties root", "set RootNameSpace Shop", "answer yes", "answer ok", "ok");
+            Assert.Contains("<Namespace>Shop.Sales</Namespace>", File.ReadAllText(host.Path_("Demo.Metadata/Sales/Order.entity")));
+            Assert.DoesNotContain("Shop.X.", output);
+            Assert.False(Directory.Exists(host.Path_("Demo.Metadata/X")), output);
+        }
+
+        [Fact]
         public void CutAndPasteMovesAMetadataFileAndTheProjectBuilds()
         {
             var host = HostWithLibrary();
