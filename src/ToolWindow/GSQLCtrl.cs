@@ -142,6 +142,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
         private void SwitchConnection(string name)
         {
 
+            _connection = null;
+            _dialect = null;
             foreach (KeyValuePair<string, IVsDataExplorerConnection> item in _connectionManager.Connections)
             {
                 if (string.Compare(name, item.Key, true) == 0)
@@ -162,6 +164,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
                             _dialect = TranslatorFactory.GetTranslator("Oracle");
                             break;
                         default:
+                            _connection = null;
                             throw new Exception(string.Format("不支持的连接类型: {0}", tname));
                     }
                     break;
@@ -238,6 +241,22 @@ namespace VALRELIO.Studio.VSExtension.Designer.ToolWindow
                 this.IsDirty = false;
             }
          }
+
+        /// <summary>
+        /// 保存到另一个文件；remember 为真时此后关联该文件，否则仍关联原文件、保留修改状态。
+        /// </summary>
+        internal void DoSaveAs(string fileName, bool remember)
+        {
+            string currentFile = _currentFile;
+            bool isDirty = IsDirty;
+            _currentFile = fileName;
+            DoSave();
+            if (!remember)
+            {
+                _currentFile = currentFile;
+                IsDirty = isDirty;
+            }
+        }
 
         #endregion
 
