@@ -125,7 +125,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             var bizForm = control as BizFormEditor;
             bizForm.DelegateTestRun += delegate {
                 // 336 is the node command that the test-run delegate forwards to the file node.
-                _fileNode.ExecuteNodeCommand(336u, null);
+                _fileNode.ExecuteNodeCommand(PkgCmdIDList.cmdidRunBizForm, null);
             };
         }
 
@@ -515,7 +515,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
                 // generation throws.
                 if (_isDirty && _fileNode.GetGenerateOnSave())
                 {
-                    _fileNode.ExecuteNodeCommand(304u, null);
+                    _fileNode.ExecuteNodeCommand(PkgCmdIDList.cmdidGenerateCode, null);
                 }
             }
             finally
@@ -703,7 +703,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
                 _studioContext.MessageContainer.Clear(fileNode.MetadataFullName);
                 // 305 is the validation command. Old messages for the node are cleared first so
                 // results do not pile up.
-                fileNode.ExecuteNodeCommand(305u, false);
+                fileNode.ExecuteNodeCommand(PkgCmdIDList.cmdidValidateMetadata, false);
             }
         }
 

@@ -193,14 +193,14 @@ namespace VALRELIO.Studio.VSExtension.Designer.Extensibility
             {
                 // IDs 339, 340 and those in the fixed list keep their own number and do not use up
                 // the sequential range.
-                if (string.Compare(addinCommand.ID, 339u.ToString()) == 0)
+                if (string.Compare(addinCommand.ID, PkgCmdIDList.cmdidPublish.ToString()) == 0)
                 {
-                    AddCommand(339u, addinCommand);
+                    AddCommand(PkgCmdIDList.cmdidPublish, addinCommand);
                     continue;
                 }
-                else if (string.Compare(addinCommand.ID, 340u.ToString()) == 0)
+                else if (string.Compare(addinCommand.ID, PkgCmdIDList.cmdidPublishDataDict.ToString()) == 0)
                 {
-                    AddCommand(340u, addinCommand);
+                    AddCommand(PkgCmdIDList.cmdidPublishDataDict, addinCommand);
                     continue;
                 }
                 else if (_gnrScriptCmdIDs.Contains(addinCommand.ID))

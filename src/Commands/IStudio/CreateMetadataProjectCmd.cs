@@ -34,7 +34,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
 
         protected override uint GetCommandID()
         {
-            return 1024u;
+            return PkgCmdIDList.cmdidCreateMetadataProject;
         }
 
         protected override void CommandExecute()

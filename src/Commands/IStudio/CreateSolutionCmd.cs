@@ -32,7 +32,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
 
         protected override uint GetCommandID()
         {
-            return 770u;
+            return PkgCmdIDList.cmdidCreateSolution;
         }
 
         protected override void CommandExecute()

@@ -9,7 +9,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
     {
         protected override uint GetCommandID()
         {
-            return 774u;
+            return PkgCmdIDList.cmdidDeployToImplementFolder;
         }
 
         protected override void CommandExecute()

@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
         static ConfirmResult _confirmResult;
         protected override uint GetCommandID()
         {
-            return 772u;
+            return PkgCmdIDList.cmdidGenerateCodeAndBuild;
         }
 
         protected override void CommandExecute()

@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
     {
         protected override uint GetCommandID()
         {
-            return 771u;
+            return PkgCmdIDList.cmdidImportModule;
         }
 
         protected override void CommandExecute()

@@ -43,7 +43,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
         }
         protected override uint GetCommandID()
         {
-            return 775u;
+            return PkgCmdIDList.cmdidMaintainOption;
         }
 
         protected override void CommandExecute()

@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
     {
         protected override uint GetCommandID()
         {
-            return 773u;
+            return PkgCmdIDList.cmdidOpenMetadataProject;
         }
 
         protected override void CommandExecute()

@@ -13,7 +13,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.IStudio
     {
         protected override uint GetCommandID()
         {
-            return 769u;
+            return PkgCmdIDList.cmdidShowModuleSolution;
         }
 
         protected override void CommandExecute()

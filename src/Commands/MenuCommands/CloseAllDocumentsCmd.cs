@@ -9,7 +9,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
     {
         protected override uint GetCommandID()
         {
-            return 514u;
+            return PkgCmdIDList.cmdidCloseAllDocuments;
         }
 
         protected override void CommandExecute()

@@ -24,7 +24,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 515;
+            return PkgCmdIDList.cmdidCollapseToProject;
         }
 
         protected override void CommandExecute()

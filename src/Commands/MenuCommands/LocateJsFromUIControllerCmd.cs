@@ -24,7 +24,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 531u;
+            return PkgCmdIDList.cmdidLocateJavaScriptFromUIController;
         }
 
         /// <summary>

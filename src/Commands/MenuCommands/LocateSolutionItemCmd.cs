@@ -20,7 +20,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
     {
         protected override uint GetCommandID()
         {
-            return 513U;
+            return PkgCmdIDList.cmdidLocateSolutionItem;
         }
 
         /// <summary>

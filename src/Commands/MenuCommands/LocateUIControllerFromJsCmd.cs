@@ -24,7 +24,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 532u;
+            return PkgCmdIDList.cmdidLocateUIControllerFromJs;
         }
 
         /// <summary>

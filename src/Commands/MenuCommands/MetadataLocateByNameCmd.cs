@@ -50,7 +50,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 521u;
+            return PkgCmdIDList.cmdidMetadataLocateByNameCmd;
         }
 
         protected override void CommandExecute()
@@ -118,7 +118,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 528u;
+            return PkgCmdIDList.cmdidNamedSqlTestByGsqlCmd;
         }
 
         protected override void CommandExecute()
@@ -164,7 +164,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 529u;
+            return PkgCmdIDList.cmdidNewEntityByCmd;
         }
 
         protected override void CommandExecute()

@@ -39,7 +39,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 520u;
+            return PkgCmdIDList.cmdidSearchSolutionItem;
         }
 
         protected override void CommandExecute()

@@ -11,7 +11,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
     {
         protected override uint GetCommandID()
         {
-            return 516;
+            return PkgCmdIDList.cmdidShowValidationError;
         }
 
         protected override void CommandExecute()

@@ -50,7 +50,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
 
         protected override uint GetCommandID()
         {
-            return 530;
+            return PkgCmdIDList.cmdidTDebug;
         }
 
         protected override bool CommandVisible()

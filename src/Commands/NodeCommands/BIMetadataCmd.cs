@@ -33,7 +33,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 290;
+            return PkgCmdIDList.cmdidCreateDW;
         }
 
         protected override void CommandExecute()
@@ -158,7 +158,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 289;
+            return PkgCmdIDList.cmdidCreateCube;
         }
 
         protected override void CommandExecute()
@@ -244,7 +244,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 291;
+            return PkgCmdIDList.cmdidETLIncrementCmd4Test;
         }
 
         protected override void CommandExecute()
@@ -264,7 +264,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 292;
+            return PkgCmdIDList.cmdidETLTotalityCmd4Test;
         }
 
         protected override void CommandExecute()

@@ -21,7 +21,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 313u;
+            return PkgCmdIDList.cmdidCopyFullName;
         }
 
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, IntPtr pCmdText)

@@ -19,7 +19,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 312u;
+            return PkgCmdIDList.cmdidCopyNew;
         }
 
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, IntPtr pCmdText)

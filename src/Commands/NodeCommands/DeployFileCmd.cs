@@ -27,7 +27,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 338u;
+            return PkgCmdIDList.cmdidDeployFile;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                     {
                         // Runs node command 304 synchronously; the dialog below is opened even
                         // when the folder still does not exist afterwards.
-                        HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, 304u, true);
+                        HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, PkgCmdIDList.cmdidGenerateCode, true);
                     }
                     else
                     {
@@ -90,7 +90,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                         if (selectFilesDialog.RebuildProject)
                         {
                             Package.ShowPromptInStatusBar("正在校验元数据工程...");
-                            HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, 305u, true);
+                            HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, PkgCmdIDList.cmdidValidateMetadata, true);
                             // Deployment stops on validation errors unless the "ValidateSuck"
                             // advanced option is set.
                             if (StudioContext.MessageContainer.ErrorCount != 0 && !Package.GeneralOptions.HasAdvanceCommand("ValidateSuck"))

@@ -27,7 +27,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 308u;
+            return PkgCmdIDList.cmdidEntityToTable;
         }
 
         public override Microsoft.VisualStudio.Project.QueryStatusResult QueryCommandStatus(VALRELIO.Studio.Common.MetadataNodeType nodeType, IntPtr pCmdText)

@@ -105,7 +105,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 304;
+            return PkgCmdIDList.cmdidGenerateCode;
         }
 
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, IntPtr pCmdText)
@@ -208,7 +208,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                     // Runs command 305 and then reads the shared error count; any error blocks
                     // generation unless the "ValidateSuck" advanced command is enabled, in which
                     // case the user may choose to proceed.
-                    TargetNode.ExecuteNodeCommand(305, true);
+                    TargetNode.ExecuteNodeCommand(PkgCmdIDList.cmdidValidateMetadata, true);
                     if (StudioContext.MessageContainer.ErrorCount > 0)
                     {
                         if (!Package.GeneralOptions.HasAdvanceCommand("ValidateSuck"))

@@ -23,7 +23,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 309;
+            return PkgCmdIDList.cmdidGenerateSQL;
         }
 
         protected override void CommandExecute()

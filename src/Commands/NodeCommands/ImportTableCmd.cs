@@ -15,7 +15,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 306;
+            return PkgCmdIDList.cmdidImportTable;
         }
 
         protected override void CommandExecute()

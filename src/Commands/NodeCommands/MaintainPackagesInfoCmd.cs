@@ -19,7 +19,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 326u;
+            return PkgCmdIDList.cmdidMaintainPackagesInfo;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 280;
+            return PkgCmdIDList.cmdidAddBIDimension;
         }
     }
 }

@@ -46,7 +46,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 
         protected override uint GetCommandID()
         {
-            return 281;
+            return PkgCmdIDList.cmdidAddBITheme;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 293;
+            return PkgCmdIDList.cmdidAddBizDataType;
         }
 
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, System.IntPtr pCmdText)

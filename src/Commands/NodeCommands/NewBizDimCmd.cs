@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 274u;
+			return PkgCmdIDList.cmdidAddBizDim;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

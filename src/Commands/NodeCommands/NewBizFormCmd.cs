@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 277u;
+			return PkgCmdIDList.cmdidAddBizForm;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 275u;
+			return PkgCmdIDList.cmdidAddDataDict;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

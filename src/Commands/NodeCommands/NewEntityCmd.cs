@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 257;
+            return PkgCmdIDList.cmdidAddEntity;
         }
 
         /// <summary>

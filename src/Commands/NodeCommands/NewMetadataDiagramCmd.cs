@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 288u;
+			return PkgCmdIDList.cmdidAddDiagram;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 263u;
+			return PkgCmdIDList.cmdidAddNamedSql;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

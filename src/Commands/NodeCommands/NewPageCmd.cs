@@ -12,7 +12,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 262U;
+            return PkgCmdIDList.cmdidAddPage;
         }
 
         /// <summary>

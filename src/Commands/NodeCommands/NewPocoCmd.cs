@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 272u;
+			return PkgCmdIDList.cmdidAddPoco;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

@@ -13,7 +13,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 259;
+            return PkgCmdIDList.cmdidAddQuery;
         }
 
         /// <summary>

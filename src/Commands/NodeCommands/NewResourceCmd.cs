@@ -8,7 +8,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 265u;
+			return PkgCmdIDList.cmdidAddResource;
 		}
 
 		protected override Runtime.Metadata.Model.IRootMetadataObject GetAddedObject()

@@ -9,7 +9,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 260;
+            return PkgCmdIDList.cmdidAddTable;
         }
 
         protected override IRootMetadataObject GetAddedObject()

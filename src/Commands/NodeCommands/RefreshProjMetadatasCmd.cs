@@ -15,7 +15,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
 	{
 		protected override uint GetCommandID()
 		{
-			return 310u;
+			return PkgCmdIDList.cmdidRefreshProjMetadatas;
 		}
 
 		public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, IntPtr pCmdText)

@@ -13,13 +13,13 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
     {
         protected override uint GetCommandID()
         {
-            return 341;
+            return PkgCmdIDList.cmdidRegenerateCode;
         }
 
         public override QueryStatusResult QueryCommandStatus(MetadataNodeType nodeType, System.IntPtr pCmdText)
         {
             // Visibility follows command 304, the command that regeneration delegates to.
-            return NodeCommandCenter.QueryCommandStatus(304, nodeType, pCmdText);
+            return NodeCommandCenter.QueryCommandStatus(PkgCmdIDList.cmdidGenerateCode, nodeType, pCmdText);
         }
 
         protected override void CommandExecute()
@@ -29,7 +29,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
             if (UIUtils.ConfirmYesNo(confirm))
             {
                 // ForRegenerate tells command 304 to overwrite the existing generated code.
-                NodeCommandCenter.ExecCommand(304, this.TargetNode, GenerateCodeParam.ForRegenerate);
+                NodeCommandCenter.ExecCommand(PkgCmdIDList.cmdidGenerateCode, this.TargetNode, GenerateCodeParam.ForRegenerate);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
         /// <returns></returns>
         protected override uint GetCommandID()
         {
-            return 336;
+            return PkgCmdIDList.cmdidRunBizForm;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
                     {
                         // Runs node command 304 on the same file node; it sits before the run step
                         // so the page works from freshly generated output.
-                        _fileNode.ExecuteNodeCommand(304, null);
+                        _fileNode.ExecuteNodeCommand(PkgCmdIDList.cmdidGenerateCode, null);
                     }
                     _runPageFullName = dialog.SelectedPageFullName;
                     Package.DTE2.Windows.Item(EnvDTE.Constants.vsWindowKindSolutionExplorer).Activate();

@@ -29,7 +29,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
         /// <returns></returns>
         protected override uint GetCommandID()
         {
-            return 307;
+            return PkgCmdIDList.cmdidTableToEntity;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
        
         protected override uint GetCommandID()
         {
-            return 2457u;
+            return PkgCmdIDList.cmdidTest;
         }
 
         private bool? _isExpInstance = null;

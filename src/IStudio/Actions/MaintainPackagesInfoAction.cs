@@ -15,7 +15,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Actions
         public override void Run()
         {
             var node = this.SelectedNode as MetadataNavigatorNode;
-            Commands.NodeCommands.NodeCommandCenter.ExecCommand(326u, node.NodeTag as Microsoft.VisualStudio.Project.HierarchyNode);
+            Commands.NodeCommands.NodeCommandCenter.ExecCommand(PkgCmdIDList.cmdidMaintainPackagesInfo, node.NodeTag as Microsoft.VisualStudio.Project.HierarchyNode);
         }
 
         public override string Text

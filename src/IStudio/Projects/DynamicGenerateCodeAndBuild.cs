@@ -157,7 +157,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
             {
                 /*验证是静默的，结果输出到 MessageContainer。
                  * 通过 MessageContainer 可判断验证结果中是否包含 Error*/
-                HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, 305u, true);
+                HierarchyNodeExtension.ExecuteNodeCommand(TargetNode, PkgCmdIDList.cmdidValidateMetadata, true);
                 if (StudioContext.MessageContainer.ErrorCount > 0)
                 {
                     bool yes = (bool)MainWindowUIThreadInvoker.Invoke(new Func<string, bool>(UIUtils.ConfirmYesNo), string.Format("元数据校验未通过，确定要生成代码？"));

@@ -73,7 +73,7 @@ internal class DynamicPublishAndCreateTable : DynamicSolutionBase
                 InitPublishContext();
                 // The numeric command id is passed to NodeCommandCenter as it stands; the publish
                 // itself happens inside that command.
-                NodeCommandCenter.ExecCommand(339u, node, null);
+                NodeCommandCenter.ExecCommand(PkgCmdIDList.cmdidPublish, node, null);
                 
             }
             catch (Exception ex)
