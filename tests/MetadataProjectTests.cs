@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Designer.Tests
 {
-    /// <summary>Jobs B1–B6: the metadata project (new, open, folders, references, property pages, move, build).</summary>
+    /// <summary>The metadata project (new, open, folders, references, property pages, move, build).</summary>
     public class MetadataProjectTests
     {
         // The start-up prompt answered yes: the General page gets the runtime library and resource folders.

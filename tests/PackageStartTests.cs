@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Designer.Tests
 {
-    /// <summary>Job A1: the package's constructor and Initialize, in TPlatform mode and in IStudio mode.</summary>
+    /// <summary>The package's constructor and Initialize, in TPlatform mode and in IStudio mode.</summary>
     public class PackageStartTests
     {
         [Fact]
