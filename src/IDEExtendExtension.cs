@@ -353,13 +353,13 @@ namespace VALRELIO.Studio.VSExtension.Designer
                 // first non-zero result.
                 while (ppenum.Next(1, ppHierarchy, out pceltFetched) == 0)//遍历所有项目
                 {
-                    object obj2;
+                    object extObject;
                     // Only hierarchies whose root property -2027 returns an EnvDTE.Project are
                     // collected. Anything else is skipped silently.
-                    ppHierarchy[0].GetProperty(VSConstants.VSITEMID_ROOT, -2027, out obj2);//得到项目
-                    if (obj2 is EnvDTE.Project)
+                    ppHierarchy[0].GetProperty(VSConstants.VSITEMID_ROOT, -2027, out extObject);//得到项目
+                    if (extObject is EnvDTE.Project)
                     {
-                        list.Add((EnvDTE.Project)obj2);
+                        list.Add((EnvDTE.Project)extObject);
                     }
                 }
             }
@@ -387,8 +387,8 @@ namespace VALRELIO.Studio.VSExtension.Designer
             {
                 return new MetadataProjectNode[0];
             }
-            UIHierarchyItem item2 = DesignerPackage.Instance.DTE2.ToolWindows.SolutionExplorer.UIHierarchyItems.Item(1);
-            item2.EnumChildProject(delegate(EnvDTE.Project project)
+            UIHierarchyItem solutionItem = DesignerPackage.Instance.DTE2.ToolWindows.SolutionExplorer.UIHierarchyItems.Item(1);
+            solutionItem.EnumChildProject(delegate(EnvDTE.Project project)
             {
                 if (project.IsMetadataProject())
                 {

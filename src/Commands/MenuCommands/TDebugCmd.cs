@@ -635,8 +635,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
                 // sub-path.
                 if (fullPath.Contains(dp.ProjectPath))
                 {
-                    string temp2 = fullPath.Replace(dp.ProjectPath, "").TrimStart(Path.DirectorySeparatorChar);
-                    string subPath = temp2.TrimEnd(Path.DirectorySeparatorChar);
+                    string subPath = fullPath.Replace(dp.ProjectPath, "").TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
                     
                     // A single-segment path is an item in the project root; root files, and names
                     // that contain a dot, are never synced.
