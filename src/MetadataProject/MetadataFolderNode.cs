@@ -615,7 +615,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                         Guid guidStandardCommandSet = Microsoft.VisualStudio.Project.VsMenus.guidStandardCommandSet97;
                         // Posts the standard Rename command so that the new node opens for
                         // renaming once the current command has finished.
-                        ErrorHandler.ThrowOnFailure(vsUiShell.PostExecCommand(ref guidStandardCommandSet, (uint)VSConstants.VSStd97CmdID.Rename, (uint)0, ref param));
+                        ErrorHandler.ThrowOnFailure(vsUiShell.PostExecCommand(ref guidStandardCommandSet, (uint)VSConstants.VSStd97CmdID.Rename, 0, ref param));
 
                     }
                 }
