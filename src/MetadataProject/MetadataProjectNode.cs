@@ -2733,9 +2733,9 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
                             if (ex.InnerException != null) //遍历子节点的引用的时候有元数据已经删除了
                                 if (ex.InnerException is System.IO.FileNotFoundException)
                                 {
-                                    // A delete operation code of 1 with silent set to true removes
+                                    // Deleting from storage with silent set to true removes
                                     // the item without prompting.
-                                    DeleteItem(1, node.ID, true);
+                                    DeleteItem((uint)__VSDELETEITEMOPERATION.DELITEMOP_DeleteFromStorage, node.ID, true);
                                     return;
                                 }
                         }
@@ -2749,7 +2749,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
 
                         if (sourceEntity == null && destinationEntity == null)
                         {
-                            DeleteItem(1, node.ID, true);//删除节点
+                            DeleteItem((uint)__VSDELETEITEMOPERATION.DELITEMOP_DeleteFromStorage, node.ID, true);//删除节点
                             return;
                         }
 
@@ -2758,7 +2758,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.MetadataProject
 
                         if (sourceLinkProperty == null && destLinkProperty == null)
                         {
-                            DeleteItem(1, node.ID, true);//删除节点
+                            DeleteItem((uint)__VSDELETEITEMOPERATION.DELITEMOP_DeleteFromStorage, node.ID, true);//删除节点
                         }
                     }
                 }

@@ -179,7 +179,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.MenuCommands
                         MetadataProjectNode node = project.Object as MetadataProjectNode;
                         MetadataFileNode metadataNode = node.FindNodeByFullName(this._metadataFullName);
                         // The first argument passed to DeleteItem is 1.
-                        if (metadataNode != null) { metadataNode.Parent.DeleteItem((uint)1, metadataNode.ID); }
+                        if (metadataNode != null) { metadataNode.Parent.DeleteItem((uint)__VSDELETEITEMOPERATION.DELITEMOP_DeleteFromStorage, metadataNode.ID); }
                     }
                 });
             }
