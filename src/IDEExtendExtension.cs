@@ -342,21 +342,21 @@ namespace VALRELIO.Studio.VSExtension.Designer
             }
             IEnumHierarchies ppenum;
             Guid empty = Guid.Empty;
-            // 27 is passed as the enumeration flags and Guid.Empty as the type filter. The filter
-            // applies to every project type.
-            solution.GetProjectEnum(27, ref empty, out ppenum);//得到当前解决方案下所有项目
+            // Every project (EPF_ALLPROJECTS) is enumerated, with Guid.Empty as the type filter.
+            // The filter applies to every project type.
+            solution.GetProjectEnum((uint)__VSENUMPROJFLAGS.EPF_ALLPROJECTS, ref empty, out ppenum);//得到当前解决方案下所有项目
             if (ppenum != null)
             {
                 uint pceltFetched = 0;
                 IVsHierarchy[] ppHierarchy = new IVsHierarchy[1];
-                // Next returns 0 (S_OK) while a hierarchy was fetched, so the loop ends at the
-                // first non-zero result.
-                while (ppenum.Next(1, ppHierarchy, out pceltFetched) == 0)//遍历所有项目
+                // Next returns S_OK while a hierarchy was fetched, so the loop ends at the
+                // first other result.
+                while (ppenum.Next(1, ppHierarchy, out pceltFetched) == VSConstants.S_OK)//遍历所有项目
                 {
                     object extObject;
-                    // Only hierarchies whose root property -2027 returns an EnvDTE.Project are
-                    // collected. Anything else is skipped silently.
-                    ppHierarchy[0].GetProperty(VSConstants.VSITEMID_ROOT, -2027, out extObject);//得到项目
+                    // Only hierarchies whose root ExtObject is an EnvDTE.Project are collected.
+                    // Anything else is skipped silently.
+                    ppHierarchy[0].GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ExtObject, out extObject);//得到项目
                     if (extObject is EnvDTE.Project)
                     {
                         list.Add((EnvDTE.Project)extObject);
