@@ -348,10 +348,10 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
                 else
                 {
                     this._editor.DoSaveAs(pszFilename, fRemember != 0);
-                }
-                if (pszFilename != null && fRemember != 0)
-                {
-                    this._fileName = pszFilename;
+                    if (fRemember != 0)
+                    {
+                        this._fileName = pszFilename;
+                    }
                 }
                 return VSConstants.S_OK;
             }

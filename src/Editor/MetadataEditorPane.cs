@@ -49,7 +49,6 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
         private IRootMetadataObject _metadataObject;
         private StudioContext _studioContext;
         private bool _isSaving;
-        private bool _saveDeclined;
 
         #endregion Private Fields
 
@@ -464,9 +463,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             bool oldDirty = this._isDirty;
             try {
                 this._isSaving = true;
-                this._saveDeclined = false;
-                SaveCurrentEditor();
-                if (this._saveDeclined) {
+                if (!SaveCurrentEditor()) {
                     return VSConstants.S_FALSE;
                 }
                 SaveInflunceEditor();
@@ -493,12 +490,11 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             }
         }
 
-        private void SaveCurrentEditor() {
+        private bool SaveCurrentEditor() {
             // For a page, saving stops here if the user declines to save and close open derived
-            // pages; nothing is written in that case.
+            // pages; nothing is written in that case and false is returned.
             if (_fileNode.MetadataType == RootObjectType.PageInfo && !RefreshDerivedPages()){
-                this._saveDeclined = true;
-                return;
+                return false;
             }
             // Pending control edits are committed before EditorToModel, or the last typed value
             // would be lost.
@@ -522,6 +518,7 @@ namespace VALRELIO.Studio.VSExtension.Designer.Editor
             {
                 this._isDirty = false;
             }
+            return true;
         }
 
         private void SynTableOnEntitySave(IRootMetadataObject rootMetadata) {

@@ -569,7 +569,8 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                                 // plus BIZ_POSTFIX; only references following this naming produce
                                 // business references.
                                 bizName = bizName.Remove(bizName.Length - META_POSTFIX.Length) + BIZ_POSTFIX;
-                                if (!IsExistBuilItem(bizMsProject, bizName) && !IsExistBuilItem(bizMsProject, Path.Combine("..", bizName, bizName + ".csproj")))
+                                string bizProjectRelavivePath = Path.Combine("..", bizName, bizName + ".csproj");
+                                if (!IsExistBuilItem(bizMsProject, bizName) && !IsExistBuilItem(bizMsProject, bizProjectRelavivePath))
                                 {
                                     //当该业务逻辑层工程在该程序中被加载则以项目引用，否则以程序集引用
                                     EnvDTE.Project tmpTargetProject = _solutionItem.FindChildProject(bizName);
@@ -579,7 +580,6 @@ namespace VALRELIO.Studio.VSExtension.Designer.IStudio.Projects
                                     // added if that dll is absent.
                                     if (tmpTargetProject != null)
                                     {
-                                        string bizProjectRelavivePath = Path.Combine("..", bizName, bizName + ".csproj");
                                         buildItem = bizMsProject.AddItem("ProjectReference", bizProjectRelavivePath);
                                         // The GUID and Name metadata are set only when MSBuild has
                                         // the project loaded; otherwise the reference is kept
