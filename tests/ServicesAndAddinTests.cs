@@ -12,16 +12,12 @@ namespace Designer.Tests
     /// </summary>
     public class ServicesAndAddinTests
     {
-        // An add-in as a third party writes one: a class marked [StudioAddin] offering one node command, which appends the
-        // full names of the metadata it is given to a file (its path compiled in as OUTPUT), then what it reads of the
-        // studio through the add-in API: a setting, an open command and the pinyin service.
+        // An add-in as a third party writes one: a class marked [StudioAddin] offering one node command, kept in a library
+        // of its own in the runtime library folder. The command appends the full names of the metadata it is given to a
+        // file (its path compiled in as OUTPUT), then what it reads of the studio through the add-in API: a setting, an
+        // open command and the pinyin service.
         private const string AddinSource = @"
-using System.IO;
-using System.Linq;
-using VALRELIO.Runtime.Metadata.Engine;
-using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Studio.Extensibility;
-using VALRELIO.Studio.Controls.IStudio.Services;
 using VALRELIO.Studio.Extensibility.Service;
 
 [StudioAddin]
@@ -29,7 +25,16 @@ public class ExportAddin : IStudioAddin
 {
     public IStudioNodeCommand[] QueryCommands() { return new IStudioNodeCommand[] { new ExportNames() }; }
     public IStudioServiceProvider GetServiceProvider() { return null; }
-}
+}";
+
+        private const string CommandSource = @"
+using System.IO;
+using System.Linq;
+using VALRELIO.Runtime.Metadata.Engine;
+using VALRELIO.Runtime.Metadata.Model;
+using VALRELIO.Studio.Extensibility;
+using VALRELIO.Studio.Controls.IStudio.Services;
+using VALRELIO.Studio.Extensibility.Service;
 
 public class ExportNames : IStudioNodeCommand, IStudioEnviromentAware
 {
@@ -92,9 +97,11 @@ public class ExportNames : IStudioNodeCommand, IStudioEnviromentAware
         {
             var host = WithRuntimeLibrary();
             string exported = host.Path_("exported.txt");
-            Compile(host.Path_("Studio/Addins/Export.Addin.dll"), AddinSource.Replace("OUTPUT", "@\"" + exported + "\""),
-                Path.Combine(HostFolder, "VALRELIO.StandIn.dll"));
-            // Add-ins are read from <runtime library>\..\Studio\Addins at start; the first gets command 1025.
+            string standIn = Path.Combine(HostFolder, "VALRELIO.StandIn.dll");
+            Compile(host.Path_("lib/Export.Commands.dll"), CommandSource.Replace("OUTPUT", "@\"" + exported + "\""), standIn);
+            Compile(host.Path_("Studio/Addins/Export.Addin.dll"), AddinSource, standIn, host.Path_("lib/Export.Commands.dll"));
+            // Add-ins are read from <runtime library>\..\Studio\Addins at start, the libraries they use also from the runtime
+            // library folder; the first command gets 1025.
             string output = host.Run("new $work Demo", "node root 257", "set Namespace Demo.Sales", "set Name_ Order", "ok", "save",
                 "node 258 1025", "node 257 1025", "node 258 308", "node root 1025");
             Assert.Contains("[host] node command 1025: 导出全名", output);

@@ -57,15 +57,15 @@ namespace VALRELIO.Studio.VSExtension.Designer.Extensibility
                     return;
                 }
 
+                // Add-in libraries may reference assemblies that are not beside them; the handler
+                // looks for those in the package folder and the assemblies path while they load.
+                AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                 LoadAddinAssemblies();
 
-                // The resolve handler and command mapping are only needed when at least one add-in
-                // was created; with none, nothing is registered.
+                // The command mapping is only needed when at least one add-in was created; with
+                // none, no command is registered.
                 if (_allStudioAddins.Count > 0)
                 {
-                    // Add-in libraries may reference assemblies that are not beside them; the
-                    // handler looks for those in the package folder and the assemblies path.
-                    AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                     InitAddinNodeCommands();
                 }
             }
