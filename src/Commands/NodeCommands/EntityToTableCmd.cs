@@ -52,9 +52,9 @@ namespace VALRELIO.Studio.VSExtension.Designer.Commands.NodeCommands
             OAMetadataFileItem automtionObj = fileNode.GetAutomationObject() as OAMetadataFileItem;
 
             // Unsaved edits are saved or discarded first, so the conversion sees a settled object.
+            this.SetConfirmResultState(ref _confirmSaveMetadata);
             if (automtionObj.IsDirty)
             {
-                this.SetConfirmResultState(ref _confirmSaveMetadata);
                 this.ConfirmSaveMetadata(fileNode);
             }
 
